@@ -1,0 +1,7 @@
+using System.Windows.Forms;
+
+using ICSharpCode.Core;
+
+namespace Clarion.ASL
+{
+}

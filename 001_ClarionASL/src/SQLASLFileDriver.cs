@@ -1,0 +1,6 @@
+using Clarion.FileIO;
+using ICSharpCode.SharpDevelop;
+
+namespace Clarion.ASL
+{
+}

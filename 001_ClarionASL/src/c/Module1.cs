@@ -1,0 +1,1420 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+using ICSharpCode.SharpDevelop.Gui;
+using Clarion.ASL;
+using c;
+using __Clarion;
+namespace c
+{
+	internal partial class Module1
+	{
+		[FixedAddressValueType]
+		internal static int exitCallbackDone;
+		[FixedAddressValueType]
+		internal static c.Progress.State firstProgressState;
+		[FixedAddressValueType]
+		internal static bool startupFlag;
+		[FixedAddressValueType]
+		internal static c.Progress.State secondProgressState;
+		[FixedAddressValueType]
+		internal static int moduleInitialized;
+		[FixedAddressValueType]
+		internal static c.Progress.State thirdProgressState;
+		[FixedAddressValueType]
+		internal static c.Progress.State fourthProgressState;
+		[FixedAddressValueType]
+		internal static uint __exit_list_size_app_domain;
+		[FixedAddressValueType]
+		internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+		[FixedAddressValueType]
+		internal static unsafe delegate*<void>* __onexitend_app_domain;
+		[FixedAddressValueType]
+		internal static unsafe void* lockObjectHandle;
+		[FixedAddressValueType]
+		internal static int lockReferenceCount;
+
+		[DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_encode_pointer")]
+		[SuppressUnmanagedCodeSecurity]
+		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+		public static extern unsafe void* _encode_pointer(void* p0);
+
+		[DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_decode_pointer")]
+		[SuppressUnmanagedCodeSecurity]
+		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+		public static extern unsafe void* _decode_pointer(void* p0);
+
+		[DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_encoded_null")]
+		[SuppressUnmanagedCodeSecurity]
+		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+		public static extern unsafe void* _encoded_null();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void* @new(uint p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void* LocalFree(void* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe HINSTANCE__* LoadLibraryA(sbyte* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void* LocalLock(void* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void delete(void* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern uint GetLastError();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void _wassert(char* p0, char* p1, uint p2);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe uint FormatMessageA(uint p0, void* p1, uint p2, uint p3, sbyte* p4, uint p5, sbyte** p6);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int InterlockedDecrement(int* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int InterlockedIncrement(int* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int FreeLibrary(HINSTANCE__* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern uint SetErrorMode(uint p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int LocalUnlock(void* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern int __CxxQueryExceptionSize();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int __CxxDetectRethrow(void* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void* calloc(uint p0, uint p1);
+
+		[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe void* _getFiberPtrId();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void _amsg_exit(int p0);
+
+		[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void __security_init_cookie();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void Sleep(uint p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void vy(string p0, Exception p1);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void vy(string p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void vz();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void wa(Exception p0, Exception p1);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void wb(EventHandler p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void _cexit();
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		public static extern void terminate();
+
+		internal static unsafe uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, sbyte* lpBuffer, uint nSize, sbyte** Arguments)
+		{
+			return FormatMessageA(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
+		}
+
+		internal static unsafe CriticalSection* CriticalSectionInit(CriticalSection* b)
+		{
+			InitializeCriticalSection((_RTL_CRITICAL_SECTION*)b);
+			return b;
+		}
+		internal static unsafe void CriticalSectionDelete(CriticalSection* b)
+		{
+			DeleteCriticalSection((_RTL_CRITICAL_SECTION*)b);
+		}
+		internal static unsafe void CriticalSectionEnter(CriticalSection* b)
+		{
+			EnterCriticalSection((_RTL_CRITICAL_SECTION*)b);
+		}
+		internal static unsafe void CriticalSectionLeave(CriticalSection* b)
+		{
+			LeaveCriticalSection((_RTL_CRITICAL_SECTION*)b);
+		}
+		internal static unsafe void ThreadedInterfaceNoOp(__Clarion.ThreadedCInterface* b)
+		{
+		}
+
+		internal static unsafe uint OptionsSectionAddRef(COptionsSection* b)
+		{
+			// The count at +60 is incremented with Interlocked so concurrent adds are not lost.
+			return (uint)Interlocked.Increment(ref *(int*)((byte*)b + 60));
+		}
+		internal static unsafe uint OptionsSectionRefCount(COptionsSection* b)
+		{
+			return (uint)(*(int*)((byte*)b + 60));
+		}
+		internal static unsafe int OptionsSectionIsString(COptionsSection* b, sbyte* entry)
+		{
+			IReadOnlyEntries entries;
+			string text = new string(entry);
+			// Read paths take the section from the handle at +52, while write and remove paths use
+			// +56.
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 52));
+			entries = ((IWinOptionSection)gCHandle.Target).Entries;
+			int result;
+			// Returns 1 only when the entry exists and holds a string. A missing entry gives 0,
+			// just like a non-string one.
+			if (entries.ContainsEntry(text) && entries[text].IsString)
+			{
+				result = 1;
+			}
+			else
+			{
+				result = 0;
+			}
+			return result;
+		}
+		internal static unsafe int OptionsSectionGetLong(COptionsSection* b, sbyte* entry)
+		{
+			IReadOnlyEntries entries;
+			string text = new string(entry);
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 52));
+			entries = ((IWinOptionSection)gCHandle.Target).Entries;
+			int result;
+			// A missing entry reads as 0, which callers cannot tell apart from a stored 0.
+			if (entries.ContainsEntry(text))
+			{
+				result = entries[text].ValueL;
+			}
+			else
+			{
+				result = 0;
+			}
+			return result;
+		}
+		internal static unsafe uint OptionsSectionGetULong(COptionsSection* b, sbyte* entry)
+		{
+			IReadOnlyEntries entries;
+			string text = new string(entry);
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 52));
+			entries = ((IWinOptionSection)gCHandle.Target).Entries;
+			uint result;
+			// A missing entry reads as 0u, which callers cannot tell apart from a stored 0.
+			if (entries.ContainsEntry(text))
+			{
+				result = entries[text].ValueUL;
+			}
+			else
+			{
+				result = 0u;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Looks up an entry and creates it when missing, so callers always get an entry to write
+		/// to. Reading alone must not go through here, or lookups would add entries.
+		/// </summary>
+		internal static unsafe IWinOptionEntry OptionsSectionGetEntry(COptionsSection* b, sbyte* entry)
+		{
+			string key = new string(entry);
+			IReadOnlyEntries entries;
+			GCHandle gCHandle2;
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			entries = ((IWinOptionSection)gCHandle.Target).Entries;
+			IWinOptionEntry result;
+			// The handle is read again here from the same +56 slot to create the entry.
+			if (!entries.ContainsEntry(key))
+			{
+				gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+				result = ((IWinOptionSection)gCHandle2.Target).CreateEntry(key);
+			}
+			else
+			{
+				result = entries[key];
+			}
+			return result;
+		}
+		internal static unsafe void OptionsSectionSetString(COptionsSection* b, sbyte* entry, sbyte* value, int encrypt)
+		{
+			// Setters receive a pointer 8 bytes into the object, and subtracting 8 gives the
+			// address OptionsSectionGetEntry expects. Its read at +56 then lands 48 bytes past the
+			// setter's own pointer. For example, b = 0x1008 becomes 0x1000, and the handle is read
+			// at 0x1038.
+			IWinOptionEntry optionEntry = Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry);
+			byte flag;
+			// Any nonzero encrypt value stores the entry encrypted.
+			if (encrypt == 0)
+			{
+				flag = 0;
+			}
+			else
+			{
+				flag = 1;
+			}
+			byte encrypted = flag;
+			optionEntry.Store(new string(value), encrypted != 0);
+		}
+		internal static unsafe void OptionsSectionSetData(COptionsSection* b, sbyte* entry, uint len, void* value)
+		{
+			IWinOptionEntry optionEntry = Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry);
+			// Copies exactly len bytes. With len 0 the array is empty and value is never read.
+			byte[] array = new byte[(int)len];
+			uint num = 0u;
+			if (num < len)
+			{
+				do
+				{
+					array[(int)num] = *(num + (byte*)value);
+					num += 1u;
+				}
+				while (num < len);
+			}
+			optionEntry.Data = array;
+		}
+		internal static unsafe void OptionsSectionSetLong(COptionsSection* b, sbyte* entry, int value)
+		{
+			Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry).ValueL = value;
+		}
+		internal static unsafe void OptionsSectionSetULong(COptionsSection* b, sbyte* entry, uint value)
+		{
+			Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry).ValueUL = value;
+		}
+		internal static unsafe void OptionsSectionFirstEntry(COptionsSection* b)
+		{
+			IEnumerator<string> enumerator;
+			GCHandle gCHandle2;
+			GCHandle gCHandle3;
+			GCHandle gCHandle4;
+			// Entry and section iteration both keep their enumerator in the handle at +48.
+			// Starting one kind of iteration replaces the other's enumerator, so the two cannot be
+			// nested on the same object.
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 44));
+			enumerator = ((IWinOptionSection)gCHandle.Target).Entries.GetEnumerator();
+			gCHandle4 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			gCHandle4.Target = enumerator;
+			gCHandle3 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			((IEnumerator)gCHandle3.Target).Reset();
+			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			enumerator = (IEnumerator<string>)gCHandle2.Target;
+			*(bool*)((byte*)b + 65) = enumerator.MoveNext();
+		}
+		internal static unsafe void OptionsSectionNextEntry(COptionsSection* b)
+		{
+			// Once the flag is zero, MoveNext is not called again, so further calls after the end
+			// keep reporting "no entry".
+			if (*((byte*)b + 65) != 0)
+			{
+				IEnumerator<string> enumerator;
+				GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+				enumerator = (IEnumerator<string>)gCHandle.Target;
+				*(bool*)((byte*)b + 65) = enumerator.MoveNext();
+			}
+		}
+		internal static unsafe int OptionsSectionEntryValid(COptionsSection* b)
+		{
+			return *((byte*)b + 65);
+		}
+
+		internal static unsafe void OptionsSectionFirstSection(COptionsSection* b)
+		{
+			IEnumerator<string> enumerator;
+			GCHandle gCHandle2;
+			GCHandle gCHandle3;
+			GCHandle gCHandle4;
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 40));
+			// Section iteration reads its source from the handle at +40, while entry iteration
+			// uses +44.
+			enumerator = ((IWinOptionSection)gCHandle.Target).Sections.GetEnumerator();
+			gCHandle4 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			gCHandle4.Target = enumerator;
+			gCHandle3 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			((IEnumerator)gCHandle3.Target).Reset();
+			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			enumerator = (IEnumerator<string>)gCHandle2.Target;
+			*(bool*)((byte*)b + 60) = enumerator.MoveNext();
+		}
+		internal static unsafe void OptionsSectionNextSection(COptionsSection* b)
+		{
+			if (*((byte*)b + 60) != 0)
+			{
+				IEnumerator<string> enumerator;
+				GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+				enumerator = (IEnumerator<string>)gCHandle.Target;
+				*(bool*)((byte*)b + 60) = enumerator.MoveNext();
+			}
+		}
+		internal static unsafe int OptionsSectionSectionValid(COptionsSection* b)
+		{
+			return *((byte*)b + 60);
+		}
+
+		internal static unsafe int OptionsSectionContainsEntry(COptionsSection* b, sbyte* entry)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			return ((Clarion.ASL.IWinOptionSection)handle.Target).Entries.ContainsEntry(new string(entry)) ? 1 : 0;
+		}
+		internal static unsafe void OptionsSectionRemoveEntry(COptionsSection* b, sbyte* entry)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			((Clarion.ASL.IWinOptionSection)handle.Target).RemoveEntry(new string(entry));
+		}
+		internal static unsafe void OptionsSectionRemoveEntries(COptionsSection* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			((Clarion.ASL.IWinOptionSection)handle.Target).RemoveEntries();
+		}
+		internal static unsafe int OptionsSectionContainsSection(COptionsSection* b, sbyte* section)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			return ((Clarion.ASL.IWinOptionSection)handle.Target).Sections.ContainsSection(new string(section)) ? 1 : 0;
+		}
+		internal static unsafe void OptionsSectionRemoveSection(COptionsSection* b, sbyte* section)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			((Clarion.ASL.IWinOptionSection)handle.Target).RemoveSection(new string(section));
+		}
+		internal static unsafe void OptionsSectionRemoveSections(COptionsSection* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
+			((Clarion.ASL.IWinOptionSection)handle.Target).RemoveSections();
+		}
+
+		internal static unsafe int DotNetSelectFile(CDotNet* b, sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
+		{
+			return pu(title, name, filter, flags, index);
+		}
+		internal static unsafe uint DotNetMessage(CDotNet* b, sbyte* message, sbyte* title, sbyte* icon, short buttons, uint defButton, uint mode)
+		{
+			Clarion.ASL.ThreadSafeMessageBox box = new Clarion.ASL.ThreadSafeMessageBox();
+			string iconName;
+			string titleText;
+			if (title == null)
+			{
+				titleText = null;
+			}
+			else
+			{
+				titleText = new string(title);
+			}
+			box.title = titleText;
+			box.message = new string(message);
+			iconName = DotNetIconName(b, icon);
+			box.icon = iconName;
+			box.buttons = buttons;
+			// Zero means no default was given, so the first button becomes the default.
+			if (defButton == 0u)
+			{
+				defButton = 1u;
+			}
+			box.defaultButton = defButton;
+			box.mode = mode;
+			// With no icon given, one is derived from the mode instead.
+			if (iconName == null)
+			{
+				box.icon = pw(b, mode);
+			}
+			return (uint)box.ShowDialog();
+		}
+		internal static unsafe uint DotNetMessageWithButtons(CDotNet* b, sbyte* message, sbyte* title, sbyte* icon, sbyte* buttons, uint defButton, uint mode)
+		{
+			Clarion.ASL.ThreadSafeMessageWithStringButton box = new Clarion.ASL.ThreadSafeMessageWithStringButton();
+			string titleText;
+			if (title == null)
+			{
+				titleText = null;
+			}
+			else
+			{
+				titleText = new string(title);
+			}
+			box.title = titleText;
+			box.message = new string(message);
+			box.icon = DotNetIconName(b, icon);
+			box.buttonString = new string(buttons);
+			if (defButton == 0u)
+			{
+				defButton = 1u;
+			}
+			box.defaultButton = defButton;
+			box.mode = mode;
+			if (box.icon == null)
+			{
+				box.icon = pw(b, mode);
+			}
+			return (uint)box.ShowDialog();
+		}
+		internal static unsafe int DotNetProcessMessage(CDotNet* b, tagMSG* message)
+		{
+			// These offsets follow the 32-bit MSG layout: hwnd at 0, message at 4, wParam at 8 and
+			// lParam at 12.
+			IntPtr lParam = new IntPtr(*(int*)((byte*)message + 12));
+			IntPtr wParam = new IntPtr(*(int*)((byte*)message + 8));
+			IntPtr hWnd = new IntPtr(*(int*)message);
+			System.Windows.Forms.Message windowMessage = System.Windows.Forms.Message.Create(hWnd, *(int*)((byte*)message + 4), wParam, lParam);
+			// Returns 1 when the workbench handled the message and 0 otherwise.
+			return WorkbenchSingleton.DoWin32Event(ref windowMessage) ? 1 : 0;
+		}
+		internal static unsafe string DotNetIconName(CDotNet* b, sbyte* icon)
+		{
+			if (icon == null)
+			{
+				return null;
+			}
+			char[] chars;
+			string result;
+			// A leading byte of -1 followed by 1 marks a four-byte icon code instead of a name. If
+			// the third byte is zero, the fourth is never read and the string is padded with
+			// zeros. For example, bytes -1, 1, 0 give the chars U+00FF, U+0001, U+0000, U+0000.
+			if (*icon == -1 && *(icon + 1) == 1)
+			{
+				chars = new char[4];
+				chars[0] = '\u00FF';
+				chars[1] = (char)(*(icon + 1));
+				sbyte third = *(icon + 2);
+				if (third == 0)
+				{
+					chars[2] = '\0';
+					chars[3] = '\0';
+				}
+				else
+				{
+					chars[2] = (char)third;
+					chars[3] = (char)(*(icon + 3));
+				}
+				result = new string(chars);
+			}
+			else
+			{
+				// Any other value is read as a null-terminated name.
+				result = new string(icon);
+			}
+			return result;
+		}
+
+		internal static unsafe int AppErrorReport(Clarion.ASL.CAppError* b, sbyte* obj, sbyte* msg)
+		{
+			string objectName = new string(obj);
+			string text = new string(msg);
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 36));
+			// Returns 1 when the handler reports success, otherwise 0.
+			return ((Clarion.ASL.IASLInit)handle.Target).Error(objectName, text) ? 1 : 0;
+		}
+		internal static unsafe int TrapErrorStore(TrapError* b, sbyte* obj, sbyte* msg)
+		{
+			string objectName = new string(obj);
+			GCHandle objectHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 36));
+			// Overwrites any earlier stored error. Always returns 1.
+			objectHandle.Target = objectName;
+			string text = new string(msg);
+			GCHandle messageHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 40));
+			messageHandle.Target = text;
+			return 1;
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe aj* AslInitHandleCreate(aj* b)
+		{
+			// Each handle starts with a null target and is filled in later by an Assign call. It
+			// is stored as a 32-bit int, and ToInt32 throws OverflowException if the handle value
+			// does not fit.
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		internal static unsafe aj* AslInitHandleCreate(aj* b, Clarion.ASL.IASLInit t)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		/// <summary>
+		/// Allocates a new handle to the same target, so each owner frees its own handle
+		/// independently.
+		/// </summary>
+		internal static unsafe aj* AslInitHandleCreate(aj* b, aj* r)
+		{
+			GCHandle source = (GCHandle)new IntPtr(*(int*)r);
+			IntPtr handle = (IntPtr)GCHandle.Alloc(source.Target);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void AslInitHandleFree(aj* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			// The slot is zeroed after freeing so the released handle value is not reused through
+			// this slot.
+			handle.Free();
+			*(int*)b = 0;
+		}
+		internal static unsafe aj* AslInitHandleAssign(aj* b, aj* r)
+		{
+			GCHandle source = (GCHandle)new IntPtr(*(int*)r);
+			Clarion.ASL.IASLInit target = (Clarion.ASL.IASLInit)source.Target;
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Target = target;
+			return b;
+		}
+		internal static unsafe Clarion.ASL.IASLInit AslInitHandleGet(aj* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			return (Clarion.ASL.IASLInit)handle.Target;
+		}
+
+		internal static unsafe __Clarion.ak* StringValPointerInit(__Clarion.ak* b)
+		{
+			*(int*)b = 0;
+			return b;
+		}
+		internal static unsafe __Clarion.ak* StringValPointerInit(__Clarion.ak* b, __Clarion.IStringVal* pointer)
+		{
+			*(__Clarion.IStringVal**)b = pointer;
+			return b;
+		}
+		internal static unsafe __Clarion.IStringVal* StringValPointerGet(__Clarion.ak* b)
+		{
+			return *(__Clarion.IStringVal**)b;
+		}
+		internal static unsafe __Clarion.IStringVal* StringValPointerValue(__Clarion.ak* b)
+		{
+			return *(__Clarion.IStringVal**)b;
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe al* SectionHandleCreate(al* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void SectionHandleFree(al* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe al* SectionHandleAssign(al* b, Clarion.ASL.IWinOptionSection t)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Target = t;
+			return b;
+		}
+		internal static unsafe Clarion.ASL.IWinOptionSection SectionHandleGet(al* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			return (Clarion.ASL.IWinOptionSection)handle.Target;
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe am* ObjectHandleCreate(am* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void ObjectHandleFree(am* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		internal static unsafe __Clarion.an* PointerHolderInit(__Clarion.an* b)
+		{
+			*(int*)b = 0;
+			return b;
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe ao* OptionsHandleCreate(ao* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void OptionsHandleFree(ao* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe ao* OptionsHandleAssign(ao* b, Clarion.ASL.IWinOptions t)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Target = t;
+			return b;
+		}
+
+		internal static unsafe __Clarion.ap* AppErrorPointerInit(__Clarion.ap* b, Clarion.ASL.CAppError* pointer)
+		{
+			*(Clarion.ASL.CAppError**)b = pointer;
+			return b;
+		}
+		internal static unsafe void AppErrorPointerRelease(__Clarion.ap* b)
+		{
+			// Zero means nothing is held. After release the slot is zeroed, so a second call does
+			// nothing.
+			uint pointer = (uint)(*(int*)b);
+			if (pointer != 0u)
+			{
+				// The interface part is 4 bytes into the object, and that address is what gets
+				// released.
+				ob((__Clarion.ThreadedCInterface*)(pointer + 4u));
+				*(int*)b = 0;
+			}
+		}
+		internal static unsafe Clarion.ASL.CAppError* AppErrorPointerGet(__Clarion.ap* b)
+		{
+			return *(Clarion.ASL.CAppError**)b;
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe aq* StringHandleCreate(aq* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void StringHandleFree(aq* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		internal static unsafe string StringHandleGet(aq* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			return (string)handle.Target;
+		}
+
+		internal static unsafe __Clarion.ar* TrapErrorPointerInit(__Clarion.ar* b, TrapError* pointer)
+		{
+			*(TrapError**)b = pointer;
+			return b;
+		}
+		internal static unsafe void TrapErrorPointerRelease(__Clarion.ar* b)
+		{
+			uint pointer = (uint)(*(int*)b);
+			if (pointer != 0u)
+			{
+				ob((__Clarion.ThreadedCInterface*)(pointer + 4u));
+				*(int*)b = 0;
+			}
+		}
+		internal static unsafe TrapError* TrapErrorPointerGet(__Clarion.ar* b)
+		{
+			return *(TrapError**)b;
+		}
+		internal static unsafe TrapError* TrapErrorPointerValue(__Clarion.ar* b)
+		{
+			return *(TrapError**)b;
+		}
+
+		internal static unsafe __Clarion.at* SectionIteratorPointerInit(__Clarion.at* b, __Clarion.IASLOptionSectionIterator* pointer)
+		{
+			*(__Clarion.IASLOptionSectionIterator**)b = pointer;
+			return b;
+		}
+		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerGet(__Clarion.at* b)
+		{
+			return *(__Clarion.IASLOptionSectionIterator**)b;
+		}
+		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerValue(__Clarion.at* b)
+		{
+			return *(__Clarion.IASLOptionSectionIterator**)b;
+		}
+
+		internal static unsafe Clarion.ASL.IASLInit AslInitHandleValue(aj* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			return (Clarion.ASL.IASLInit)handle.Target;
+		}
+
+		/// <summary>
+		/// Clears the byte at +8 and enters the critical section. The caller must make sure it is
+		/// left again on every path.
+		/// </summary>
+		internal static unsafe CriticalProcedure* CriticalProcedureInit(CriticalProcedure* b, CriticalSection* ccs)
+		{
+			*((byte*)b + 8) = 0;
+			*(CriticalSection**)b = ccs;
+			EnterCriticalSection((_RTL_CRITICAL_SECTION*)ccs);
+			return b;
+		}
+
+		internal static unsafe uint DatabaseEngineCallBackAddRef(Clarion.ASL.CDatabaseEngineListCallBack* b)
+		{
+			// The callback's interface part starts 4 bytes into the object, and that is the
+			// address passed on.
+			return sa((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+		}
+		internal static unsafe uint DatabaseEngineCallBackRelease(Clarion.ASL.CDatabaseEngineListCallBack* b)
+		{
+			return ob((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+		}
+		internal static unsafe uint DatabaseEngineCallBackRefCount(Clarion.ASL.CDatabaseEngineListCallBack* b)
+		{
+			// The stored count is one less than the reported count, so a stored 0 reports 1 and a
+			// stored 2 reports 3.
+			return (uint)(*(int*)((byte*)b + 8) + 1);
+		}
+		internal static unsafe void DatabaseEngineCallBackAdded(Clarion.ASL.CDatabaseEngineListCallBack* b, __Clarion.IDataDictionary* dd)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 36));
+			((Clarion.ASL.IDatabaseEngineListCB)handle.Target).DatabaseAdded(dd);
+		}
+		internal static unsafe void DatabaseEngineCallBackRemoving(Clarion.ASL.CDatabaseEngineListCallBack* b, __Clarion.IDataDictionary* dd)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 36));
+			((Clarion.ASL.IDatabaseEngineListCB)handle.Target).DatabaseBeingRemoved(dd);
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe cj* DatabaseListHandleCreate(cj* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void DatabaseListHandleFree(cj* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe cj* DatabaseListHandleAssign(cj* b, Clarion.ASL.IDatabaseEngineListCB t)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Target = t;
+			return b;
+		}
+
+		internal static unsafe uint FileDriverCallBackAddRef(Clarion.ASL.CFileDriverListCallBack* b)
+		{
+			return sa((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+		}
+		internal static unsafe uint FileDriverCallBackRelease(Clarion.ASL.CFileDriverListCallBack* b)
+		{
+			return ob((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+		}
+		internal static unsafe uint FileDriverCallBackRefCount(Clarion.ASL.CFileDriverListCallBack* b)
+		{
+			// Same rule as the database callback: the stored value plus one. A stored 0 reports 1.
+			return (uint)(*(int*)((byte*)b + 8) + 1);
+		}
+		internal static unsafe void FileDriverCallBackAdded(Clarion.ASL.CFileDriverListCallBack* b, __Clarion.IFileDriver* driver)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 36));
+			((Clarion.ASL.IFileDriverListCB)handle.Target).DriverAdded(driver);
+		}
+		internal static unsafe void FileDriverCallBackRemoving(Clarion.ASL.CFileDriverListCallBack* b, __Clarion.IFileDriver* driver)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 36));
+			((Clarion.ASL.IFileDriverListCB)handle.Target).DriverBeingRemoved(driver);
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe da* DriverListHandleCreate(da* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void DriverListHandleFree(da* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe da* DriverListHandleAssign(da* b, Clarion.ASL.IFileDriverListCB t)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Target = t;
+			return b;
+		}
+
+		internal static unsafe __Clarion.dc* ArrayPointerInit(__Clarion.dc* b)
+		{
+			*(int*)b = 0;
+			return b;
+		}
+		internal static unsafe __Clarion.IArray* ArrayPointerGet(__Clarion.dc* b)
+		{
+			return *(__Clarion.IArray**)b;
+		}
+		internal static unsafe __Clarion.IArray* ArrayPointerValue(__Clarion.dc* b)
+		{
+			return *(__Clarion.IArray**)b;
+		}
+
+		internal static unsafe void* UIEventInvokerDestroy(Clarion.ASL.UIEventInvoker* b, uint flags)
+		{
+			dp* holder = (dp*)((byte*)b + 4);
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
+			handle.Free();
+			*(int*)holder = 0;
+			// Bit 1 of flags decides whether the memory itself is deleted. Without it, only the
+			// handle at +4 is freed and the object stays allocated.
+			if ((flags & 1u) != 0u)
+			{
+				delete((void*)b);
+			}
+			return (void*)b;
+		}
+		internal static unsafe void UIEventInvokerDispose(Clarion.ASL.UIEventInvoker* b)
+		{
+			dp* holder = (dp*)((byte*)b + 4);
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
+			handle.Free();
+			*(int*)holder = 0;
+		}
+		internal static void ThrowUnknownEventCode()
+		{
+			throw new Exception("Unknown event code");
+		}
+
+		[DebuggerStepThrough]
+		internal static unsafe dp* InvokerHandleCreate(dp* b)
+		{
+			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+			*(int*)b = handle.ToInt32();
+			return b;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void InvokerHandleFree(dp* b)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Free();
+			*(int*)b = 0;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe dp* InvokerHandleAssign(dp* b, Clarion.ASL.IUIEventInvoker t)
+		{
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
+			handle.Target = t;
+			return b;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsInDllMain()
+		{
+			int result;
+			// UInt32.MaxValue means no DllMain reason is recorded, that is, not inside DllMain.
+			if (__native_dllmain_reason == UInt32.MaxValue)
+			{
+				result = 0;
+			}
+			else
+			{
+				result = 1;
+			}
+
+			return (byte)result != 0;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsDllMainAttach()
+		{
+			// Reason 1 is process attach.
+			return (byte)((__native_dllmain_reason == 1u) ? 1 : 0) != 0;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsDllMainDetach()
+		{
+			// Reason 0 is process detach.
+			return (byte)((__native_dllmain_reason == 0u) ? 1 : 0) != 0;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsInVcclrit()
+		{
+			int result;
+			if (__native_vcclrit_reason == UInt32.MaxValue)
+			{
+				result = 0;
+			}
+			else
+			{
+				result = 1;
+			}
+
+			return (byte)result != 0;
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsManagedCodeSafe()
+		{
+			int inDllMain;
+			if (__native_dllmain_reason == UInt32.MaxValue)
+			{
+				inDllMain = 0;
+			}
+			else
+			{
+				inDllMain = 1;
+			}
+
+			// Returns false only inside DllMain attach or detach while no vcclrit reason is
+			// recorded. Any other DllMain reason returns true.
+			return (byte)inDllMain == 0 || (__native_vcclrit_reason != UInt32.MaxValue) || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
+		}
+
+		internal static unsafe int KeepAliveCallback(void* cookie)
+		{
+			// Always returns 0.
+			GC.KeepAlive(2147483647);
+			return 0;
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool NeedsInitialization()
+		{
+			int result;
+			if (uf() && !mz || ug() && !nb && __native_startup_state == default(__enative_startup_state))
+			{
+				result = 1;
+			}
+			else
+			{
+				result = 0;
+			}
+			return (byte)result != 0;
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsInitialized()
+		{
+			return na;
+		}
+		/// <summary>
+		/// Zeroing this field makes DomainUnload skip its exit work.
+		/// </summary>
+		internal static void ResetModuleInitialized()
+		{
+			moduleInitialized = 0;
+		}
+		internal static void ResetExitCallbackDone()
+		{
+			// Zeroing this field lets DomainUnload's exit work run again.
+			Module1.exitCallbackDone = 0;
+		}
+		internal static void ResetStartupFlag()
+		{
+			Module1.startupFlag = false;
+		}
+		internal static void ResetThirdProgressState()
+		{
+			Module1.thirdProgressState = default(Progress.State);
+		}
+		internal static void ResetSecondProgressState()
+		{
+			Module1.secondProgressState = default(Progress.State);
+		}
+		internal static void ResetFourthProgressState()
+		{
+			Module1.fourthProgressState = default(Progress.State);
+		}
+		internal static void ResetFirstProgressState()
+		{
+			Module1.firstProgressState = default(Progress.State);
+		}
+		internal static unsafe void InitializeDefaultDomain(LanguageSupport* b)
+		{
+			// Stored first so that a failure here is reported with this text.
+			Module1.StringHandleAssign((aq*)b, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+			Module1.uj();
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void RegisterUnloadEvents(LanguageSupport* b)
+		{
+			// Stored first so that a failure while registering is reported with this text.
+			Module1.StringHandleAssign((aq*)b, "The C++ module failed to load during registration for the unload events.\n");
+			Module1.wb(new EventHandler(DomainUnload));
+		}
+		internal static void RunAppExitCallback()
+		{
+			Module1._app_exit_callback();
+		}
+		internal static unsafe int NativeExitCallback(void* cookie)
+		{
+			Module1._exit_callback();
+			Module1.mz = false;
+			// _cexit runs only when the flag is set. The startup state is then returned to default
+			// so a later start begins from scratch.
+			if (nk)
+			{
+				_cexit();
+				__native_startup_state = default(__enative_startup_state);
+				nk = false;
+			}
+			nb = false;
+			return 0;
+		}
+
+		[PrePrepareMethod]
+		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+		internal static void DomainUnload(object source, EventArgs arguments)
+		{
+			// The exchange lets the exit work run at most once per module, however many unload
+			// events fire. The counter is decremented before the exit callback runs, so the
+			// last-reference decision is fixed before any callback code executes.
+			if (Module1.moduleInitialized != 0 && Interlocked.Exchange(ref Module1.exitCallbackDone, 1) == 0)
+			{
+				bool lastReference = Interlocked.Decrement(ref Module1.nc) == 0;
+				Module1._app_exit_callback();
+				if (lastReference)
+				{
+					Module1.va();
+				}
+			}
+		}
+		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+		[DebuggerStepThrough]
+		internal static unsafe void CleanupAfterFailure(LanguageSupport* b, Exception innerException)
+		{
+			try
+			{
+				bool lastReference = Interlocked.Decrement(ref Module1.nc) == 0;
+				Module1.RunAppExitCallback();
+				if (lastReference)
+				{
+					Module1.va();
+				}
+			}
+			catch (Exception ex)
+			{
+				// If cleanup fails as well, both the original exception and the cleanup exception
+				// are passed on together rather than one hiding the other.
+				Module1.wa(innerException, ex);
+			}
+		}
+		[DebuggerStepThrough]
+		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+		internal static unsafe void InitializeLanguageSupport(LanguageSupport* b)
+		{
+			bool counted = false;
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+				// The message is stored before each stage so that, on failure, the report carries
+				// the text of the stage that was running.
+				Module1.StringHandleAssign((aq*)b, "The C++ module failed to load.\n");
+				RuntimeHelpers.PrepareConstrainedRegions();
+				try
+				{
+				}
+				finally
+				{
+					// The increment sits in a finally block inside a constrained region, so a
+					// thread abort cannot land between the increment and setting "counted". That
+					// keeps the count and the flag in step.
+					Interlocked.Increment(ref Module1.nc);
+					counted = true;
+				}
+				Module1.ux(b);
+			}
+			catch (Exception ex)
+			{
+				// Cleanup undoes the increment, so it runs only when the increment actually
+				// happened. A failure before that point leaves the counter untouched.
+				if (counted)
+				{
+					Module1.CleanupAfterFailure(b, ex);
+				}
+				Module1.vy(Module1.StringHandleGet((aq*)b), ex);
+			}
+		}
+		[DebuggerStepThrough]
+		internal static unsafe aq* StringHandleAssign(aq* b, string t)
+		{
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)b);
+			gCHandle.Target = t;
+			return b;
+		}
+		internal static unsafe c.LanguageSupport* LanguageSupportCreate(c.LanguageSupport* b)
+		{
+			// The language-support object's first field is the string handle that holds the
+			// failure message.
+			Module1.StringHandleCreate((aq*)b);
+			return b;
+		}
+		internal static unsafe void LanguageSupportFree(c.LanguageSupport* b)
+		{
+			Module1.StringHandleFree((aq*)b);
+		}
+		[DebuggerStepThrough]
+		internal static unsafe ValueType GetLockHandle()
+		{
+			ValueType result;
+			// Returns the boxed GCHandle, or null when no handle is stored.
+			if (Module1.lockObjectHandle != null)
+			{
+				GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(Module1.lockObjectHandle));
+				result = gCHandle;
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void SetLockObject(object value)
+		{
+			// The stored handle is cleared before the new object is set.
+			Module1.lockObjectHandle = null;
+			Module1.vk(value);
+		}
+		[DebuggerStepThrough]
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool HasLockObject()
+		{
+			return (byte)((Module1.vl() != null) ? 1 : 0) != 0;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe void AddLockReference()
+		{
+			// The first reference creates the lock object and resets the count to 0, so after the
+			// increment the count is 1.
+			if (!Module1.HasLockObject())
+			{
+				object obj = new object();
+				Module1.lockObjectHandle = null;
+				Module1.vk(obj);
+				Module1.lockReferenceCount = 0;
+			}
+			Module1.lockReferenceCount++;
+		}
+		[DebuggerStepThrough]
+		internal static void RemoveLockReference()
+		{
+			Module1.lockReferenceCount--;
+			// Reaching zero ends the lock object's lifetime. Calls beyond the matching adds drive
+			// the count negative, so that cleanup is never reached.
+			if (Module1.lockReferenceCount == 0)
+			{
+				Module1.vm();
+			}
+		}
+		[DebuggerStepThrough]
+		internal static void EnterLock()
+		{
+			Monitor.Enter(Module1.vl());
+		}
+		[DebuggerStepThrough]
+		internal static void ExitLock()
+		{
+			Monitor.Exit(Module1.vl());
+		}
+		[DebuggerStepThrough]
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool TryEnterLock()
+		{
+			bool result = false;
+			// Returns false without entering when no lock object exists. Callers should exit only
+			// after a true result.
+			if (Module1.HasLockObject())
+			{
+				Monitor.Enter(Module1.vl());
+				result = true;
+			}
+			return result;
+		}
+		[DebuggerStepThrough]
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool TryExitLock()
+		{
+			bool result = false;
+			if (Module1.HasLockObject())
+			{
+				Monitor.Exit(Module1.vl());
+				result = true;
+			}
+			return result;
+		}
+		[DebuggerStepThrough]
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool AcquireLockReference()
+		{
+			Module1.AddLockReference();
+			return Module1.HasLockObject();
+		}
+		[DebuggerStepThrough]
+		internal static void ReleaseLockReference()
+		{
+			Module1.lockReferenceCount--;
+			if (Module1.lockReferenceCount == 0)
+			{
+				Module1.vm();
+			}
+		}
+		[DebuggerStepThrough]
+		internal static unsafe int _initatexit_m()
+		{
+			bool expected = true;
+			int result = 0;
+			if (Module1.AcquireLockReference() == expected)
+			{
+				// 128 bytes holds 32 four-byte function pointers, which matches the list size of
+				// 32. Begin equal to end means the list is empty.
+				IntPtr buffer = Marshal.AllocHGlobal(128);
+				// The stored pointer is encoded and must be decoded before use.
+				Module1.np = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
+				Module1.nq = Module1.np;
+				Module1.no = 32u;
+				result = 1;
+			}
+			return result;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe int _initatexit_app_domain()
+		{
+			bool expected = true;
+			if (Module1.AcquireLockReference() == expected)
+			{
+				IntPtr buffer = Marshal.AllocHGlobal(128);
+				Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
+				Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
+				Module1.__exit_list_size_app_domain = 32u;
+			}
+			// Returns 1 even when the lock reference was not acquired, in which case the list
+			// stays unset.
+			return 1;
+		}
+
+		[DebuggerStepThrough]
+		internal static ModuleHandle GetThisModuleHandle()
+		{
+			// Resolves against the module that contains ThisModule, so tokens must come from that
+			// same module.
+			return typeof(ThisModule).Module.ModuleHandle;
+		}
+		[DebuggerStepThrough]
+		internal static unsafe delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken)
+		{
+			ModuleHandle moduleHandle = global::c.Module1.GetThisModuleHandle();
+			// The pointer's value is taken as a metadata method token in this module and resolved
+			// to the method's real entry point.
+			RuntimeMethodHandle handle = moduleHandle.ResolveMethodHandle((int)(void*)methodToken);
+			return (delegate*<void*>)handle.GetFunctionPointer().ToPointer();
+		}
+	}
+}

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+namespace Clarion.ASL
+{
+    public partial class Win32DLL : IDisposable
+    {             
+        /// <summary>
+        /// Native module handle; null means not loaded or already freed.
+        /// </summary>
+        unsafe HINSTANCE__*	h;
+
+        #region private helpers
+        /// <summary>
+        /// performs the cleanup in this object
+        /// </summary>
+        protected virtual unsafe void DoCleanup()
+        {
+            if( h != null )
+                Module1.FreeLibrary(h);
+                
+            // Clearing the handle makes a repeated cleanup skip FreeLibrary.
+            h = null;		// precaution
+        }
+
+        /// <summary>
+        /// reports if the dll is loaded or not
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected unsafe bool IsLoaded() { return h != null; }  
+        #endregion
+
+        #region life cycle management
+        public unsafe Win32DLL(sbyte* name)
+        {             
+            // The previous error mode is saved here and restored right after each load attempt.
+            uint	ErrCode = Module1.SetErrorMode(0x8001);	// Handle errors in app	
+            string    path = Assembly.GetAssembly(typeof(Win32DLL)).Location;
+            // First attempt: the given name resolved against the directory holding this assembly.
+            path = Path.Combine(Path.GetDirectoryName (path),new string(name));	
+            IntPtr ptr = Marshal.StringToHGlobalAnsi(path);
+            sbyte* newname = (sbyte *)ptr.ToPointer();
+        
+            h = Module1.LoadLibraryA(newname);	// try to load it
+        
+            // The ANSI copy is only needed for the LoadLibraryA call.
+            Marshal.FreeHGlobal(ptr);
+
+            Module1.SetErrorMode(ErrCode);
+            
+            if (h == null)
+            {
+                // Fallback: load the bare name with the current directory switched to the
+                // executing assembly's folder.
+                string	dir = Assembly.GetExecutingAssembly().Location;
+                dir = Path.Combine(Path.GetPathRoot(dir),Path.GetDirectoryName(dir));
+            
+                string	cwd  = Directory.GetCurrentDirectory();
+                try
+                {
+                    Directory.SetCurrentDirectory(dir);
+                
+                    ErrCode = Module1.SetErrorMode(0x8001);	// Handle errors in app	
+                    h = Module1.LoadLibraryA(name);	// try again
+                    Module1.SetErrorMode(ErrCode);
+            
+                    if( h == null )
+                    {
+                        throw new FileLoadException(OSError(),new string(name));
+                    }
+                }
+                finally
+                {
+                    // The process-wide current directory is restored even when the second load
+                    // fails and throws.
+                    Directory.SetCurrentDirectory(cwd);
+                }
+            
+            }
+        }
+        
+        void ReleaseLibrary() 
+        { 
+            
+            DoCleanup();
+
+            
+        }
+        #endregion
+        #region public methods
+
+        public void Dispose()
+        {
+            Dispose( true ); // Dispose of unmanaged resources.
+            GC.SuppressFinalize( this );
+        }
+        protected virtual void Dispose( [MarshalAs(UnmanagedType.U1)] bool disposing )
+        {
+            // Only an explicit Dispose frees the library; disposing false does nothing.
+            if( disposing ) {
+                // .. Dispose of Managed code
+                DoCleanup();
+            }
+        }
+        #endregion
+        
+    }
+}

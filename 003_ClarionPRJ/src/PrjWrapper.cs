@@ -1,0 +1,272 @@
+using System;
+using System.Runtime.InteropServices;
+using __Clarion;
+
+namespace Clarion.PRJ
+{
+    /// <summary>
+    /// Enumeration CompilerType
+    /// </summary>
+    [ComVisible(true), Serializable]
+    public enum CompilerType
+    {
+        /// <summary>
+        /// Each member takes its value from the native CompType, so a cast between the two enums
+        /// keeps the same meaning as long as this mapping stays one to one.
+        /// </summary>
+        Compiler = CompType.Comp,
+        Assembler = CompType.Asml,
+        Linker = CompType.Link,
+        Generator = CompType.Gen,
+        Project = CompType.Proj,
+    };
+
+    public class ProjectHelper
+    {
+        /// <summary>
+        /// Maps the native component kind onto the public enum one case at a time instead of
+        /// casting, so the public enum can be renumbered without changing callers.
+        /// </summary>
+        public static CompilerType Convert(CompType cc)
+        {
+            switch (cc)
+            {
+                case CompType.Comp:
+                    return CompilerType.Compiler;
+                case CompType.Asml:
+                    return CompilerType.Assembler;
+                case CompType.Link:
+                    return CompilerType.Linker;
+                case CompType.Gen:
+                    return CompilerType.Generator;
+                case CompType.Proj:
+                    return CompilerType.Project;
+            }
+            // Any CompType value not matched above falls back to Compiler rather than throwing, so
+            // an unknown native kind is reported as a compiler event.
+            return CompilerType.Compiler;
+        }
+    }
+
+
+
+    /// <summary>
+    /// Project node passed to the PRJ call-backs
+    /// </summary>
+    public class ProjectNode
+    {
+        private string nodeName;
+        private CompilerType comp;
+        private string cause;
+
+
+        /// <summary>
+        /// Cause is the only settable member here. Name and CompileType have no setter and no
+        /// constructor is shown, so they keep their defaults unless assigned from within this
+        /// class.
+        /// </summary>
+        public string Cause
+        {
+            get
+            {
+                return this.cause;
+            }
+            set
+            {
+                this.cause = value;
+            }
+        }
+
+
+        public CompilerType CompileType
+        {
+            get
+            {
+                return this.comp;
+            }
+        }
+
+
+        public string Name
+        {
+            get
+            {
+                return this.nodeName;
+            }
+        }
+    };
+
+
+    /// <summary>
+    /// Compiler call-back even for information
+    /// For example, code scanner is doing a pass or somesuch.
+    /// </summary>
+    public class ProjectEvent
+    {
+        private string message;
+        private string fName;
+        private CompilerType cclass;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public ProjectEvent(string m, string f, CompilerType cc)
+        {
+            message = m;
+            fName = f;
+            cclass = cc;
+        }
+
+        /// <summary>
+        /// Message, if any, of event
+        /// </summary>
+        public string Message
+        {
+            get
+            {
+                return this.message;
+            }
+        }
+
+        /// <summary>
+        /// FileName being compiled
+        /// </summary>
+        public string SourceFile
+        {
+            get
+            {
+                return this.fName;
+            }
+        }
+
+        /// <summary>
+        /// Which component had this event
+        /// </summary>
+        public CompilerType CompileType
+        {
+            get
+            {
+                return this.cclass;
+            }
+        }
+    };
+
+    /// <summary>
+    /// ProjectError compiler class for problems found
+    /// </summary>
+    public class ProjectError : System.CodeDom.Compiler.CompilerError
+    {
+        CompilerType cclass;
+
+        /// <summary>
+        /// The err flag is accepted but not passed on, so IsWarning keeps the base class default.
+        /// The error number is always the string "0".
+        /// </summary>
+        public ProjectError(string m, string f,bool err, CompilerType cc, uint ln, uint c)
+            : base(f, (int)ln, (int)c, "0", m)
+        {
+            cclass = cc;
+        }
+
+        public CompilerType CompileType
+        {
+            get
+            {
+                return cclass;
+            }
+        }
+    };
+
+
+    public class ProjectProgress
+    {
+        private uint ln;
+        private uint pos;
+        private uint fs;
+
+        /// <summary>
+        /// The arguments are stored as given with no check, so Position may exceed FileSize. A
+        /// progress ratio such as 512 of 2048 giving 25% has to guard against a FileSize of zero.
+        /// </summary>
+        public ProjectProgress(uint l, uint p, uint s)
+        {
+            ln = l;
+            pos = p;
+            fs = s;
+        }
+
+        /// <summary>
+        /// Current Line of File
+        /// </summary>
+        public UInt32 Line
+        {
+            get
+            {
+                return this.ln;
+            }
+        }
+
+        /// <summary>
+        /// Current position in file
+        /// </summary>
+        public UInt32 Position
+        {
+            get
+            {
+                return this.pos;
+            }
+        }
+
+        /// <summary>
+        /// Total Size of file
+        /// </summary>
+        public UInt32 FileSize
+        {
+            get
+            {
+                return this.fs;
+            }
+        }
+
+    }
+    /// <summary>
+    /// Class PrjInit
+    /// 
+    /// Designed to make sure that Source Gen is loaded an initialized properly
+    /// </summary>
+    class PrjInit
+    {
+        /// <summary>
+        /// Static, so the flag is shared by the whole AppDomain. It returns to false only through
+        /// Unloaded.
+        /// </summary>
+        static bool initialized = false;
+
+        internal static void Unloaded()
+        {
+            initialized = false;
+        }
+    };
+
+    public partial class Maker
+    {
+        /// <summary>
+        /// This static field is shadowed by the redPath parameter of Make, so the argument passed
+        /// in never reaches the field through this overload.
+        /// </summary>
+        static string redPath;
+
+        /// <summary>
+        /// Initiates a make on a prj file
+        /// </summary>
+        /// <param name="prjFile">Project File to Make</param>
+        /// <param name="version">Version to make</param>
+        /// <returns>Result of Make process</returns>
+        public static MakeResult Make(string prjFile, IPrjCallBack callBack, string version, string redPath, string section, bool changeDir)
+        {
+            return Make(null, prjFile, callBack, version, redPath, section,changeDir);
+        }
+
+    }
+
+}

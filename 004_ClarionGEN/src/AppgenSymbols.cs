@@ -1,0 +1,86 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using __Clarion;
+using Clarion.GEN;
+using Microsoft.VisualC;
+
+namespace Clarion.GEN {
+    public unsafe partial class AppgenSymbols : IEnumerable<string>, IDisposable {
+        private InternalSymbol* win32;
+        public AppgenSymbols(IntPtr win32InternalSymbol) {
+            win32 = (InternalSymbol*)(void*)win32InternalSymbol;
+        }
+
+        private AppgenSymbols(InternalSymbol* win32) {
+            this.win32 = win32;
+        }
+
+        /// <summary>
+        /// The result is marshalled as a one-byte bool for native callers.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool Add(string symbolName, object value, uint index) {
+            // CurrentSymbol is set first so the nameless overload adds to this symbol, and it
+            // stays set afterwards.
+            CurrentSymbol = symbolName;
+            return Add(value, index);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool Add(string symbolName, object value) {
+            CurrentSymbol = symbolName;
+            return Add(value);
+        }
+
+        private void AddRef() {
+            nint intPtr = new IntPtr(win32);
+            if (intPtr != IntPtr.Zero) {
+                win32 = (InternalSymbol*)0;
+            }
+        }
+
+        private void SubRef() {
+            nint intPtr = new IntPtr(win32);
+            if (intPtr != IntPtr.Zero) {
+                win32 = (InternalSymbol*)0;
+            }
+        }
+
+        public virtual IEnumerator<string> GetEnumerator() {
+            // Each enumerator keeps the raw pointer held at this moment, so one made after Dispose
+            // gets a null pointer.
+            return new AppgenSymbolsEnumerator(win32);
+        }
+
+        public virtual IEnumerator GetEnumerator2() {
+            return new AppgenSymbolsEnumerator(win32);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() {
+            return GetEnumerator2();
+        }
+
+        /// <summary>
+        /// Both branches leave win32 null, so a second Dispose call finds nothing left to clear.
+        /// </summary>
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
+            if (disposing) {
+                nint intPtr = new IntPtr(win32);
+                if (intPtr != IntPtr.Zero) {
+                    win32 = (InternalSymbol*)0;
+                }
+            }
+            else {
+                SubRef();
+            }
+        }
+
+        public void Dispose() {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+namespace Clarion.Dct {
+    internal unsafe class ClaMemoDesc : Clarion.Dct.IMemoDesc {
+        private global::Cla_MEMODESC* memo;
+
+        public ClaMemoDesc(global::Cla_MEMODESC* memo) {
+            this.memo = memo;
+        }
+
+        public virtual string Name {
+            get {
+                byte* desc = (byte*)memo;
+                // When the int at offset 4 is zero, the name descriptor begins 8 bytes later
+                // instead.
+                if (*(int*)(desc + 4) == 0) {
+                    desc += 8;
+                }
+                global::StrDesc* name = (global::StrDesc*)desc;
+                return new string(*(sbyte**)name, 0, *(int*)((byte*)name + 4));
+            }
+        }
+
+        public virtual System.Type Type {
+            get {
+                // Bit value 4 in byte 25 marks a blob; any other value is treated as a memo.
+                if ((*((byte*)memo + 25) & 4) == 4) {
+                    return typeof(CBlob);
+                }
+                return typeof(CMemo);
+            }
+        }
+    }
+}

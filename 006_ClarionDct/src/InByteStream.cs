@@ -1,0 +1,26 @@
+namespace Clarion.Dct {
+    internal unsafe partial struct InByteStream {
+        public byte* Position;
+
+        public InByteStream(void* p) {
+            Position = (byte*)p;
+        }
+
+        public void* Pointer {
+            get {
+                return Position;
+            }
+        }
+
+        /// <summary>
+        /// A mark is just the current pointer, so Rewind restores it with no bounds check.
+        /// </summary>
+        public byte* Mark() {
+            return Position;
+        }
+
+        public void Rewind(byte* marker) {
+            Position = marker;
+        }
+    }
+}

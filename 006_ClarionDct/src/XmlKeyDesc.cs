@@ -1,0 +1,13 @@
+namespace Clarion.Dct
+{
+   /// <summary>
+   /// Describes a key from XML; it uses the name attribute, or the label if there is no name.
+   /// </summary>
+   class XmlKeyDesc : BaseDesc, IKeyDesc
+   {
+       public virtual string Name
+       {
+           get { return NameOrLabel; }
+       }
+   }
+}

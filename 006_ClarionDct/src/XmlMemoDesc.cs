@@ -1,0 +1,24 @@
+namespace Clarion.Dct
+{
+   using System;
+
+   internal class XmlMemoDesc : BaseDesc, IMemoDesc
+   {
+       #region IMemoDesc Members
+
+       public virtual string Name
+       {
+           get { return NameOrLabel; }
+       }
+
+       /// <summary>
+       /// Any "blob" attribute, whatever its value, makes the field a CBlob.
+       /// </summary>
+       public virtual System.Type Type
+       {
+           get { return (node.Attributes["blob"] == null) ? typeof(CMemo) : typeof(CBlob); }
+       }
+
+       #endregion
+   }
+}

@@ -1,0 +1,416 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
+
+namespace Clarion.Dct
+{
+	/// <summary>
+	/// Used to store information about a "field", which can be a scalar or array. This class
+	/// is used by structuremaker to build the various types of C# structures and classes used
+	/// in the DynFile handling.
+	/// </summary>
+	class FieldInformation
+	{
+		#region Static Variables
+		/// <summary>
+		/// The class getter methods
+		/// </summary>
+		private static Hashtable getMethods = new Hashtable();
+
+		/// <summary>
+		/// The class setter methods
+		/// </summary>
+		private static Hashtable setMethods = new Hashtable();
+        /// <summary>
+        /// The CString.AssignString method
+        /// </summary>
+        private static MethodInfo assignStringMethod = null;
+
+        /// <summary>
+        /// The IClaclass.CopyFrom method
+        /// </summary>
+        private static MethodInfo copyFromMethod = null;
+
+        /// <summary>
+        /// The type of an array of each Clarion type (except groups and string arrays)
+        /// </summary>
+        public static Type[] arrayTypeType = new Type[] { 
+            null, 
+            typeof(Byte[]),
+            typeof(Int16[]), 
+            typeof(UInt16[]), 
+            typeof(ClaDate[]),
+            typeof(ClaTime[]), 
+            typeof(Int32[]),
+            typeof(UInt32[]),
+            typeof(float[]),
+            typeof(double[]),
+            typeof(ClaDecimal[]), 
+            typeof(ClaDecimal[]),
+            null,
+            typeof(double[]),
+            typeof(double[]),
+            null, 
+            null, 
+            null,
+            typeof(ClaString[]),
+            typeof(ClaString[]),
+            typeof(ClaString[]),
+        };
+
+		#endregion
+
+		#region Variables
+		/// <summary>
+		/// The name of this field (or prefix-name if in a group)
+		/// </summary>
+		public string name = null;
+        /// <summary>
+        /// Separate from name, with no comment of its own. The shown code never reads or writes it.
+        /// </summary>
+        public string extName = null;
+
+		/// <summary>
+		/// The FieldBuilder for this field
+		/// </summary>
+		public FieldBuilder builder = null;
+
+		/// <summary>
+		/// The Clarion type of this field
+		/// </summary>
+		public Byte type = 0;
+
+		/// <summary>
+		/// The .NET type of this field (except for strings)
+		/// </summary>
+		public Type netType = null;
+
+		/// <summary>
+		/// 0 if a scalar, 1 or more if an array
+		/// </summary>
+		public int dims = 0;
+
+		/// <summary>
+		/// The size of the field (in bytes)
+		/// </summary>
+		public uint size = 0;
+
+		/// <summary>
+		/// INTERNAL USE ONLY! DO NOT USE!
+		/// 
+		/// More metadata...
+		/// </summary>
+		public uint info = 0;
+
+        /// <summary>
+        /// The offset to the first byte of this field from the start of the CFile buffer
+        /// </summary>
+        public int offset = 0;
+
+		/// <summary>
+		/// If this is a group, then the group maker will be used to make a structure for the group
+		/// that maintains the prefix-name requirements of the fields under the group.
+		/// </summary>
+		public DynGroupMaker groupMaker = null;
+		#endregion
+
+		
+		/// <summary>
+		/// Gets a List of Types containing just one item: Int32.
+		/// </summary>
+		/// <returns></returns>
+		private List<Type> GetParamList()
+		{
+			List<Type> paramList = new List<Type>(1);
+			paramList.Add(typeof(Int32));
+			return paramList;
+		}
+
+		/// <summary>
+		/// For each type, initialize its get or set method
+		/// </summary>
+		/// <param name="table">Table to store methods in</param>
+		/// <param name="firstLetter">First letter of method</param>
+		unsafe private void InitMethod(Hashtable table, sbyte* firstLetter)
+		{
+			// firstLetter supplies the leading 'G' or 'S', so the names become CGroupBuffer
+			// getters or setters such as GetSystem_Int32. Codes 12, 15, 16 and 17 add no suffix
+			// and look up only the bare letter. The result is cached per type code in a table
+			// shared by all instances.
+			String val = new String(firstLetter);
+			switch (this.type)
+			{
+				case 1: val += "etSystem_Byte"; break;
+				case 2: val += "etSystem_Int16"; break;
+				case 3: val += "etSystem_UInt16"; break;
+				case 4: val += "etClarion_ClaDate"; break;
+				case 5: val += "etClarion_ClaTime"; break;
+				case 6: val += "etSystem_Int32"; break;
+				case 7: val += "etSystem_UInt32"; break;
+				case 8: val += "etSystem_Single"; break;
+				case 9: val += "etSystem_Double"; break;
+				case 10: val += "etClarion_ClaDecimal"; break;
+				case 11: val += "etClarion_PDecimal"; break;
+				case 12: break;
+				case 13: val += "etClarion_BFloat4"; break;
+				case 14: val += "etClarion_BFloat8"; break;
+				case 15: break;
+				case 16: break;
+				case 17: break;
+				case 18: val += "etClarion_ClaString"; break;
+				case 19: val += "etClarion_CString"; break;
+				case 20: val += "etClarion_PString"; break;
+			}
+			table[this.type] = typeof(CGroupBuffer).GetMethod(val);
+		}
+
+
+
+		/// <summary>
+		/// Get the CLR array type (if this is an array)
+		/// </summary>
+		/// <returns>The array type</returns>
+		public Type GetArrayType()
+		{
+            // Code 22 (group) builds its array type from netType at run time. Codes at or past the
+            // table length get null.
+            if (type == 22)
+                return netType.MakeArrayType();
+            else if (type < arrayTypeType.Length)
+                return arrayTypeType[type];
+            else
+                return null;
+
+		}
+
+		/// <summary>
+		/// Constructor for a FieldInformation structure
+		/// </summary>
+		public FieldInformation()
+		{
+			// getMethod and addressMethod are cleared here, but the other private method slots
+			// stay at their defaults.
+			getMethod = null;
+			addressMethod = null;
+			groupMaker = null;
+		}
+
+        /// <summary>
+        /// Gets the copyFrom method used on string's and group's generic reference methods
+        /// </summary>
+        public static MethodInfo CopyFromMethod
+        {
+            get 
+            {
+               // Lazily resolved and cached. Looks up __CLA_CopyFrom(object) on IClaClass, so
+               // group elements can be copied into rather than replaced.
+               if (copyFromMethod == null) 
+               copyFromMethod = typeof(IClaClass).GetMethod("__CLA_CopyFrom", new Type[]{typeof(object)});
+                return copyFromMethod;
+            }
+        }
+
+        /// <summary>
+        /// Gets the AssignString method used on string reference objects
+        /// </summary>
+        public static MethodInfo AssignStringMethod
+        {
+            get 
+            {
+                if (assignStringMethod == null) 
+                assignStringMethod = typeof(ClaString).GetMethod("AssignString", new Type[]{typeof(ClaString)});
+                return assignStringMethod;
+            }
+        }
+
+        /// <summary>
+        /// The method used to get a value from this field/property. Only used with groups
+        /// </summary>
+        public MethodInfo GetValue
+        {
+            set 
+            {
+                // Ignored unless type is 22, so type must be set before assigning the group
+                // accessors.
+                if (type == 22) 
+                    groupGetMethod = value;
+            }
+        }
+
+        /// <summary>
+        /// The method used to set a value in this field/property. Only used with groups.
+        /// </summary>
+        public MethodInfo SetValue
+        {
+            set 
+            {
+                if (type == 22) 
+                    groupSetMethod = value;
+            }
+        }
+
+        /// <summary>
+        /// The method used to get the bounds
+        /// </summary>
+        private MethodInfo getUpperBoundsMethod;
+
+        /// <summary>
+        /// The method used to get a value from this field
+        /// </summary>
+		private MethodInfo getMethod;
+
+        /// <summary>
+        /// The method used to get the address of this field
+        /// </summary>
+        private MethodInfo addressMethod;
+
+
+        /// <summary>
+        /// The string constructor (for strings only)
+        /// </summary>
+        private ConstructorInfo stringConstructor;
+
+        private MethodInfo groupGetMethod;
+        private MethodInfo groupSetMethod;
+
+		/// <summary>
+		/// Emits code to retrieve an element of an array of this type
+		/// </summary>
+		/// <param name="generator">The generator to use to emit code</param>
+		public void GetElement(ILGenerator generator)
+		{
+			// Expects the array reference and the index already on the IL stack. Struct types 4,
+			// 5, 10 and 11 are loaded through their address with Ldelema and Ldobj, because there
+			// is no typed ldelem opcode for them. Codes that emit nothing leave the stack
+			// unchanged.
+			switch (type)
+			{
+				case 1: generator.Emit(OpCodes.Ldelem_U1); break;
+				case 2: generator.Emit(OpCodes.Ldelem_I2); break;
+				case 3: generator.Emit(OpCodes.Ldelem_U2); break;
+				case 4: 
+				case 5: 
+				case 10:
+				case 11:
+					generator.Emit(OpCodes.Ldelema, netType);
+					generator.Emit(OpCodes.Ldobj, netType);
+					break;
+				case 6: generator.Emit(OpCodes.Ldelem_I4); break;
+				case 7: generator.Emit(OpCodes.Ldelem_U4); break;
+				case 8: generator.Emit(OpCodes.Ldelem_R4); break;
+				case 9:
+				case 13:
+				case 14: generator.Emit(OpCodes.Ldelem_R8); break;
+				case 12: break;
+				case 15: break;
+				case 16: break;
+				case 17: break;
+				case 18:
+				case 19:
+				case 20:
+				case 22: generator.Emit(OpCodes.Ldelem_Ref); break;
+				case 21: break;
+			}
+		}
+
+        /// <summary>
+        /// Emits code to set an element of an array of this type
+        /// </summary>
+        /// <param name="generator">The generator to use to emit code</param>
+        public void SetElement(ILGenerator generator, bool forCopy)
+        {
+            // Without forCopy, a plain element store is used, and it expects array, index and
+            // value on the stack. With forCopy, strings and groups copy their contents into the
+            // existing element object, so the stack must hold that element and the source rather
+            // than array and index. The same is true for dates and times using Stobj, which needs
+            // the element address. Dates and times emit nothing when forCopy is false. Codes 2 and
+            // 3 share Stelem_I2, and codes 6 and 7 share Stelem_I4, since signedness does not
+            // matter on store.
+            switch (type)
+            {
+                case 1: generator.Emit(OpCodes.Stelem_I1); break;
+                case 2:
+                case 3: generator.Emit(OpCodes.Stelem_I2); break;
+                case 4:
+                case 5:
+                    if (forCopy)
+                        generator.Emit(OpCodes.Stobj, netType);
+                    break;
+                case 6:
+                case 7: generator.Emit(OpCodes.Stelem_I4); break;
+                case 8: generator.Emit(OpCodes.Stelem_R4); break;
+                case 9:
+                case 13:
+                case 14: generator.Emit(OpCodes.Stelem_R8); break;
+                case 10:
+                // Both decimal codes store through Stobj with ClaDecimal regardless of forCopy, so
+                // the stack must hold an element address, not array and index.
+                case 11: generator.Emit(OpCodes.Stobj, typeof(ClaDecimal)); break;
+                case 12: break;
+                case 15: break;
+                case 16: break;
+                case 17: break;
+                case 18:
+                case 19:
+                case 20:
+                    if (!forCopy)
+                        generator.Emit(OpCodes.Stelem_Ref);
+                    else
+                        generator.Emit(OpCodes.Callvirt, AssignStringMethod);
+                    break;
+                case 21: break;
+                case 22:
+                    if (!forCopy)
+                        generator.Emit(OpCodes.Stelem_Ref);
+                    else
+                        generator.Emit(OpCodes.Callvirt, CopyFromMethod);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Determines whether the .NET type is the special CString/String/CGroup/ClaGroup type
+        /// Strings are special because, unlike other fields, their value is modified rather than the
+        /// actual ClaString object reference.
+        /// </summary>
+        public bool IsStringOrGroup
+        {
+            get 
+            {
+                // Strings and groups are reference elements whose contents are copied, so their
+                // object references stay fixed.
+                switch (type)
+                {
+                    case 18:
+                    case 19:
+                    case 20:
+                    case 22:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Determines whether the .NET type is a CDecimal/PDecimal
+        /// </summary>
+        public bool IsDecimal
+        {
+            get 
+            {
+                switch(type)
+                {
+                    case 10:
+                    case 11:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+	}
+}
