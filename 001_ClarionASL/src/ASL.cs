@@ -24,6 +24,8 @@ namespace Clarion.ASL {
       public unsafe UINetEvent(__Clarion.INetEvent * ev) {
         Ev = ev;
       }
+      internal unsafe void Register(UIEventInvoker* invoker) { throw new NotImplementedException(); }
+      internal void UnRegister() { throw new NotImplementedException(); }
    }
 
    [Serializable, ComVisible(true)]

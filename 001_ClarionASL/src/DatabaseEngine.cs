@@ -9,6 +9,8 @@ namespace Clarion.ASL
         /// Native dictionary pointer wrapped by this engine; starts null.
         /// </summary>
         private unsafe __Clarion.IDataDictionary* dd = null; // pointer to the IDataDictionary C++ class
+        internal unsafe DatabaseEngine(__Clarion.IDataDictionary* d) { throw new NotImplementedException(); }
+        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
 
         public void Dispose()
         {
@@ -22,6 +24,8 @@ namespace Clarion.ASL
         private DatabaseEngineEnumerator enumerator;
         private unsafe __Clarion.IDDList* list = null;
         private unsafe CDatabaseEngineListCallBack* callback = null;
+        internal unsafe DatabaseEngineList(__Clarion.IDDList* l) { throw new NotImplementedException(); }
+        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
         
         public event DatabaseEvent DatabaseEngineAdded;
         protected void raise_DatabaseEngineAdded( DatabaseEngine value0 )

@@ -1,4 +1,5 @@
 using System;
+using c;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 

@@ -8,6 +8,7 @@ namespace Clarion.ASL
         public Helper()
         {
         }
+        public static unsafe Guid ToGuid(_GUID* id) { throw new NotImplementedException(); }
 
     }
 

@@ -13,6 +13,7 @@ namespace Clarion.ASL
             @base = baseErr;
         }
 
+        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
         public void Dispose()
         {
             Dispose( true ); // Dispose of unmanaged resources.

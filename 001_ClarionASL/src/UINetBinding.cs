@@ -10,6 +10,11 @@ namespace Clarion.ASL
         /// Reference count kept only on this managed object; starts at 0.
         /// </summary>
         private int count = 0;
+
+        unsafe UINetBinding(__Clarion.INetBinding* b) { throw new NotImplementedException(); }
+        internal UINetEvent Event(UIControlEvents ev) { throw new NotImplementedException(); }
+        void Disconnect() { throw new NotImplementedException(); }
+        bool IsCompatible(string iid) { throw new NotImplementedException(); }
         
         #region GUIDs
         /// <summary>

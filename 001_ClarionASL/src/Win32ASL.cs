@@ -63,7 +63,7 @@ namespace Clarion.ASL
         unsafe public static int FileDialog(sbyte* title, IStringVal* name, sbyte* filter,
     									 uint flags, int* index)
         {
-            return ASL.FileDialog(title, name, filter, flags, index);
+            return c.Module1.pu(title, name, filter, flags, index);
         }
     }
 
@@ -71,6 +71,12 @@ namespace Clarion.ASL
     public class Win32ASL : Win32DLL
     {
         static Win32ASL core = null;
+
+        unsafe Win32ASL() : base(null) { throw new NotImplementedException(); }
+        public IntPtr GetCWDialogService() { throw new NotImplementedException(); }
+        unsafe public IFileDriverList* QueryRegisteredFileDrivers() { throw new NotImplementedException(); }
+        unsafe public IDDList* QueryRegisteredDDs() { throw new NotImplementedException(); }
+        unsafe public Ufo* LongToUfo(int value) { throw new NotImplementedException(); }
         public static void Init()
         {
             core = new Win32ASL();

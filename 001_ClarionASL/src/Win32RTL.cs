@@ -16,6 +16,10 @@ namespace Clarion.ASL
     {
         private static Win32RTL rtl = null;
 
+        unsafe Win32RTL() : base(null) { throw new NotImplementedException(); }
+        unsafe public IStringValEx* MakeStringVal(sbyte* text) { throw new NotImplementedException(); }
+        public void AttachThreadToClarion(int attach) { throw new NotImplementedException(); }
+
         /// <summary>
         /// Copies all 16 bytes of the Guid in ToByteArray order; res must point to at least 16
         /// writable bytes.
@@ -66,6 +70,9 @@ namespace Clarion.ASL
         {
             atStart = true;
         }
+
+        public object Current { get { throw new NotImplementedException(); } }
+        public bool MoveNext() { throw new NotImplementedException(); }
     }
 
     

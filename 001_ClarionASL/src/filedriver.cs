@@ -40,6 +40,32 @@ namespace Clarion.ASL
             }
         }
 
+        public string Name { get { throw new NotImplementedException(); } }
+        public string Description { get { throw new NotImplementedException(); } }
+        public string Extensions { get { throw new NotImplementedException(); } }
+        public string ExtensionName { get { throw new NotImplementedException(); } }
+        public string Id { get { throw new NotImplementedException(); } }
+        public string DLLName { get { throw new NotImplementedException(); } }
+        public string LibName { get { throw new NotImplementedException(); } }
+        public string DSI { get { throw new NotImplementedException(); } }
+        public bool CanImport { get { throw new NotImplementedException(); } }
+        public bool HasDriverStringBuilder { get { throw new NotImplementedException(); } }
+        public short MaxKeys { get { throw new NotImplementedException(); } }
+        public bool SupportsBinaryMemos { get { throw new NotImplementedException(); } }
+        public short MaxMemos { get { throw new NotImplementedException(); } }
+        public uint MaxRecordLength { get { throw new NotImplementedException(); } }
+        public uint MaxDims { get { throw new NotImplementedException(); } }
+        public bool ShowDriverStringDialog(ref string driverString) { throw new NotImplementedException(); }
+        public bool Supports(ClarionCompilerFile.FieldType type) { throw new NotImplementedException(); }
+        public bool Supports(KeyType type, KeyAttribute attr) { throw new NotImplementedException(); }
+        public bool Supports(KeyType type) { throw new NotImplementedException(); }
+        public bool Supports(FileAttribute attr) { throw new NotImplementedException(); }
+        public KeyAttribute[] GetSupportedAttributes(KeyType type) { throw new NotImplementedException(); }
+        public FileAttribute[] GetSupportedAttributes() { throw new NotImplementedException(); }
+        public KeyType[] GetSupportedKeyTypes() { throw new NotImplementedException(); }
+        public ClarionCompilerFile.FieldType[] GetSupportedDataTypes() { throw new NotImplementedException(); }
+        public int MaxSize(ClarionCompilerFile.FieldType type) { throw new NotImplementedException(); }
+        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
         public unsafe FileDriver(__Clarion.IFileDriver* d)
         {
             driver = d;
@@ -102,6 +128,8 @@ namespace Clarion.ASL
         {
             atStart = true;
         }
+        public object Current { get { throw new NotImplementedException(); } }
+        public bool MoveNext() { throw new NotImplementedException(); }
         protected virtual unsafe void Dispose( [MarshalAs(UnmanagedType.U1)] bool disposing )
         {
             if( disposing ) {
@@ -122,6 +150,8 @@ namespace Clarion.ASL
         private FileDriverEnumerator                enumerator;
         private unsafe __Clarion.IFileDriverList*   list = null;
         private unsafe CFileDriverListCallBack*     callback = null;
+        internal unsafe FileDriverList(__Clarion.IFileDriverList* l) { throw new NotImplementedException(); }
+        void ReleaseResources() { throw new NotImplementedException(); }
 
         public event DriverEvent FileDriverAdded;
         protected void raise_FileDriverAdded( IASLFileDriver value0 )

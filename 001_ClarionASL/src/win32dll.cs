@@ -1,4 +1,5 @@
 using System;
+using c;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -81,6 +82,7 @@ namespace Clarion.ASL
             }
         }
         
+        string OSError() { throw new NotImplementedException(); }
         void ReleaseLibrary() 
         { 
             

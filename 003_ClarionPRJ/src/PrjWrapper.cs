@@ -267,6 +267,11 @@ namespace Clarion.PRJ
             return Make(null, prjFile, callBack, version, redPath, section,changeDir);
         }
 
+        static MakeResult Make(PRJFile prj, string prjFile, IPrjCallBack callBack, string version, string redPath, string section, bool changeDir)
+        {
+            throw new NotImplementedException();
+        }
+
     }
 
 }

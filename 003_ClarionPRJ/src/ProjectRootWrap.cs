@@ -186,6 +186,34 @@ namespace Clarion.PRJ
 
             __Clarion.IPragmaEx* @base;
 
+            internal PragmaExData(__Clarion.IPragmaEx* b)
+            {
+                @base = b;
+            }
+
+            public string Name
+            {
+                get { throw new NotImplementedException(); }
+                set { throw new NotImplementedException(); }
+            }
+
+            public string Value
+            {
+                get { throw new NotImplementedException(); }
+                set { throw new NotImplementedException(); }
+            }
+
+            public PragmaType Type
+            {
+                get { throw new NotImplementedException(); }
+                set { throw new NotImplementedException(); }
+            }
+
+            protected virtual void Dispose(bool disposing)
+            {
+                throw new NotImplementedException();
+            }
+
             public void Dispose()
             {
                 Dispose(true);
@@ -307,6 +335,26 @@ namespace Clarion.PRJ
 
             ISet* @base;
 
+            internal SetData(ISet* b)
+            {
+                @base = b;
+            }
+
+            public string Name
+            {
+                get { throw new NotImplementedException(); }
+            }
+
+            public string Value
+            {
+                get { throw new NotImplementedException(); }
+            }
+
+            protected virtual void Dispose(bool disposing)
+            {
+                throw new NotImplementedException();
+            }
+
             public void Dispose()
             {
                 Dispose(true);
@@ -370,6 +418,15 @@ namespace Clarion.PRJ
         List<Pragma> pragmas;
         unsafe IProjectFile* @base;
 
+        internal string FileName
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            throw new NotImplementedException();
+        }
 
         public void Dispose()
         {
@@ -456,6 +513,15 @@ namespace Clarion.PRJ
         List<string> references;
         SetCommandList sets;
 
+        string AddStringData(string text)
+        {
+            throw new NotImplementedException();
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            throw new NotImplementedException();
+        }
 
 
         /// <summary>

@@ -18,6 +18,18 @@ namespace Clarion.GEN {
             this.win32 = win32;
         }
 
+        public string CurrentSymbol { get; set; }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool Add(object value, uint index) {
+            throw new NotImplementedException();
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool Add(object value) {
+            throw new NotImplementedException();
+        }
+
         /// <summary>
         /// The result is marshalled as a one-byte bool for native callers.
         /// </summary>

@@ -41,6 +41,18 @@ namespace Clarion.GEN {
         public virtual void Reset() {
         }
 
+        public virtual bool MoveNext() {
+            throw new NotImplementedException();
+        }
+
+        string GetCurrent() {
+            throw new NotImplementedException();
+        }
+
+        protected virtual void Dispose(bool disposing) {
+            throw new NotImplementedException();
+        }
+
         public void Dispose() {
             Dispose(true);
             GC.SuppressFinalize(this);

@@ -14,6 +14,10 @@ namespace Clarion.GEN {
             win32 = (ServiceDlg*)(void*)win32Service;
         }
 
+        protected virtual void Dispose(bool disposing) {
+            throw new NotImplementedException();
+        }
+
         /// <summary>
         /// Runs the disposing cleanup path, then skips the finalizer for this object.
         /// </summary>

@@ -67,6 +67,21 @@ namespace Clarion.Dct {
             @in->Rewind(((ByteHolder)marker).value);
         }
 
+        public virtual bool IsGroup { get { throw new NotImplementedException(); } }
+        public virtual uint RecordFields { get { throw new NotImplementedException(); } }
+        public virtual uint Fields { get { throw new NotImplementedException(); } }
+        public virtual byte Type { get { throw new NotImplementedException(); } }
+        public virtual byte Properties { get { throw new NotImplementedException(); } }
+        public virtual uint GroupSize { get { throw new NotImplementedException(); } }
+        public virtual uint GroupInfo { get { throw new NotImplementedException(); } }
+        public virtual uint DecimalPlaces { get { throw new NotImplementedException(); } }
+        public virtual string Picture { get { throw new NotImplementedException(); } }
+        public virtual string Label { get { throw new NotImplementedException(); } }
+        public virtual string Name { get { throw new NotImplementedException(); } }
+        public virtual IMemoDesc Memo(uint m) { throw new NotImplementedException(); }
+        public virtual IKeyDesc Key(uint k) { throw new NotImplementedException(); }
+        public virtual void Finish(CFile newFile) { throw new NotImplementedException(); }
+
         public virtual byte Memos {
             get {
                 return *((byte*)winFile + MemoCountOffset);

@@ -26,6 +26,10 @@ namespace Clarion.Dct {
 			this.externalNames = new Hashtable();
 		}
 
+		public void DefineGroup(ref string prefix, uint len) {
+			throw new NotImplementedException();
+		}
+
 		public MethodBuilder RetrieveMethod {
 			get {
 				return this.retrieveWithIntMethod;

@@ -22,5 +22,11 @@ namespace Clarion.Dct {
         public void Rewind(byte* marker) {
             Position = marker;
         }
+
+        public int ReadInt32() {
+            int value = *(int*)Position;
+            Position += 4;
+            return value;
+        }
     }
 }

@@ -1,6 +1,10 @@
+using System.Runtime.InteropServices;
 using System.Xml;
 
 internal class Module1 {
+    [DllImport("MSVCR80.dll", EntryPoint = "??2@YAPAXI@Z", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void* @new(uint size);
+
     /// <summary>
     /// Counts the node itself plus every nested Field at any depth, so a leaf yields 1 and a node
     /// with two leaf Fields yields 3.

@@ -59,6 +59,16 @@ public partial class Win32Dictionary : IDisposable
          return Create(fileName, string.Empty, string.Empty, initialVersion, ref errMessage);
       }
 
+      static public Win32Dictionary Create (string fileName, string userName, string password, string initialVersion, ref string errMessage)
+      {
+         throw new NotImplementedException();
+      }
+
+      protected virtual void Dispose (bool disposing)
+      {
+         throw new NotImplementedException();
+      }
+
       #region IDisposable Members
       
       public void Dispose()

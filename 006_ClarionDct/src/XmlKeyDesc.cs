@@ -5,6 +5,10 @@ namespace Clarion.Dct
    /// </summary>
    class XmlKeyDesc : BaseDesc, IKeyDesc
    {
+       internal XmlKeyDesc(System.Xml.XmlNode node) : base(node)
+       {
+       }
+
        public virtual string Name
        {
            get { return NameOrLabel; }

@@ -4,6 +4,10 @@ namespace Clarion.Dct
 
    internal class XmlMemoDesc : BaseDesc, IMemoDesc
    {
+       internal XmlMemoDesc(System.Xml.XmlNode node) : base(node)
+       {
+       }
+
        #region IMemoDesc Members
 
        public virtual string Name

@@ -230,6 +230,7 @@ namespace Clarion.Dct
         /// </summary>
         public MethodInfo GetValue
         {
+            get { throw new NotImplementedException(); }
             set 
             {
                 // Ignored unless type is 22, so type must be set before assigning the group
@@ -244,6 +245,7 @@ namespace Clarion.Dct
         /// </summary>
         public MethodInfo SetValue
         {
+            get { throw new NotImplementedException(); }
             set 
             {
                 if (type == 22) 

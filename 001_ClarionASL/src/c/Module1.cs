@@ -39,6 +39,22 @@ namespace c
 		internal static unsafe void* lockObjectHandle;
 		[FixedAddressValueType]
 		internal static int lockReferenceCount;
+		// DllMain and vcclrit reasons; UInt32.MaxValue means none is recorded.
+		internal static uint __native_dllmain_reason = UInt32.MaxValue;
+		internal static uint __native_vcclrit_reason = UInt32.MaxValue;
+		internal static __enative_startup_state __native_startup_state;
+		// Initialized: the per-process part (mz), the native part (nb), the module (na); nk: the
+		// native part was started here, so _cexit must run at exit.
+		internal static bool mz;
+		internal static bool nb;
+		internal static bool na;
+		internal static bool nk;
+		// The number of app domains that use the module.
+		internal static int nc;
+		// The process at-exit list: encoded begin and end, and its capacity.
+		internal static unsafe delegate*<void>* np;
+		internal static unsafe delegate*<void>* nq;
+		internal static uint no;
 
 		[DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_encode_pointer")]
 		[SuppressUnmanagedCodeSecurity]
@@ -55,117 +71,117 @@ namespace c
 		[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 		public static extern unsafe void* _encoded_null();
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "??2@YAPAXI@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void* @new(uint p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "LocalFree", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void* LocalFree(void* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "LoadLibraryA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe HINSTANCE__* LoadLibraryA(sbyte* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "EnterCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "LocalLock", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void* LocalLock(void* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "??3@YAXPAX@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void delete(void* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "GetLastError", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern uint GetLastError();
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "LeaveCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "_wassert", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void _wassert(char* p0, char* p1, uint p2);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "InitializeCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "FormatMessageA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe uint FormatMessageA(uint p0, void* p1, uint p2, uint p3, sbyte* p4, uint p5, sbyte** p6);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "InterlockedDecrement", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int InterlockedDecrement(int* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "InterlockedIncrement", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int InterlockedIncrement(int* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "FreeLibrary", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int FreeLibrary(HINSTANCE__* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "SetErrorMode", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern uint SetErrorMode(uint p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "LocalUnlock", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int LocalUnlock(void* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __CxxQueryExceptionSize();
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int __CxxDetectRethrow(void* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "calloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void* calloc(uint p0, uint p1);
@@ -174,7 +190,7 @@ namespace c
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe void* _getFiberPtrId();
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "_amsg_exit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void _amsg_exit(int p0);
@@ -183,47 +199,48 @@ namespace c
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void __security_init_cookie();
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+		[DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void Sleep(uint p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void vy(string p0, Exception p1);
+		public static void vy(string p0, Exception p1)
+		{
+			throw new System.IO.FileLoadException(p0, p1);
+		}
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void vy(string p0);
+		public static void vy(string p0)
+		{
+			throw new System.IO.FileLoadException(p0);
+		}
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void vz();
+		public static void vz()
+		{
+			throw new System.IO.FileLoadException("The C++ module failed to load.\n");
+		}
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void wa(Exception p0, Exception p1);
+		public static void wa(Exception p0, Exception p1)
+		{
+			throw new AggregateException(p0, p1);
+		}
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void wb(EventHandler p0);
+		public static void wb(EventHandler p0)
+		{
+			AppDomain.CurrentDomain.DomainUnload += p0;
+			AppDomain.CurrentDomain.ProcessExit += p0;
+		}
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void _cexit();
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-		[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+		[DllImport("MSVCR80.dll", EntryPoint = "?terminate@@YAXXZ", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void terminate();
@@ -1013,6 +1030,102 @@ namespace c
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
+		}
+
+		internal static unsafe uint sa(__Clarion.ThreadedCInterface* b)
+		{
+			throw new NotImplementedException();
+		}
+		internal static unsafe uint ob(__Clarion.ThreadedCInterface* b)
+		{
+			throw new NotImplementedException();
+		}
+		internal static unsafe Clarion.ASL.UIEventInvoker* ti(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
+		{
+			throw new NotImplementedException();
+		}
+		internal static unsafe int pu(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
+		{
+			throw new NotImplementedException();
+		}
+		internal static unsafe string pw(CDotNet* b, uint mode)
+		{
+			throw new NotImplementedException();
+		}
+
+		// This module has no per-process or native initializers of its own.
+		internal static bool uf()
+		{
+			return false;
+		}
+		internal static bool ug()
+		{
+			return false;
+		}
+		internal static void uj()
+		{
+			if (uf() && !mz)
+				mz = true;
+			if (ug() && !nb)
+			{
+				__native_startup_state = __enative_startup_state.__initialized;
+				nb = true;
+			}
+		}
+		internal static unsafe void ux(LanguageSupport* b)
+		{
+			if (NeedsInitialization())
+				InitializeDefaultDomain(b);
+			_initatexit_app_domain();
+			RegisterUnloadEvents(b);
+			moduleInitialized = 1;
+			na = true;
+		}
+		internal static unsafe void va()
+		{
+			NativeExitCallback(null);
+		}
+		internal static unsafe void vk(object value)
+		{
+			lockObjectHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+		}
+		internal static unsafe object vl()
+		{
+			if (lockObjectHandle == null)
+				return null;
+			return GCHandle.FromIntPtr(new IntPtr(lockObjectHandle)).Target;
+		}
+		internal static unsafe void vm()
+		{
+			if (lockObjectHandle != null)
+			{
+				GCHandle.FromIntPtr(new IntPtr(lockObjectHandle)).Free();
+				lockObjectHandle = null;
+			}
+		}
+		/// <summary>
+		/// Runs an at-exit list from its last entry to its first, then frees it.
+		/// </summary>
+		static unsafe void RunExitList(ref delegate*<void>* begin, ref delegate*<void>* end, ref uint size)
+		{
+			if (begin == null)
+				return;
+			delegate*<void>* first = (delegate*<void>*)_decode_pointer(begin);
+			delegate*<void>* last = (delegate*<void>*)_decode_pointer(end);
+			while (--last >= first)
+				if (*last != null)
+					(*last)();
+			Marshal.FreeHGlobal(new IntPtr(first));
+			begin = end = null;
+			size = 0u;
+		}
+		internal static unsafe void _app_exit_callback()
+		{
+			RunExitList(ref __onexitbegin_app_domain, ref __onexitend_app_domain, ref __exit_list_size_app_domain);
+		}
+		internal static unsafe void _exit_callback()
+		{
+			RunExitList(ref np, ref nq, ref no);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -1,0 +1,86 @@
+// Native types this part reaches only through pointers, declared as plain structs. The ones the
+// other parts share (IStringVal, _GUID, Ufo) are public here and declared nowhere else.
+using System.Runtime.InteropServices;
+
+public struct HINSTANCE__ { }
+public struct _RTL_CRITICAL_SECTION { }
+public struct _EXCEPTION_POINTERS { }
+public struct _GUID { }
+public struct tagMSG { }
+public struct COptionsSection { }
+public struct CDotNet { }
+public struct CriticalSection { }
+public struct CriticalProcedure { }
+public struct TrapError { }
+public enum __enative_startup_state { __uninitialized, __initializing, __initialized }
+
+// Holders of one GCHandle (an int) at +0.
+public struct aj { }
+public struct al { }
+public struct am { }
+public struct ao { }
+public struct aq { }
+public struct cj { }
+public struct da { }
+public struct dp { }
+
+namespace c
+{
+    internal struct LanguageSupport { }
+
+    internal struct Progress
+    {
+        internal enum State { NotStarted, Started, Finished }
+    }
+
+    internal class ThisModule { }
+}
+
+namespace __Clarion
+{
+    public struct INetEvent { }
+    public struct INetBinding { }
+    public struct IDataDictionary { }
+    public struct IDDList { }
+    public struct IFileDriver { }
+    public struct IFileDriverList { }
+    public struct IOSError { }
+    public struct ICWProperty { }
+    public struct IStringVal { }
+    public struct IStringValEx { }
+    public struct Ufo { }
+    public struct ThreadedCInterface { }
+    public struct IASLOptionSectionIterator { }
+    public struct IArray { }
+
+    // Holders of one native pointer at +0.
+    public struct ak { }
+    public struct an { }
+    public struct ap { }
+    public struct ar { }
+    public struct at { }
+    public struct dc { }
+}
+
+namespace __Clarion.Procedures
+{
+    internal struct NamespaceMarker { }
+}
+
+namespace __Clarion.Collections
+{
+    internal struct NamespaceMarker { }
+}
+
+namespace Clarion.ASL
+{
+    public struct CAppError { }
+    public struct CDatabaseEngineListCallBack { }
+    public struct CFileDriverListCallBack { }
+
+    /// <summary>
+    /// +4 holds the GCHandle of the IUIEventInvoker; the rest is the native side's.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 16)]
+    public struct UIEventInvoker { }
+}
