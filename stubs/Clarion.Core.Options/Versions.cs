@@ -1,6 +1,8 @@
 // Stand-in for the IDE's version settings (Clarion.Core.Options), which are not available here.
 // The versions live in the IDE's property store under "Versions": "Internal" holds the internal
-// version, "External" one Properties per external version.
+// version, "External" one Properties per external version. Nothing is cached: every member reads
+// the store (a version's number is its "CWVersion" value, its redirection file the
+// "RedirectionFile" group, whose "Macros" group holds the macros).
 using ICSharpCode.Core;
 
 namespace Clarion.Core.Options

@@ -1,10 +1,10 @@
-// Stand-in for the IDE's ICSharpCode.Core library (its property store and add-in tree), which is
-// not available here. A keyed store: nested Properties are kept as objects, every other value as
-// its invariant string form.
+// Stand-in for the IDE's property store (ICSharpCode.Core: Properties, PropertyService), which is
+// not available here. A keyed store that holds values as the IDE's options file does: a nested
+// Properties as the object, every other value as text (its invariant string form; a byte array
+// as Base64, as no type converter reads one back from text). Elements keep the order of storing.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 
 namespace ICSharpCode.Core
 {
@@ -13,14 +13,16 @@ namespace ICSharpCode.Core
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly List<string> order = new List<string>();
 
+        /// <summary>
+        /// The text of a plain value; empty for a missing key or a null value, null for a nested
+        /// Properties (callers tell entries from sections by that).
+        /// </summary>
         public string this[string key]
         {
             get
             {
-                object value;
-                if (!values.TryGetValue(key, out value) || value == null)
-                    return null;
-                return value as string ?? Convert.ToString(value, CultureInfo.InvariantCulture);
+                object value = Get(key);
+                return value is Properties ? null : (string)value ?? string.Empty;
             }
             set { Store(key, value); }
         }
@@ -38,35 +40,36 @@ namespace ICSharpCode.Core
         }
 
         /// <summary>
-        /// A missing key is stored with the default, so a default Properties becomes part of the store.
+        /// A missing key is stored with the default (null too), so a default Properties becomes part
+        /// of the store. Text is converted to T; a value that cannot be gives the default.
         /// </summary>
         public T Get<T>(string key, T defaultValue)
         {
             object value;
             if (!values.TryGetValue(key, out value))
             {
-                if (defaultValue != null)
-                    Store(key, defaultValue);
+                Set(key, defaultValue);
                 return defaultValue;
             }
             if (value is T)
                 return (T)value;
             string text = value as string;
-            if (text != null)
-            {
-                TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
-                if (converter.CanConvertFrom(typeof(string)))
-                    return (T)converter.ConvertFromInvariantString(text);
-            }
+            if (text != null && typeof(T) == typeof(byte[]))
+                return (T)(object)Convert.FromBase64String(text);
+            TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
+            if (text != null && converter.CanConvertFrom(typeof(string)))
+                return (T)converter.ConvertFromInvariantString(text);
             return defaultValue;
         }
 
         public void Set<T>(string key, T value)
         {
-            if (value == null || value is Properties || value is string)
-                Store(key, value);
-            else
-                Store(key, TypeDescriptor.GetConverter(typeof(T)).ConvertToInvariantString(value));
+            object stored = value;
+            if (stored is byte[])
+                stored = Convert.ToBase64String((byte[])stored);
+            else if (stored != null && !(stored is Properties) && !(stored is string))
+                stored = TypeDescriptor.GetConverter(typeof(T)).ConvertToInvariantString(stored);
+            Store(key, stored);
         }
 
         public bool Contains(string key)
@@ -74,10 +77,10 @@ namespace ICSharpCode.Core
             return values.ContainsKey(key);
         }
 
-        public bool Remove(string key)
+        public void Remove(string key)
         {
             order.Remove(key);
-            return values.Remove(key);
+            values.Remove(key);
         }
 
         void Store(string key, object value)
@@ -88,6 +91,9 @@ namespace ICSharpCode.Core
         }
     }
 
+    /// <summary>
+    /// The IDE's own store: the Properties at its root.
+    /// </summary>
     public static class PropertyService
     {
         static readonly Properties properties = new Properties();

@@ -61,9 +61,7 @@ namespace Clarion.Base
 		{
 			get
 			{
-				byte[] data = null;
-				TypeConverter cvt =  TypeDescriptor.GetConverter(data.GetType());
-				return (byte[])cvt.ConvertFromInvariantString(this.info[this.key]);
+				return this.info.Get<byte[]>(this.key, null);
 			}
 			set
 			{
