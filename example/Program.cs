@@ -7,6 +7,8 @@ static class Program
 {
     static readonly Dictionary<string, Func<string[], int>> commands = new Dictionary<string, Func<string[], int>>
     {
+        { "prj-parse", PrjCommands.Parse },
+        { "prj-make", PrjCommands.Make },
     };
 
     static int Main(string[] args)

@@ -59,6 +59,11 @@ namespace Clarion.PRJ
         private CompilerType comp;
         private string cause;
 
+        internal ProjectNode(string name, CompilerType compileType)
+        {
+            nodeName = name;
+            comp = compileType;
+        }
 
         /// <summary>
         /// Cause is the only settable member here. Name and CompileType have no setter and no
@@ -246,6 +251,19 @@ namespace Clarion.PRJ
         {
             initialized = false;
         }
+
+        /// <summary>
+        /// Starts the native project engine once and hands back its applet.
+        /// </summary>
+        internal static unsafe IApplet* Load()
+        {
+            if (!initialized)
+            {
+                Module1.PrjInitialize();
+                initialized = true;
+            }
+            return Module1.PrjGetApplet();
+        }
     };
 
     public partial class Maker
@@ -267,9 +285,31 @@ namespace Clarion.PRJ
             return Make(null, prjFile, callBack, version, redPath, section,changeDir);
         }
 
-        static MakeResult Make(PRJFile prj, string prjFile, IPrjCallBack callBack, string version, string redPath, string section, bool changeDir)
+        /// <summary>
+        /// Makes prj, or the project file prjFile when prj is null, through the native engine,
+        /// which reports to callBack as it goes.
+        /// </summary>
+        static unsafe MakeResult Make(PRJFile prj, string prjFile, IPrjCallBack callBack, string version, string redPath, string section, bool changeDir)
         {
-            throw new NotImplementedException();
+            IApplet* app = PRJFile.Applet;
+            CPrjCallBack* cb = Module1.NewCallBack(callBack);
+            IntPtr file = Marshal.StringToHGlobalAnsi(prjFile);
+            IntPtr ver = Marshal.StringToHGlobalAnsi(version);
+            IntPtr red = Marshal.StringToHGlobalAnsi(redPath);
+            IntPtr sec = Marshal.StringToHGlobalAnsi(section);
+            try
+            {
+                return (MakeResult)((delegate* unmanaged[Cdecl]<IApplet*, IProject*, sbyte*, CPrjCallBack*, sbyte*, sbyte*, sbyte*, int, int>)Module1.Slot(app, 1))(
+                    app, prj == null ? null : prj.Project, (sbyte*)file, cb, (sbyte*)ver, (sbyte*)red, (sbyte*)sec, changeDir ? 1 : 0);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(file);
+                Marshal.FreeHGlobal(ver);
+                Marshal.FreeHGlobal(red);
+                Marshal.FreeHGlobal(sec);
+                Module1.DeleteCallBack(cb);
+            }
         }
 
     }

@@ -193,25 +193,29 @@ namespace Clarion.PRJ
 
             public string Name
             {
-                get { throw new NotImplementedException(); }
-                set { throw new NotImplementedException(); }
+                get { return Module1.Text(@base, 1); }
+                set { Module1.SetText(@base, 2, value); }
             }
 
             public string Value
             {
-                get { throw new NotImplementedException(); }
-                set { throw new NotImplementedException(); }
+                get { return Module1.Text(@base, 3); }
+                set { Module1.SetText(@base, 4, value); }
             }
 
             public PragmaType Type
             {
-                get { throw new NotImplementedException(); }
-                set { throw new NotImplementedException(); }
+                get { return (PragmaType)Module1.Int(@base, 5); }
+                set { Module1.SetInt(@base, 6, (int)value); }
             }
 
             protected virtual void Dispose(bool disposing)
             {
-                throw new NotImplementedException();
+                if (@base != null)
+                {
+                    Module1.Release(@base);
+                    @base = null;
+                }
             }
 
             public void Dispose()
@@ -342,17 +346,21 @@ namespace Clarion.PRJ
 
             public string Name
             {
-                get { throw new NotImplementedException(); }
+                get { return Module1.Text(@base, 1); }
             }
 
             public string Value
             {
-                get { throw new NotImplementedException(); }
+                get { return Module1.Text(@base, 2); }
             }
 
             protected virtual void Dispose(bool disposing)
             {
-                throw new NotImplementedException();
+                if (@base != null)
+                {
+                    Module1.Release(@base);
+                    @base = null;
+                }
             }
 
             public void Dispose()
@@ -418,14 +426,33 @@ namespace Clarion.PRJ
         List<Pragma> pragmas;
         unsafe IProjectFile* @base;
 
-        internal string FileName
+        internal unsafe ProjectCompile(IProjectFile* file)
         {
-            get { throw new NotImplementedException(); }
+            @base = file;
+            pragmas = new List<Pragma>();
+            Module1.AddPragmas(file, pragmas);
         }
 
-        protected virtual void Dispose(bool disposing)
+        public unsafe string FileName
         {
-            throw new NotImplementedException();
+            get { return Module1.Text(@base, 1); }
+        }
+
+        /// <summary>
+        /// The pragmas given with this compile entry.
+        /// </summary>
+        public List<Pragma> Pragmas
+        {
+            get { return pragmas; }
+        }
+
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (@base != null)
+            {
+                Module1.Release(@base);
+                @base = null;
+            }
         }
 
         public void Dispose()
@@ -513,14 +540,91 @@ namespace Clarion.PRJ
         List<string> references;
         SetCommandList sets;
 
-        string AddStringData(string text)
+        public List<GeneratedFile> Links { get { return links; } }
+        public ProjectCompileList Compiles { get { return compiles; } }
+        public List<GeneratedFile> Includes { get { return includes; } }
+        public List<Pragma> Pragmas { get { return pragmas; } }
+        public List<string> References { get { return references; } }
+        public SetCommandList Sets { get { return sets; } }
+
+        internal unsafe IProject* Project { get { return @base; } }
+
+        /// <summary>
+        /// The native engine's applet, started on first use.
+        /// </summary>
+        internal static unsafe IApplet* Applet
         {
-            throw new NotImplementedException();
+            get
+            {
+                if (prjApp == null)
+                    prjApp = PrjInit.Load();
+                return prjApp;
+            }
         }
 
-        protected virtual void Dispose(bool disposing)
+        /// <summary>
+        /// Hands the text to the native project (made on first use) and adds the commands it now
+        /// holds beyond those already listed. Returns the engine's error, or null when the whole
+        /// text was parsed.
+        /// </summary>
+        unsafe string AddStringData(string text)
         {
-            throw new NotImplementedException();
+            if (@base == null)
+            {
+                IApplet* app = Applet;
+                @base = ((delegate* unmanaged[Cdecl]<IApplet*, IProject*>)Module1.Slot(app, 0))(app);
+                links = new List<GeneratedFile>();
+                includes = new List<GeneratedFile>();
+                pragmas = new List<Pragma>();
+                references = new List<string>();
+                sets = new SetCommandList();
+            }
+            IntPtr p = Marshal.StringToHGlobalAnsi(text);
+            sbyte* error = ((delegate* unmanaged[Cdecl]<IProject*, sbyte*, sbyte*>)Module1.Slot(@base, 1))(@base, (sbyte*)p);
+            Marshal.FreeHGlobal(p);
+
+            Module1.AddPragmas(@base, pragmas);
+            for (int i = sets.Count; i < Module1.Int(@base, 4); i++)
+                sets.Add(new SetCommand((ISet*)Module1.Get(@base, 5, i)));
+            IProjectFiles* files = ((delegate* unmanaged[Cdecl]<IProject*, IProjectFiles*>)Module1.Slot(@base, 6))(@base);
+            if (compiles == null)
+                compiles = new ProjectCompileList(files);
+            for (int i = compiles.Count; i < Module1.Int(files, 0); i++)
+                compiles.Add(new ProjectCompile((IProjectFile*)Module1.Get(files, 1, i)));
+            // Links (kind 0), includes (1) and references (2): a count at slot 7, each at slot 8.
+            bool generated;
+            for (int i = links.Count; i < Module1.Int(@base, 7, 0); i++)
+                links.Add(new GeneratedFile(Item(0, i, out generated), generated));
+            for (int i = includes.Count; i < Module1.Int(@base, 7, 1); i++)
+                includes.Add(new GeneratedFile(Item(1, i, out generated), generated));
+            for (int i = references.Count; i < Module1.Int(@base, 7, 2); i++)
+                references.Add(Item(2, i, out generated));
+            return error == null ? null : new string(error);
+        }
+
+        unsafe string Item(int kind, int index, out bool generated)
+        {
+            int flag;
+            sbyte* name = ((delegate* unmanaged[Cdecl]<IProject*, int, int, int*, sbyte*>)Module1.Slot(@base, 8))(@base, kind, index, &flag);
+            generated = flag != 0;
+            return new string(name);
+        }
+
+        /// <summary>
+        /// Releases the compile entries and this file's hold on the native project.
+        /// </summary>
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (@base != null)
+            {
+                if (disposing)
+                {
+                    foreach (ProjectCompile compile in compiles)
+                        compile.Dispose();
+                }
+                Module1.Release(@base);
+                @base = null;
+            }
         }
 
 
