@@ -66,9 +66,8 @@ namespace Clarion.PRJ
         }
 
         /// <summary>
-        /// Cause is the only settable member here. Name and CompileType have no setter and no
-        /// constructor is shown, so they keep their defaults unless assigned from within this
-        /// class.
+        /// Cause is the only settable member here. Name and CompileType have no setter; only the
+        /// internal constructor, used when the project engine reports a node, sets them.
         /// </summary>
         public string Cause
         {
