@@ -7,6 +7,10 @@ static class Program
 {
     static readonly Dictionary<string, Func<string[], int>> commands = new Dictionary<string, Func<string[], int>>
     {
+        { "attach", AslCommands.Attach },
+        { "drivers", AslCommands.Drivers },
+        { "driver-events", AslCommands.DriverEvents },
+        { "engines", AslCommands.Engines },
     };
 
     static int Main(string[] args)

@@ -9,8 +9,18 @@ namespace Clarion.ASL
         /// Native dictionary pointer wrapped by this engine; starts null.
         /// </summary>
         private unsafe __Clarion.IDataDictionary* dd = null; // pointer to the IDataDictionary C++ class
-        internal unsafe DatabaseEngine(__Clarion.IDataDictionary* d) { throw new NotImplementedException(); }
-        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
+        internal unsafe DatabaseEngine(__Clarion.IDataDictionary* d)
+        {
+            dd = d;
+        }
+        /// <summary>
+        /// The engine belongs to the runtime's registry; only the pointer is dropped.
+        /// </summary>
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing)
+                dd = null;
+        }
 
         public void Dispose()
         {
@@ -24,8 +34,27 @@ namespace Clarion.ASL
         private DatabaseEngineEnumerator enumerator;
         private unsafe __Clarion.IDDList* list = null;
         private unsafe CDatabaseEngineListCallBack* callback = null;
-        internal unsafe DatabaseEngineList(__Clarion.IDDList* l) { throw new NotImplementedException(); }
-        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Registers a callback with the runtime's list, so that this list hears of engines added
+        /// or removed there.
+        /// </summary>
+        internal unsafe DatabaseEngineList(__Clarion.IDDList* l)
+        {
+            list = l;
+            callback = c.Module1.DatabaseEngineCallBackCreate((CDatabaseEngineListCallBack*)c.Module1.@new((uint)sizeof(CDatabaseEngineListCallBack)), this);
+            // IDDList::AddCallBack (stubs/native/clarion.h)
+            ((delegate* unmanaged[Cdecl]<__Clarion.IDDList*, CDatabaseEngineListCallBack*, void>)c.Module1.Slot(list, 2))(list, callback);
+        }
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing && callback != null)
+            {
+                // IDDList::RemoveCallBack
+                ((delegate* unmanaged[Cdecl]<__Clarion.IDDList*, CDatabaseEngineListCallBack*, void>)c.Module1.Slot(list, 3))(list, callback);
+                c.Module1.DatabaseEngineCallBackFree(callback);
+                callback = null;
+            }
+        }
         
         public event DatabaseEvent DatabaseEngineAdded;
         protected void raise_DatabaseEngineAdded( DatabaseEngine value0 )

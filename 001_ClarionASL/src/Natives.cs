@@ -75,7 +75,13 @@ namespace __Clarion.Collections
 namespace Clarion.ASL
 {
     public struct CAppError { }
+
+    /// <summary>
+    /// Laid out by c.Module1: vtable at +0, references - 1 at +8, GCHandle of the listener at +36.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
     public struct CDatabaseEngineListCallBack { }
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
     public struct CFileDriverListCallBack { }
 
     /// <summary>

@@ -13,7 +13,15 @@ namespace Clarion.ASL
             @base = baseErr;
         }
 
-        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing && @base != null)
+            {
+                // IOSError::Release (stubs/native/clarion.h)
+                ((delegate* unmanaged[Cdecl]<__Clarion.IOSError*, void>)c.Module1.Slot(@base, 0))(@base);
+                @base = null;
+            }
+        }
         public void Dispose()
         {
             Dispose( true ); // Dispose of unmanaged resources.

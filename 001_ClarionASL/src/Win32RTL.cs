@@ -16,9 +16,9 @@ namespace Clarion.ASL
     {
         private static Win32RTL rtl = null;
 
-        unsafe Win32RTL() : base(null) { throw new NotImplementedException(); }
-        unsafe public IStringValEx* MakeStringVal(sbyte* text) { throw new NotImplementedException(); }
-        public void AttachThreadToClarion(int attach) { throw new NotImplementedException(); }
+        unsafe Win32RTL() : base(LibraryName("RTL")) { }
+        unsafe public IStringValEx* MakeStringVal(sbyte* text) { return c.Module1.MakeStringVal(text); }
+        public void AttachThreadToClarion(int attach) { c.Module1.AttachThreadToClarion(attach); }
 
         /// <summary>
         /// Copies all 16 bytes of the Guid in ToByteArray order; res must point to at least 16
@@ -71,8 +71,21 @@ namespace Clarion.ASL
             atStart = true;
         }
 
-        public object Current { get { throw new NotImplementedException(); } }
-        public bool MoveNext() { throw new NotImplementedException(); }
+        /// <summary>
+        /// The engine last moved to; each enumerator keeps its own position.
+        /// </summary>
+        unsafe IDataDictionary* current;
+        public unsafe object Current { get { return current != null ? new DatabaseEngine(current) : null; } }
+        public unsafe bool MoveNext()
+        {
+            // IDDList::First and Next (stubs/native/clarion.h)
+            if (atStart)
+                current = ((delegate* unmanaged[Cdecl]<IDDList*, IDataDictionary*>)c.Module1.Slot(list, 0))(list);
+            else if (current != null)
+                current = ((delegate* unmanaged[Cdecl]<IDDList*, IDataDictionary*, IDataDictionary*>)c.Module1.Slot(list, 1))(list, current);
+            atStart = false;
+            return current != null;
+        }
     }
 
     

@@ -40,32 +40,68 @@ namespace Clarion.ASL
             }
         }
 
-        public string Name { get { throw new NotImplementedException(); } }
-        public string Description { get { throw new NotImplementedException(); } }
-        public string Extensions { get { throw new NotImplementedException(); } }
-        public string ExtensionName { get { throw new NotImplementedException(); } }
-        public string Id { get { throw new NotImplementedException(); } }
-        public string DLLName { get { throw new NotImplementedException(); } }
-        public string LibName { get { throw new NotImplementedException(); } }
-        public string DSI { get { throw new NotImplementedException(); } }
-        public bool CanImport { get { throw new NotImplementedException(); } }
-        public bool HasDriverStringBuilder { get { throw new NotImplementedException(); } }
-        public short MaxKeys { get { throw new NotImplementedException(); } }
-        public bool SupportsBinaryMemos { get { throw new NotImplementedException(); } }
-        public short MaxMemos { get { throw new NotImplementedException(); } }
-        public uint MaxRecordLength { get { throw new NotImplementedException(); } }
-        public uint MaxDims { get { throw new NotImplementedException(); } }
-        public bool ShowDriverStringDialog(ref string driverString) { throw new NotImplementedException(); }
-        public bool Supports(ClarionCompilerFile.FieldType type) { throw new NotImplementedException(); }
-        public bool Supports(KeyType type, KeyAttribute attr) { throw new NotImplementedException(); }
-        public bool Supports(KeyType type) { throw new NotImplementedException(); }
-        public bool Supports(FileAttribute attr) { throw new NotImplementedException(); }
-        public KeyAttribute[] GetSupportedAttributes(KeyType type) { throw new NotImplementedException(); }
-        public FileAttribute[] GetSupportedAttributes() { throw new NotImplementedException(); }
-        public KeyType[] GetSupportedKeyTypes() { throw new NotImplementedException(); }
-        public ClarionCompilerFile.FieldType[] GetSupportedDataTypes() { throw new NotImplementedException(); }
-        public int MaxSize(ClarionCompilerFile.FieldType type) { throw new NotImplementedException(); }
-        protected virtual void Dispose(bool disposing) { throw new NotImplementedException(); }
+        // The native driver's methods by vtable slot (IFileDriver in stubs/native/clarion.h).
+        private unsafe string Text(int slot) { return new string(((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, sbyte*>)c.Module1.Slot(driver, slot))(driver)); }
+        private unsafe int Get(int slot) { return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int>)c.Module1.Slot(driver, slot))(driver); }
+        private unsafe int Get(int slot, int a) { return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int, int>)c.Module1.Slot(driver, slot))(driver, a); }
+
+        public string Name { get { return Text(0); } }
+        public string Description { get { return Text(1); } }
+        public string Extensions { get { return Text(2); } }
+        public string ExtensionName { get { return Text(3); } }
+        public string Id { get { return Text(4); } }
+        public string DLLName { get { return Text(5); } }
+        public string LibName { get { return Text(6); } }
+        public string DSI { get { return Text(7); } }
+        public bool CanImport { get { return Get(8) != 0; } }
+        public bool HasDriverStringBuilder { get { return Get(9) != 0; } }
+        public bool SupportsBinaryMemos { get { return Get(10) != 0; } }
+        public short MaxKeys { get { return (short)Get(11); } }
+        public short MaxMemos { get { return (short)Get(12); } }
+        public uint MaxRecordLength { get { return (uint)Get(13); } }
+        public uint MaxDims { get { return (uint)Get(14); } }
+        public bool Supports(ClarionCompilerFile.FieldType type) { return Get(15, (int)type) != 0; }
+        public int MaxSize(ClarionCompilerFile.FieldType type) { return Get(16, (int)type); }
+        public bool Supports(KeyType type) { return Get(17, (int)type) != 0; }
+        public bool Supports(FileAttribute attr) { return Get(18, (int)attr) != 0; }
+        public unsafe bool Supports(KeyType type, KeyAttribute attr)
+        {
+            return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int, int, int>)c.Module1.Slot(driver, 19))(driver, (int)type, (int)attr) != 0;
+        }
+        public KeyAttribute[] GetSupportedAttributes(KeyType type)
+        {
+            return Array.FindAll((KeyAttribute[])Enum.GetValues(typeof(KeyAttribute)), attr => Supports(type, attr));
+        }
+        public FileAttribute[] GetSupportedAttributes() { return Array.FindAll((FileAttribute[])Enum.GetValues(typeof(FileAttribute)), Supports); }
+        public KeyType[] GetSupportedKeyTypes() { return Array.FindAll((KeyType[])Enum.GetValues(typeof(KeyType)), Supports); }
+        public ClarionCompilerFile.FieldType[] GetSupportedDataTypes()
+        {
+            return Array.FindAll((ClarionCompilerFile.FieldType[])Enum.GetValues(typeof(ClarionCompilerFile.FieldType)), Supports);
+        }
+
+        /// <summary>
+        /// The IDE frame is disabled while the driver's builder has the string.
+        /// </summary>
+        public unsafe bool ShowDriverStringDialog(ref string driverString)
+        {
+            __Clarion.IStringValEx* text = Commands.MakeIStringVal(driverString ?? String.Empty);
+            DisableIDEFrame(true);
+            bool built = ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, __Clarion.IStringValEx*, int>)c.Module1.Slot(driver, 20))(driver, text) != 0;
+            DisableIDEFrame(false);
+            if (built)
+                driverString = new string(((delegate* unmanaged[Cdecl]<__Clarion.IStringValEx*, sbyte*>)c.Module1.Slot(text, 0))(text));
+            ((delegate* unmanaged[Cdecl]<__Clarion.IStringValEx*, void>)c.Module1.Slot(text, 2))(text);
+            return built;
+        }
+
+        /// <summary>
+        /// The driver belongs to the runtime's registry; only the pointer is dropped.
+        /// </summary>
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing)
+                driver = null;
+        }
         public unsafe FileDriver(__Clarion.IFileDriver* d)
         {
             driver = d;
@@ -128,8 +164,22 @@ namespace Clarion.ASL
         {
             atStart = true;
         }
-        public object Current { get { throw new NotImplementedException(); } }
-        public bool MoveNext() { throw new NotImplementedException(); }
+        /// <summary>
+        /// The driver last moved to; the position is kept here, so enumerators over one list do
+        /// not disturb each other.
+        /// </summary>
+        private unsafe __Clarion.IFileDriver*       current = null;
+        public unsafe object Current { get { return current != null ? new FileDriver(current) : null; } }
+        public unsafe bool MoveNext()
+        {
+            // IFileDriverList::First and Next (stubs/native/clarion.h)
+            if (atStart)
+                current = ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, __Clarion.IFileDriver*>)c.Module1.Slot(list, 0))(list);
+            else if (current != null)
+                current = ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, __Clarion.IFileDriver*, __Clarion.IFileDriver*>)c.Module1.Slot(list, 1))(list, current);
+            atStart = false;
+            return current != null;
+        }
         protected virtual unsafe void Dispose( [MarshalAs(UnmanagedType.U1)] bool disposing )
         {
             if( disposing ) {
@@ -150,8 +200,27 @@ namespace Clarion.ASL
         private FileDriverEnumerator                enumerator;
         private unsafe __Clarion.IFileDriverList*   list = null;
         private unsafe CFileDriverListCallBack*     callback = null;
-        internal unsafe FileDriverList(__Clarion.IFileDriverList* l) { throw new NotImplementedException(); }
-        void ReleaseResources() { throw new NotImplementedException(); }
+        /// <summary>
+        /// Registers a callback with the runtime's list, so that this list hears of drivers added
+        /// or removed there.
+        /// </summary>
+        internal unsafe FileDriverList(__Clarion.IFileDriverList* l)
+        {
+            list = l;
+            callback = c.Module1.FileDriverCallBackCreate((CFileDriverListCallBack*)c.Module1.@new((uint)sizeof(CFileDriverListCallBack)), this);
+            // IFileDriverList::AddCallBack
+            ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, CFileDriverListCallBack*, void>)c.Module1.Slot(list, 2))(list, callback);
+        }
+        unsafe void ReleaseResources()
+        {
+            if (callback != null)
+            {
+                // IFileDriverList::RemoveCallBack
+                ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, CFileDriverListCallBack*, void>)c.Module1.Slot(list, 3))(list, callback);
+                c.Module1.FileDriverCallBackFree(callback);
+                callback = null;
+            }
+        }
 
         public event DriverEvent FileDriverAdded;
         protected void raise_FileDriverAdded( IASLFileDriver value0 )

@@ -82,7 +82,27 @@ namespace Clarion.ASL
             }
         }
         
-        string OSError() { throw new NotImplementedException(); }
+        /// <summary>
+        /// The system's text for the last error of this thread.
+        /// </summary>
+        unsafe string OSError()
+        {
+            sbyte* text = null;
+            // FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM
+            Module1.FormatMessage(0x1100, null, Module1.GetLastError(), 0, (sbyte*)&text, 0, null);
+            string res = new string(text);
+            Module1.LocalFree(text);
+            return res;
+        }
+
+        /// <summary>
+        /// The file name of one of the runtime's libraries, e.g. "ClaRTL90.dll" for "RTL". The
+        /// ANSI copy is never freed: the constructor needs it, and it is a few bytes per load.
+        /// </summary>
+        protected static unsafe sbyte* LibraryName(string kind)
+        {
+            return (sbyte*)Marshal.StringToHGlobalAnsi(Version.Prefix + kind + Version.V + ".dll").ToPointer();
+        }
         void ReleaseLibrary() 
         { 
             

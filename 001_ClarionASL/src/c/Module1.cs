@@ -1034,11 +1034,107 @@ namespace c
 
 		internal static unsafe uint sa(__Clarion.ThreadedCInterface* b)
 		{
-			throw new NotImplementedException();
+			// The count (references - 1) sits 4 bytes into the interface part, at +8 of the object.
+			return (uint)(Interlocked.Increment(ref *(int*)((byte*)b + 4)) + 1);
 		}
+		/// <summary>
+		/// Returns the references left; whoever sees 0 frees the object.
+		/// </summary>
 		internal static unsafe uint ob(__Clarion.ThreadedCInterface* b)
 		{
-			throw new NotImplementedException();
+			return (uint)(Interlocked.Decrement(ref *(int*)((byte*)b + 4)) + 1);
+		}
+
+		// The runtime's entry points (the stand-ins stubs/native/rtl.cpp and asl.cpp), in the
+		// libraries that Win32RTL and Win32ASL load.
+		[DllImport("ClaRTL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe __Clarion.IStringValEx* MakeStringVal(sbyte* text);
+		[DllImport("ClaRTL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern void AttachThreadToClarion(int attach);
+		[DllImport("ClaASL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe void* GetCWDialogService();
+		[DllImport("ClaASL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe __Clarion.IFileDriverList* QueryRegisteredFileDrivers();
+		[DllImport("ClaASL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe __Clarion.IDDList* QueryRegisteredDDs();
+		[DllImport("ClaASL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe __Clarion.Ufo* LongToUfo(int value);
+
+		/// <summary>
+		/// Entry of a native object's vtable; the slot order is the class declaration in
+		/// stubs/native/clarion.h.
+		/// </summary>
+		internal static unsafe void* Slot(void* obj, int index)
+		{
+			return (*(void***)obj)[index];
+		}
+		/// <summary>
+		/// A vtable for an object this module lays out: native pointers to the delegates, in slot
+		/// order. The delegates must stay alive as long as the table is used.
+		/// </summary>
+		internal static unsafe void** VTable(params Delegate[] slots)
+		{
+			void** table = (void**)Marshal.AllocHGlobal(slots.Length * sizeof(void*)).ToPointer();
+			for (int i = 0; i < slots.Length; i++)
+				table[i] = Marshal.GetFunctionPointerForDelegate(slots[i]).ToPointer();
+			return table;
+		}
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate uint FileDriverCallBackCount(Clarion.ASL.CFileDriverListCallBack* b);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void FileDriverCallBackNotify(Clarion.ASL.CFileDriverListCallBack* b, __Clarion.IFileDriver* driver);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate uint DatabaseEngineCallBackCount(Clarion.ASL.CDatabaseEngineListCallBack* b);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void DatabaseEngineCallBackNotify(Clarion.ASL.CDatabaseEngineListCallBack* b, __Clarion.IDataDictionary* dd);
+
+		static readonly unsafe Delegate[] fileDriverCallBackSlots = {
+			new FileDriverCallBackCount(FileDriverCallBackAddRef), new FileDriverCallBackCount(FileDriverCallBackRelease),
+			new FileDriverCallBackCount(FileDriverCallBackRefCount), new FileDriverCallBackNotify(FileDriverCallBackAdded),
+			new FileDriverCallBackNotify(FileDriverCallBackRemoving) };
+		static readonly unsafe void** fileDriverCallBackTable = VTable(fileDriverCallBackSlots);
+		static readonly unsafe Delegate[] databaseEngineCallBackSlots = {
+			new DatabaseEngineCallBackCount(DatabaseEngineCallBackAddRef), new DatabaseEngineCallBackCount(DatabaseEngineCallBackRelease),
+			new DatabaseEngineCallBackCount(DatabaseEngineCallBackRefCount), new DatabaseEngineCallBackNotify(DatabaseEngineCallBackAdded),
+			new DatabaseEngineCallBackNotify(DatabaseEngineCallBackRemoving) };
+		static readonly unsafe void** databaseEngineCallBackTable = VTable(databaseEngineCallBackSlots);
+
+		/// <summary>
+		/// Constructs the callback in b with one reference, held by the caller.
+		/// </summary>
+		internal static unsafe Clarion.ASL.CFileDriverListCallBack* FileDriverCallBackCreate(Clarion.ASL.CFileDriverListCallBack* b, Clarion.ASL.IFileDriverListCB t)
+		{
+			*(void***)b = fileDriverCallBackTable;
+			*(int*)((byte*)b + 8) = 0;
+			DriverListHandleAssign(DriverListHandleCreate((da*)((byte*)b + 36)), t);
+			return b;
+		}
+		/// <summary>
+		/// Drops the caller's reference; the last one frees the handle and the memory.
+		/// </summary>
+		internal static unsafe void FileDriverCallBackFree(Clarion.ASL.CFileDriverListCallBack* b)
+		{
+			if (FileDriverCallBackRelease(b) == 0u)
+			{
+				DriverListHandleFree((da*)((byte*)b + 36));
+				delete(b);
+			}
+		}
+		internal static unsafe Clarion.ASL.CDatabaseEngineListCallBack* DatabaseEngineCallBackCreate(Clarion.ASL.CDatabaseEngineListCallBack* b, Clarion.ASL.IDatabaseEngineListCB t)
+		{
+			*(void***)b = databaseEngineCallBackTable;
+			*(int*)((byte*)b + 8) = 0;
+			DatabaseListHandleAssign(DatabaseListHandleCreate((cj*)((byte*)b + 36)), t);
+			return b;
+		}
+		internal static unsafe void DatabaseEngineCallBackFree(Clarion.ASL.CDatabaseEngineListCallBack* b)
+		{
+			if (DatabaseEngineCallBackRelease(b) == 0u)
+			{
+				DatabaseListHandleFree((cj*)((byte*)b + 36));
+				delete(b);
+			}
 		}
 		internal static unsafe Clarion.ASL.UIEventInvoker* ti(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
 		{

@@ -1,0 +1,105 @@
+// Interfaces of the native runtime stand-ins (ClaRTL90.dll, ClaASL90.dll) as the .NET parts call
+// them: each method is a vtable slot, numbered in declaration order from 0 (a derived class goes
+// on after its base). The parts call slot N with this as the first argument (Cdecl). Flags are
+// returned as int (0 or 1) and strings as ANSI text owned by the object. Add methods at the end of
+// a class only, so the slots the parts already use keep their numbers.
+#pragma once
+
+// Text value. IStringVal is filled in by whoever it is handed to.
+class IStringVal {
+public:
+    virtual const char* GetValue() = 0;         // 0
+    virtual void SetValue(const char* text) = 0; // 1
+};
+
+// A string value made for .NET (MakeStringVal); the receiver releases it.
+class IStringValEx : public IStringVal {
+public:
+    virtual void Release() = 0;                 // 2
+};
+
+// The runtime's value holder.
+class Ufo {
+public:
+    virtual int GetLong() = 0;                  // 0
+    virtual void SetLong(int value) = 0;        // 1
+    virtual void Release() = 0;                 // 2
+};
+
+class IOSError {
+public:
+    virtual void Release() = 0;                 // 0
+};
+
+// A registered file driver. Codes: field types as ClarionCompilerFile.FieldType, key types,
+// key attributes and file attributes as the enums KeyType, KeyAttribute, FileAttribute of 001.
+class IFileDriver {
+public:
+    virtual const char* Name() = 0;             // 0
+    virtual const char* Description() = 0;      // 1
+    virtual const char* Extensions() = 0;       // 2
+    virtual const char* ExtensionName() = 0;    // 3
+    virtual const char* Id() = 0;               // 4
+    virtual const char* DLLName() = 0;          // 5
+    virtual const char* LibName() = 0;          // 6
+    virtual const char* DSI() = 0;              // 7
+    virtual int CanImport() = 0;                // 8
+    virtual int HasDriverStringBuilder() = 0;   // 9
+    virtual int SupportsBinaryMemos() = 0;      // 10
+    virtual int MaxKeys() = 0;                  // 11
+    virtual int MaxMemos() = 0;                 // 12
+    virtual unsigned MaxRecordLength() = 0;     // 13
+    virtual unsigned MaxDims() = 0;             // 14
+    virtual int SupportsType(int fieldType) = 0;            // 15
+    virtual int MaxSize(int fieldType) = 0;                 // 16
+    virtual int SupportsKeyType(int keyType) = 0;           // 17
+    virtual int SupportsFileAttribute(int attribute) = 0;   // 18
+    virtual int SupportsKeyAttribute(int keyType, int attribute) = 0; // 19
+    // Builds a driver string from the one given in text; 0 when there is no builder.
+    virtual int ShowDriverStringDialog(IStringVal* text) = 0;         // 20
+};
+
+// A registered database (dictionary) engine.
+class IDataDictionary {
+public:
+    virtual const char* Name() = 0;             // 0
+};
+
+// Callback objects that the .NET part lays out in native memory (c.Module1): vtable at +0,
+// reference count - 1 at +8, GCHandle of the .NET listener at +36. The lists AddRef a callback
+// when it is added and Release it when it is removed.
+class CFileDriverListCallBack {
+public:
+    virtual unsigned AddRef() = 0;              // 0
+    virtual unsigned Release() = 0;             // 1
+    virtual unsigned RefCount() = 0;            // 2
+    virtual void DriverAdded(IFileDriver* driver) = 0;          // 3
+    virtual void DriverBeingRemoved(IFileDriver* driver) = 0;   // 4
+};
+
+class CDatabaseEngineListCallBack {
+public:
+    virtual unsigned AddRef() = 0;              // 0
+    virtual unsigned Release() = 0;             // 1
+    virtual unsigned RefCount() = 0;            // 2
+    virtual void DatabaseAdded(IDataDictionary* dd) = 0;        // 3
+    virtual void DatabaseBeingRemoved(IDataDictionary* dd) = 0; // 4
+};
+
+// The registered drivers or engines. Next gives the item after the one given (null at the end),
+// so each caller keeps its own position.
+class IFileDriverList {
+public:
+    virtual IFileDriver* First() = 0;                           // 0
+    virtual IFileDriver* Next(IFileDriver* after) = 0;          // 1
+    virtual void AddCallBack(CFileDriverListCallBack* cb) = 0;  // 2
+    virtual void RemoveCallBack(CFileDriverListCallBack* cb) = 0; // 3
+};
+
+class IDDList {
+public:
+    virtual IDataDictionary* First() = 0;                       // 0
+    virtual IDataDictionary* Next(IDataDictionary* after) = 0;  // 1
+    virtual void AddCallBack(CDatabaseEngineListCallBack* cb) = 0;  // 2
+    virtual void RemoveCallBack(CDatabaseEngineListCallBack* cb) = 0; // 3
+};
