@@ -130,9 +130,9 @@ public:
 };
 
 // Removed items stay allocated: .NET wrappers made for the callbacks may still point at them.
-template <class List, class Item, class Concrete, class CallBack,
-          void (CallBack::*Added)(Item*), void (CallBack::*Removing)(Item*)>
-class Registry final : public List {
+template <class Item, class Concrete>
+class Registry final : public ItemList<Item> {
+    typedef ListCallBack<Item> CallBack;
     std::vector<Concrete*> items;
     std::vector<CallBack*> callbacks;
 public:
@@ -159,14 +159,14 @@ public:
     {
         items.push_back(item);
         for (CallBack* cb : std::vector<CallBack*>(callbacks))
-            (cb->*Added)(item);
+            cb->Added(item);
     }
     int Remove(const char* name)
     {
         for (Concrete* item : items)
             if (strcmp(item->Name(), name) == 0) {
                 for (CallBack* cb : std::vector<CallBack*>(callbacks))
-                    (cb->*Removing)(item);
+                    cb->BeingRemoved(item);
                 items.erase(std::find(items.begin(), items.end(), item));
                 return 1;
             }
@@ -174,10 +174,8 @@ public:
     }
 };
 
-Registry<IFileDriverList, IFileDriver, Driver, CFileDriverListCallBack,
-         &CFileDriverListCallBack::DriverAdded, &CFileDriverListCallBack::DriverBeingRemoved> drivers;
-Registry<IDDList, IDataDictionary, Engine, CDatabaseEngineListCallBack,
-         &CDatabaseEngineListCallBack::DatabaseAdded, &CDatabaseEngineListCallBack::DatabaseBeingRemoved> engines;
+Registry<IFileDriver, Driver> drivers;
+Registry<IDataDictionary, Engine> engines;
 
 std::string Trim(const std::string& s)
 {

@@ -68,38 +68,28 @@ public:
 // Callback objects that the .NET part lays out in native memory (c.Module1): vtable at +0,
 // reference count - 1 at +8, GCHandle of the .NET listener at +36. The lists AddRef a callback
 // when it is added and Release it when it is removed.
-class CFileDriverListCallBack {
+template <class Item>
+class ListCallBack {
 public:
     virtual unsigned AddRef() = 0;              // 0
     virtual unsigned Release() = 0;             // 1
     virtual unsigned RefCount() = 0;            // 2
-    virtual void DriverAdded(IFileDriver* driver) = 0;          // 3
-    virtual void DriverBeingRemoved(IFileDriver* driver) = 0;   // 4
-};
-
-class CDatabaseEngineListCallBack {
-public:
-    virtual unsigned AddRef() = 0;              // 0
-    virtual unsigned Release() = 0;             // 1
-    virtual unsigned RefCount() = 0;            // 2
-    virtual void DatabaseAdded(IDataDictionary* dd) = 0;        // 3
-    virtual void DatabaseBeingRemoved(IDataDictionary* dd) = 0; // 4
+    virtual void Added(Item* item) = 0;         // 3
+    virtual void BeingRemoved(Item* item) = 0;  // 4
 };
 
 // The registered drivers or engines. Next gives the item after the one given (null at the end),
 // so each caller keeps its own position.
-class IFileDriverList {
+template <class Item>
+class ItemList {
 public:
-    virtual IFileDriver* First() = 0;                           // 0
-    virtual IFileDriver* Next(IFileDriver* after) = 0;          // 1
-    virtual void AddCallBack(CFileDriverListCallBack* cb) = 0;  // 2
-    virtual void RemoveCallBack(CFileDriverListCallBack* cb) = 0; // 3
+    virtual Item* First() = 0;                  // 0
+    virtual Item* Next(Item* after) = 0;        // 1
+    virtual void AddCallBack(ListCallBack<Item>* cb) = 0;     // 2
+    virtual void RemoveCallBack(ListCallBack<Item>* cb) = 0;  // 3
 };
 
-class IDDList {
-public:
-    virtual IDataDictionary* First() = 0;                       // 0
-    virtual IDataDictionary* Next(IDataDictionary* after) = 0;  // 1
-    virtual void AddCallBack(CDatabaseEngineListCallBack* cb) = 0;  // 2
-    virtual void RemoveCallBack(CDatabaseEngineListCallBack* cb) = 0; // 3
-};
+typedef ListCallBack<IFileDriver> CFileDriverListCallBack;
+typedef ListCallBack<IDataDictionary> CDatabaseEngineListCallBack;
+typedef ItemList<IFileDriver> IFileDriverList;
+typedef ItemList<IDataDictionary> IDDList;
