@@ -10,6 +10,10 @@ static class Program
         { "winoptions", OptionsCommands.WinOptions },
         { "prj-parse", PrjCommands.Parse },
         { "prj-make", PrjCommands.Make },
+        { "attach", AslCommands.Attach },
+        { "drivers", AslCommands.Drivers },
+        { "driver-events", AslCommands.DriverEvents },
+        { "engines", AslCommands.Engines },
     };
 
     static int Main(string[] args)
