@@ -7,6 +7,7 @@ static class Program
 {
     static readonly Dictionary<string, Func<string[], int>> commands = new Dictionary<string, Func<string[], int>>
     {
+        { "newfile", DctCommands.NewFile },
     };
 
     static int Main(string[] args)

@@ -26,8 +26,62 @@ namespace Clarion.Dct {
 			this.externalNames = new Hashtable();
 		}
 
+		/// <summary>
+		/// Reads len fields from the input (the fields inside a nested group count among them) and
+		/// defines a field for each, with a nested group type for each group, then the methods.
+		/// A name the input made as "prefix:label" gives the prefix if none is known yet.
+		/// </summary>
 		public void DefineGroup(ref string prefix, uint len) {
-			throw new NotImplementedException();
+			fields = new List<FieldInformation>();
+			size = (int) fileDef.GroupSize;
+			extNames = builder.DefineField("__CLA____FldExtNames", typeof(Hashtable), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
+			fldNames = builder.DefineField("__CLA____FldNames", typeof(string[]), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
+			for (uint done = 0; done < len; done++) {
+				FieldInformation fld = new FieldInformation();
+				fld.type = fileDef.Type;
+				byte props = fileDef.Properties;
+				fld.size = fileDef.Size;
+				fld.info = fileDef.DecimalPlaces;
+				fld.name = fileDef.Label;
+				string name = fileDef.Name;
+				if ((props & 2) != 0)
+					fld.extName = name;
+				else if (string.IsNullOrEmpty(prefix) && name.IndexOf(':') > 0)
+					prefix = name.Substring(0, name.IndexOf(':'));
+				string picture = ((props & 4) != 0) ? fileDef.Picture : null;
+				if ((props & 8) != 0)
+					fld.offset = fileDef.Offset;
+				if ((props & 16) != 0)
+					fld.dims = fileDef.Dimensions;
+				string fieldName = fld.name;
+				if (fld.type == FieldTypes.GROUP) {
+					uint groupFields = fileDef.Fields;
+					fld.groupMaker = new DynGroupMaker(DefineGroup(fld.name, builder), fileDef);
+					fld.groupMaker.DefineGroup(ref prefix, groupFields);
+					fld.netType = fld.groupMaker.builder;
+					fld.GetValue = fld.groupMaker.RetrieveMethod;
+					fld.SetValue = fld.groupMaker.StoreMethod;
+					fieldName = "__CLA_CVar_" + fld.name;
+					done += groupFields;
+				}
+				else
+					fld.netType = GetType(fld.type);
+				fld.builder = builder.DefineField(fieldName, (fld.dims > 0) ? fld.GetArrayType() : fld.netType, FieldAttributes.Public);
+				if (fld.extName != null)
+					fld.builder.SetCustomAttribute(ClarionStructureMaker.NameBuilder(fld.extName));
+				if (picture != null)
+					fld.builder.SetCustomAttribute(ClarionStructureMaker.PictureBuilder(picture));
+				if (fld.offset != 0)
+					fld.builder.SetCustomAttribute(ClarionStructureMaker.OffsetBuilder(fld.offset));
+				if (fld.dims > 0) {
+					dimsNeeded = true;
+					fld.builder.SetCustomAttribute(ClarionStructureMaker.ArrayBuilder(new int[] { fld.dims }));
+				}
+				if (GetClaType(fld.type) != (EClaType) 500)
+					fld.builder.SetCustomAttribute(ClarionStructureMaker.ClaTypeBuilder(GetClaType(fld.type)));
+				fields.Add(fld);
+			}
+			AddMethods(prefix);
 		}
 
 		public MethodBuilder RetrieveMethod {
@@ -475,9 +529,11 @@ namespace Clarion.Dct {
 				case FieldTypes.GROUP:
 					generator.Emit(OpCodes.Ldelem_Ref);
 					break;
+				case FieldTypes.DATE:
+				case FieldTypes.TIME:
 				case FieldTypes.PDEC:
 				case FieldTypes.UDEC:
-					generator.Emit(OpCodes.Ldelema, typeof(ClaDecimal));
+					generator.Emit(OpCodes.Ldelema, fld.netType);
 					break;
 			} 
 			generator.Emit(OpCodes.Ldloc_0);
@@ -581,9 +637,9 @@ namespace Clarion.Dct {
 			generator.Emit(OpCodes.Stloc_0);
 
 			foreach (FieldInformation fld in fields) {
-				// Non-array fields, and arrays of strings or groups, are handled here; arrays of
-				// other element types are left untouched at this point.
-				if (fld.dims <= 0 || (fld.type == FieldTypes.CSTRING ||
+				// The reference fields, arrays, strings and groups, are replaced here; plain values
+				// were copied by the base clone.
+				if (fld.dims > 0 || (fld.type == FieldTypes.CSTRING ||
 								      fld.type == FieldTypes.PSTRING ||
 								      fld.type == FieldTypes.STRING ||
 								      fld.type == FieldTypes.GROUP)) {
@@ -611,7 +667,7 @@ namespace Clarion.Dct {
 						MethodInfo m = cloneStringFunc;
 						generator.Emit(OpCodes.Callvirt, m);
 					}
-					generator.Emit(OpCodes.Castclass, fld.netType);
+					generator.Emit(OpCodes.Castclass, (fld.dims > 0) ? fld.GetArrayType() : fld.netType);
 					generator.Emit(OpCodes.Stfld, fld.builder);
 					if (fld.dims > 0) {
 						switch (fld.type) {

@@ -169,6 +169,21 @@ namespace Clarion.Dct
 
 
 		/// <summary>
+		/// The CGroupBuffer getter or setter of this field's type, looked up once per type
+		/// </summary>
+		unsafe private MethodInfo BufferMethod(Hashtable table, sbyte letter)
+		{
+			if (table[this.type] == null)
+			{
+				sbyte* firstLetter = stackalloc sbyte[2];
+				firstLetter[0] = letter;
+				firstLetter[1] = 0;
+				InitMethod(table, firstLetter);
+			}
+			return (MethodInfo)table[this.type];
+		}
+
+		/// <summary>
 		/// Get the CLR array type (if this is an array)
 		/// </summary>
 		/// <returns>The array type</returns>
@@ -230,7 +245,7 @@ namespace Clarion.Dct
         /// </summary>
         public MethodInfo GetValue
         {
-            get { throw new NotImplementedException(); }
+            get { return (type == 22) ? groupGetMethod : BufferMethod(getMethods, (sbyte)'G'); }
             set 
             {
                 // Ignored unless type is 22, so type must be set before assigning the group
@@ -245,7 +260,7 @@ namespace Clarion.Dct
         /// </summary>
         public MethodInfo SetValue
         {
-            get { throw new NotImplementedException(); }
+            get { return (type == 22) ? groupSetMethod : BufferMethod(setMethods, (sbyte)'S'); }
             set 
             {
                 if (type == 22) 

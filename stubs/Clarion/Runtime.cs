@@ -1,6 +1,10 @@
 // Stand-in for the managed runtime library (namespace Clarion), which is not available here.
 // Placeholder bodies until the issue that owns this stand-in fills them in.
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Reflection;
 using System.Xml;
 
 namespace Clarion
@@ -10,43 +14,186 @@ namespace Clarion
         void __CLA_CopyFrom(object source);
     }
 
-    public class CFile
+    /// <summary>
+    /// The base of a file class: its record buffer, set up from the structure, and the keys and
+    /// memos it registers, in registration order.
+    /// </summary>
+    public abstract class CFile
     {
+        public readonly List<CKey> Keys = new List<CKey>();
+        public readonly List<CMemo> Memos = new List<CMemo>();
+        public CGroupBuffer RecordBuffer;
         public CFile() { }
-        public virtual CGroup __CLA_GetRecord() { throw new NotImplementedException(); }
-        public virtual void __CLA_Retrieve(CGroupBuffer buffer) { throw new NotImplementedException(); }
-        public virtual void __CLA_Store(CGroupBuffer buffer) { throw new NotImplementedException(); }
-        public void SetupFile(XmlDocument structure, int recordSize) { throw new NotImplementedException(); }
-        public void RegKey(CKey key) { throw new NotImplementedException(); }
-        public void RegMemo(CMemo memo) { throw new NotImplementedException(); }
+        public abstract CGroup __CLA_GetRecord();
+        public abstract void __CLA_Retrieve(CGroupBuffer buffer);
+        public abstract void __CLA_Store(CGroupBuffer buffer);
+        // The layout itself is in the emitted record; this stand-in needs only the size.
+        public void SetupFile(XmlDocument structure, int recordSize) { RecordBuffer = new CGroupBuffer(recordSize); }
+        public void RegKey(CKey key) { Keys.Add(key); }
+        public void RegMemo(CMemo memo) { Memos.Add(memo); }
     }
 
-    public class CGroup
+    /// <summary>
+    /// The base of a group or record class; the emitted classes store and retrieve their fields.
+    /// </summary>
+    public abstract class CGroup : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public string Prefix { get; private set; }
         public CGroup() { }
-        public CGroup(string prefix) { }
-        public virtual CGroup __CLA____Clone() { throw new NotImplementedException(); }
+        public CGroup(string prefix) { Prefix = prefix; }
+        public virtual CGroup __CLA____Clone() { return (CGroup)MemberwiseClone(); }
         public virtual CFile __CLA____GetFile() { return null; }
-        public void OnPropertyChanged() { throw new NotImplementedException(); }
-        public virtual void ___CLA_CopyFrom(object source) { throw new NotImplementedException(); }
-        public void __CLA_CopyFrom(object source) { throw new NotImplementedException(); }
-        public virtual void __CLA___Retrieve(CGroupBuffer buffer) { throw new NotImplementedException(); }
-        public virtual void __CLA___Store(CGroupBuffer buffer) { throw new NotImplementedException(); }
-        public virtual int __CLA___GetSize() { throw new NotImplementedException(); }
+        public void OnPropertyChanged()
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(null));
+        }
+        // CGroup holds no field values itself; each emitted group calls this, then copies its own.
+        public virtual void ___CLA_CopyFrom(object source) { }
+        public void __CLA_CopyFrom(object source) { ___CLA_CopyFrom(source); }
+        public abstract void __CLA___Retrieve(CGroupBuffer buffer);
+        public abstract void __CLA___Store(CGroupBuffer buffer);
+        public abstract int __CLA___GetSize();
     }
 
+    /// <summary>
+    /// A record buffer: each Set writes a value at an offset in the field's stored form, each Get
+    /// reads it back (into the given string object, or through the reference).
+    /// </summary>
     public class CGroupBuffer
     {
+        public readonly byte[] Bytes;
+        public CGroupBuffer(int size) { Bytes = new byte[size]; }
+
+        void Put(byte[] value, int offset) { Array.Copy(value, 0, Bytes, offset, value.Length); }
+        public void SetSystem_Byte(byte value, int offset) { Bytes[offset] = value; }
+        public void GetSystem_Byte(ref byte value, int offset) { value = Bytes[offset]; }
+        public void SetSystem_Int16(short value, int offset) { Put(BitConverter.GetBytes(value), offset); }
+        public void GetSystem_Int16(ref short value, int offset) { value = BitConverter.ToInt16(Bytes, offset); }
+        public void SetSystem_UInt16(ushort value, int offset) { Put(BitConverter.GetBytes(value), offset); }
+        public void GetSystem_UInt16(ref ushort value, int offset) { value = BitConverter.ToUInt16(Bytes, offset); }
+        public void SetSystem_Int32(int value, int offset) { Put(BitConverter.GetBytes(value), offset); }
+        public void GetSystem_Int32(ref int value, int offset) { value = BitConverter.ToInt32(Bytes, offset); }
+        public void SetSystem_UInt32(uint value, int offset) { Put(BitConverter.GetBytes(value), offset); }
+        public void GetSystem_UInt32(ref uint value, int offset) { value = BitConverter.ToUInt32(Bytes, offset); }
+        public void SetSystem_Single(float value, int offset) { Put(BitConverter.GetBytes(value), offset); }
+        public void GetSystem_Single(ref float value, int offset) { value = BitConverter.ToSingle(Bytes, offset); }
+        public void SetSystem_Double(double value, int offset) { Put(BitConverter.GetBytes(value), offset); }
+        public void GetSystem_Double(ref double value, int offset) { value = BitConverter.ToDouble(Bytes, offset); }
+
+        // DATE as day, month, year (2 bytes); TIME as hundredths, seconds, minutes, hours; zero is "none".
+        public void SetClarion_ClaDate(ClaDate value, int offset)
+        {
+            DateTime d = value.Value;
+            SetSystem_Int32(d == default(DateTime) ? 0 : d.Day | d.Month << 8 | d.Year << 16, offset);
+        }
+        public void GetClarion_ClaDate(ref ClaDate value, int offset)
+        {
+            int d = BitConverter.ToInt32(Bytes, offset);
+            value.Value = (d == 0) ? default(DateTime) : new DateTime(d >> 16, (d >> 8) & 0xFF, d & 0xFF);
+        }
+        public void SetClarion_ClaTime(ClaTime value, int offset)
+        {
+            TimeSpan t = value.Value;
+            SetSystem_Int32(t.Milliseconds / 10 | t.Seconds << 8 | t.Minutes << 16 | t.Hours << 24, offset);
+        }
+        public void GetClarion_ClaTime(ref ClaTime value, int offset)
+        {
+            int t = BitConverter.ToInt32(Bytes, offset);
+            value.Value = new TimeSpan(0, t >> 24, (t >> 16) & 0xFF, (t >> 8) & 0xFF, (t & 0xFF) * 10);
+        }
+
+        // Packed decimals: one nibble a digit, DECIMAL with the sign nibble first (F negative),
+        // PDECIMAL with it last (C positive, D negative).
+        void PutDecimal(ClaDecimal value, int offset, bool signLast)
+        {
+            int size = (value.Digits + 1) / 2;
+            string digits = decimal.Truncate(Math.Abs(value.Value) * (decimal)Math.Pow(10, value.Places)).ToString(CultureInfo.InvariantCulture).PadLeft(size * 2 - 1, '0');
+            string sign = (value.Value < 0) ? (signLast ? "D" : "F") : (signLast ? "C" : "0");
+            string nibbles = signLast ? digits + sign : sign + digits;
+            for (int i = 0; i < size; i++)
+                Bytes[offset + i] = Convert.ToByte(nibbles.Substring(2 * i, 2), 16);
+        }
+        void GetDecimal(ref ClaDecimal value, int offset, bool signLast)
+        {
+            string nibbles = BitConverter.ToString(Bytes, offset, (value.Digits + 1) / 2).Replace("-", "");
+            char sign = signLast ? nibbles[nibbles.Length - 1] : nibbles[0];
+            decimal v = decimal.Parse(signLast ? nibbles.Substring(0, nibbles.Length - 1) : nibbles.Substring(1), CultureInfo.InvariantCulture) / (decimal)Math.Pow(10, value.Places);
+            value.Value = (sign == (signLast ? 'D' : 'F')) ? -v : v;
+        }
+        public void SetClarion_ClaDecimal(ClaDecimal value, int offset) { PutDecimal(value, offset, false); }
+        public void GetClarion_ClaDecimal(ref ClaDecimal value, int offset) { GetDecimal(ref value, offset, false); }
+        public void SetClarion_PDecimal(ClaDecimal value, int offset) { PutDecimal(value, offset, true); }
+        public void GetClarion_PDecimal(ref ClaDecimal value, int offset) { GetDecimal(ref value, offset, true); }
+
+        // BFLOAT4 and BFLOAT8: the BASIC binary format, exponent byte last (bias 129), then the
+        // sign bit and the mantissa without its leading 1.
+        void PutBFloat(double value, int offset, int size)
+        {
+            long bits = BitConverter.DoubleToInt64Bits(value);
+            int mantissaBits = size * 8 - 9;
+            ulong mantissa = (ulong)bits & 0xFFFFFFFFFFFFFUL;
+            mantissa = (mantissaBits >= 52) ? mantissa << (mantissaBits - 52) : mantissa >> (52 - mantissaBits);
+            ulong b = (value == 0) ? 0 : (ulong)(((bits >> 52) & 0x7FF) - 1023 + 129) << (size * 8 - 8) | (ulong)(bits < 0 ? 1 : 0) << mantissaBits | mantissa;
+            for (int i = 0; i < size; i++)
+                Bytes[offset + i] = (byte)(b >> (8 * i));
+        }
+        double GetBFloat(int offset, int size)
+        {
+            ulong b = 0;
+            for (int i = 0; i < size; i++)
+                b |= (ulong)Bytes[offset + i] << (8 * i);
+            int mantissaBits = size * 8 - 9;
+            long exponent = (long)(b >> (size * 8 - 8));
+            ulong mantissa = b & ((1UL << mantissaBits) - 1);
+            mantissa = (mantissaBits >= 52) ? mantissa >> (mantissaBits - 52) : mantissa << (52 - mantissaBits);
+            return (exponent == 0) ? 0 : BitConverter.Int64BitsToDouble((long)((b >> mantissaBits) & 1) << 63 | (exponent - 129 + 1023) << 52 | (long)mantissa);
+        }
+        public void SetClarion_BFloat4(double value, int offset) { PutBFloat(value, offset, 4); }
+        public void GetClarion_BFloat4(ref double value, int offset) { value = GetBFloat(offset, 4); }
+        public void SetClarion_BFloat8(double value, int offset) { PutBFloat(value, offset, 8); }
+        public void GetClarion_BFloat8(ref double value, int offset) { value = GetBFloat(offset, 8); }
+
+        // Strings, one byte a character: STRING blank-padded, CSTRING ended by a zero byte, PSTRING
+        // with its length in the first byte.
+        void PutChars(string text, int offset, int count)
+        {
+            for (int i = 0; i < count; i++)
+                Bytes[offset + i] = (i < text.Length) ? (byte)text[i] : (byte)0;
+        }
+        string GetChars(int offset, int count)
+        {
+            char[] chars = new char[count];
+            for (int i = 0; i < count; i++)
+                chars[i] = (char)Bytes[offset + i];
+            return new string(chars);
+        }
+        public void SetClarion_ClaString(ClaString value, int offset) { PutChars(value.Value, offset, value.Size); }
+        public void GetClarion_ClaString(ClaString value, int offset) { value.Value = GetChars(offset, value.Size); }
+        public void SetClarion_CString(ClaString value, int offset) { PutChars(value.Value, offset, value.Size); }
+        public void GetClarion_CString(ClaString value, int offset) { value.Value = GetChars(offset, value.Size).Split('\0')[0]; }
+        public void SetClarion_PString(ClaString value, int offset)
+        {
+            Bytes[offset] = (byte)value.Value.Length;
+            PutChars(value.Value, offset + 1, value.Size - 1);
+        }
+        public void GetClarion_PString(ClaString value, int offset) { value.Value = GetChars(offset + 1, Bytes[offset]); }
     }
 
     public class CKey
     {
-        public CKey(int index, CFile file) { }
+        public readonly int Index;
+        public readonly CFile File;
+        public CKey(int index, CFile file) { Index = index; File = file; }
     }
 
     public class CMemo
     {
-        public CMemo(int index, CFile file) { }
+        public readonly int Index;
+        public readonly CFile File;
+        public CMemo(int index, CFile file) { Index = index; File = file; }
     }
 
     public class CBlob : CMemo
@@ -55,26 +202,60 @@ namespace Clarion
         public CBlob(int index, CFile file) : base(index, file) { }
     }
 
+    /// <summary>
+    /// A string of a fixed size in bytes: a STRING holds that many characters, blank-padded; a
+    /// CSTRING or PSTRING one fewer (the zero byte or the length byte takes the other).
+    /// </summary>
     public class ClaString
     {
         public enum EStringKind { CSTRING = 0, PSTRING = 2, STRING = 3 }
-        public ClaString(int size, EStringKind kind) { }
-        public object Clone() { throw new NotImplementedException(); }
-        public void AssignString(ClaString source) { throw new NotImplementedException(); }
+        public readonly int Size;
+        readonly EStringKind kind;
+        string value;
+        public ClaString(int size, EStringKind kind) { Size = size; this.kind = kind; Value = ""; }
+        public string Value
+        {
+            get { return value; }
+            set
+            {
+                int length = (kind == EStringKind.STRING) ? Size : Size - 1;
+                this.value = (value.Length > length) ? value.Substring(0, length) : value;
+                if (kind == EStringKind.STRING)
+                    this.value = this.value.PadRight(Size);
+            }
+        }
+        public object Clone() { return MemberwiseClone(); }
+        public void AssignString(ClaString source) { Value = source.Value; }
+        public override string ToString() { return value; }
     }
 
+    /// <summary>
+    /// A decimal of a number of digits, places of them after the point.
+    /// </summary>
     public struct ClaDecimal
     {
         public enum EDecimalKind { PDEC = 0, UDEC = 1 }
-        public ClaDecimal(int digits, int places, EDecimalKind kind) { throw new NotImplementedException(); }
+        public readonly int Digits, Places;
+        decimal value;
+        public ClaDecimal(int digits, int places, EDecimalKind kind) { Digits = digits; Places = places; value = 0; }
+        public decimal Value
+        {
+            get { return value; }
+            set { this.value = Math.Round(value, Places); }
+        }
+        public override string ToString() { return value.ToString("F" + Places, CultureInfo.InvariantCulture); }
     }
 
     public struct ClaDate
     {
+        public DateTime Value;
+        public override string ToString() { return (Value == default(DateTime)) ? "0" : Value.ToString("yyyy-MM-dd"); }
     }
 
     public struct ClaTime
     {
+        public TimeSpan Value;
+        public override string ToString() { return Value.ToString(@"hh\:mm\:ss\.ff"); }
     }
 
     public static class FieldTypes
@@ -88,20 +269,88 @@ namespace Clarion
 
     public enum EFieldValueType { }
 
+    /// <summary>
+    /// Reads a Field element: type="LONG" (a FieldTypes name, DECIMAL and PDECIMAL for the
+    /// decimals), size= the digits of a decimal or the bytes of a string, dim1= the elements of an
+    /// array. Sizes are in bytes; a group's is the sum of its fields that are not over another.
+    /// </summary>
     public static class ClaXmlField
     {
-        public static byte FldType(XmlNode field) { throw new NotImplementedException(); }
-        public static uint Size(XmlNode field) { throw new NotImplementedException(); }
-        public static uint GroupSize(XmlNode field) { throw new NotImplementedException(); }
-        public static uint FieldSize(XmlNode field) { throw new NotImplementedException(); }
-        public static uint Dims(XmlNode field) { throw new NotImplementedException(); }
+        static readonly string[] types = { null, "BYTE", "SHORT", "USHORT", "DATE", "TIME", "LONG", "ULONG", "SREAL", "REAL",
+            "DECIMAL", "PDECIMAL", null, "BFLOAT4", "BFLOAT8", null, null, null, "STRING", "CSTRING", "PSTRING", null, "GROUP" };
+        static readonly uint[] sizes = { 0, 1, 2, 2, 4, 4, 4, 4, 4, 8, 0, 0, 0, 4, 8 };
+
+        static uint Number(XmlNode node, string name)
+        {
+            XmlAttribute attribute = node.Attributes[name];
+            return (attribute == null) ? 0 : uint.Parse(attribute.Value);
+        }
+
+        public static byte FldType(XmlNode field)
+        {
+            int type = Array.IndexOf(types, field.Attributes["type"].Value.ToUpperInvariant());
+            if (type < 0)
+                throw new FormatException("Unknown field type " + field.Attributes["type"].Value);
+            return (byte)type;
+        }
+
+        public static uint Size(XmlNode field)
+        {
+            byte type = FldType(field);
+            if (type == FieldTypes.GROUP)
+                return GroupSize(field);
+            if (type == FieldTypes.UDEC || type == FieldTypes.PDEC)
+                return Number(field, "size") / 2 + 1;
+            return (type < sizes.Length) ? sizes[type] : Number(field, "size");
+        }
+
+        public static uint GroupSize(XmlNode field)
+        {
+            uint size = 0;
+            foreach (XmlNode inner in field.SelectNodes("Field"))
+                if (inner.Attributes["over"] == null)
+                    size += FieldSize(inner);
+            return size;
+        }
+
+        public static uint FieldSize(XmlNode field) { return Size(field) * Math.Max(1, Dims(field)); }
+        public static uint Dims(XmlNode field) { return Number(field, "dim1"); }
     }
 
     public static class RTLProcs
     {
         public const char ICONHANDIDX = (char)1, ICONQUESTIONIDX = (char)2, ICONEXCLAMATIONIDX = (char)3, ICONASTERISKIDX = (char)4;
         public static int MESSAGE(string text, string caption, string icon, string buttons, int defaultButton) { throw new NotImplementedException(); }
-        public static void CLEAR(CGroup group) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Numbers, decimals, dates and times to zero, STRINGs to blanks and other strings to
+        /// empty, each element of an array and each field of a nested group.
+        /// </summary>
+        public static void CLEAR(CGroup group)
+        {
+            foreach (FieldInfo field in group.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                field.SetValue(group, Cleared(field.GetValue(group)));
+        }
+
+        static object Cleared(object value)
+        {
+            Array array = value as Array;
+            if (array != null)
+                for (int i = 0; i < array.Length; i++)
+                    array.SetValue(Cleared(array.GetValue(i)), i);
+            else if (value is CGroup)
+                CLEAR((CGroup)value);
+            else if (value is ClaString)
+                ((ClaString)value).Value = "";
+            else if (value is ClaDecimal)
+            {
+                ClaDecimal d = (ClaDecimal)value;
+                d.Value = 0;
+                return d;
+            }
+            else if (value is ValueType)
+                return Activator.CreateInstance(value.GetType());
+            return value;
+        }
     }
 
     public class ClarionCompilerFile
@@ -109,12 +358,21 @@ namespace Clarion
         public enum FieldType { BYTE = 1, SHORT, USHORT, DATE, TIME, LONG, ULONG, SREAL, REAL, DECIMAL, PDECIMAL, BFLOAT4 = 13, BFLOAT8, STRING = 18, CSTRING, PSTRING, GROUP = 22 }
     }
 
+    /// <summary>
+    /// The attributes on the emitted types and fields; each keeps the value it was given.
+    /// </summary>
+    public abstract class ClaAttribute : Attribute
+    {
+        public readonly object Value;
+        protected ClaAttribute(object value) { Value = value; }
+    }
+
     [AttributeUsage(AttributeTargets.All)] public class NotTypeOnlyAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.All)] public class PreAttribute : Attribute { public PreAttribute(string prefix) { } }
-    [AttributeUsage(AttributeTargets.All)] public class NameAttribute : Attribute { public NameAttribute(string name) { } }
-    [AttributeUsage(AttributeTargets.All)] public class PictureAttribute : Attribute { public PictureAttribute(string picture) { } }
-    [AttributeUsage(AttributeTargets.All)] public class ClaOffsetAttribute : Attribute { public ClaOffsetAttribute(int offset) { } }
-    [AttributeUsage(AttributeTargets.All)] public class FieldValueTypeAttribute : Attribute { public FieldValueTypeAttribute(EFieldValueType type) { } }
-    [AttributeUsage(AttributeTargets.All)] public class ClaTypeAttribute : Attribute { public ClaTypeAttribute(EClaType type) { } }
-    [AttributeUsage(AttributeTargets.All)] public class ArrDimsAttribute : Attribute { public ArrDimsAttribute(int[] dims) { } }
+    [AttributeUsage(AttributeTargets.All)] public class PreAttribute : ClaAttribute { public PreAttribute(string prefix) : base(prefix) { } }
+    [AttributeUsage(AttributeTargets.All)] public class NameAttribute : ClaAttribute { public NameAttribute(string name) : base(name) { } }
+    [AttributeUsage(AttributeTargets.All)] public class PictureAttribute : ClaAttribute { public PictureAttribute(string picture) : base(picture) { } }
+    [AttributeUsage(AttributeTargets.All)] public class ClaOffsetAttribute : ClaAttribute { public ClaOffsetAttribute(int offset) : base(offset) { } }
+    [AttributeUsage(AttributeTargets.All)] public class FieldValueTypeAttribute : ClaAttribute { public FieldValueTypeAttribute(EFieldValueType type) : base(type) { } }
+    [AttributeUsage(AttributeTargets.All)] public class ClaTypeAttribute : ClaAttribute { public ClaTypeAttribute(EClaType type) : base(type) { } }
+    [AttributeUsage(AttributeTargets.All)] public class ArrDimsAttribute : ClaAttribute { public ArrDimsAttribute(int[] dims) : base(dims) { } }
 }
