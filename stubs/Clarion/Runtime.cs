@@ -1,5 +1,4 @@
 // Stand-in for the managed runtime library (namespace Clarion), which is not available here.
-// Placeholder bodies until the issue that owns this stand-in fills them in.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
