@@ -241,7 +241,8 @@ namespace Clarion.Dct
         }
 
         /// <summary>
-        /// The method used to get a value from this field/property. Only used with groups
+        /// The method used to get a value from this field/property. Only set for groups; other
+        /// types get their CGroupBuffer getter
         /// </summary>
         public MethodInfo GetValue
         {
@@ -256,7 +257,8 @@ namespace Clarion.Dct
         }
 
         /// <summary>
-        /// The method used to set a value in this field/property. Only used with groups.
+        /// The method used to set a value in this field/property. Only set for groups; other
+        /// types get their CGroupBuffer setter.
         /// </summary>
         public MethodInfo SetValue
         {
