@@ -14,6 +14,7 @@ static class Program
         { "drivers", AslCommands.Drivers },
         { "driver-events", AslCommands.DriverEvents },
         { "engines", AslCommands.Engines },
+        { "newfile", DctCommands.NewFile },
     };
 
     static int Main(string[] args)
