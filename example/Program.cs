@@ -15,6 +15,7 @@ static class Program
         { "driver-events", AslCommands.DriverEvents },
         { "engines", AslCommands.Engines },
         { "newfile", DctCommands.NewFile },
+        { "symbols", GenCommands.Symbols },
     };
 
     static int Main(string[] args)

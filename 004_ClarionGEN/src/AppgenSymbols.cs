@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using __Clarion;
+using Clarion.ASL;
 using Clarion.GEN;
 using Microsoft.VisualC;
 
@@ -22,12 +23,23 @@ namespace Clarion.GEN {
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool Add(object value, uint index) {
-            throw new NotImplementedException();
+            // An int goes over as a long, any other value as its text; the table takes the holder.
+            Ufo* ufo = Win32ASL.ASL().LongToUfo(value is int ? (int)value : 0);
+            if (!(value is int)) {
+                IntPtr text = Marshal.StringToHGlobalAnsi(Convert.ToString(value));
+                ((delegate* unmanaged[Cdecl]<Ufo*, sbyte*, void>)Module1.Slot(ufo, 4))(ufo, (sbyte*)text);
+                Marshal.FreeHGlobal(text);
+            }
+            IntPtr name = Marshal.StringToHGlobalAnsi(CurrentSymbol);
+            bool added = Module1.SymbolAdd(win32, (sbyte*)name, ufo, index) != 0;
+            Marshal.FreeHGlobal(name);
+            return added;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool Add(object value) {
-            throw new NotImplementedException();
+            // Index 0 is the symbol's single value.
+            return Add(value, 0u);
         }
 
         /// <summary>

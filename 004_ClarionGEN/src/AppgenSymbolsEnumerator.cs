@@ -42,15 +42,27 @@ namespace Clarion.GEN {
         }
 
         public virtual bool MoveNext() {
-            throw new NotImplementedException();
+            if (finished) {
+                return false;
+            }
+            pos++;
+            ((delegate* unmanaged[Cdecl]<Ufo*, int, void>)Module1.Slot(posUfo, 1))(posUfo, pos);
+            finished = Module1.SymbolName(win32, posUfo) == null;
+            return !finished;
         }
 
         string GetCurrent() {
-            throw new NotImplementedException();
+            // No symbol before the first MoveNext, past the last, or after Dispose.
+            sbyte* name = pos < 0 || finished ? null : Module1.SymbolName(win32, posUfo);
+            return name == null ? null : new string(name);
         }
 
         protected virtual void Dispose(bool disposing) {
-            throw new NotImplementedException();
+            if (posUfo != null) {
+                ((delegate* unmanaged[Cdecl]<Ufo*, void>)Module1.Slot(posUfo, 2))(posUfo);
+                posUfo = null;
+            }
+            finished = true;
         }
 
         public void Dispose() {

@@ -15,7 +15,10 @@ namespace Clarion.GEN {
         }
 
         protected virtual void Dispose(bool disposing) {
-            throw new NotImplementedException();
+            if (win32 != null) {
+                Module1.ServiceDlgRelease(win32);
+                win32 = null;
+            }
         }
 
         /// <summary>

@@ -232,13 +232,17 @@ void Load()
     Read(file);
 }
 
+// Holds a long or a text; each reads as the other (a text as its leading number).
 class LongUfo final : public Ufo {
     int value;
+    std::string text;
 public:
-    explicit LongUfo(int v) : value(v) {}
+    explicit LongUfo(int v) : value(v), text(std::to_string(v)) {}
     int GetLong() override { return value; }
-    void SetLong(int v) override { value = v; }
+    void SetLong(int v) override { value = v; text = std::to_string(v); }
     void Release() override { delete this; }
+    const char* GetText() override { return text.c_str(); }
+    void SetText(const char* t) override { text = t; value = atoi(t); }
 };
 
 }

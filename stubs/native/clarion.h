@@ -24,6 +24,8 @@ public:
     virtual int GetLong() = 0;                  // 0
     virtual void SetLong(int value) = 0;        // 1
     virtual void Release() = 0;                 // 2
+    virtual const char* GetText() = 0;          // 3: the value as text
+    virtual void SetText(const char* text) = 0; // 4
 };
 
 class IOSError {
