@@ -15,6 +15,7 @@ static class Program
         { "driver-events", AslCommands.DriverEvents },
         { "engines", AslCommands.Engines },
         { "newfile", DctCommands.NewFile },
+        { "ui-events", UiEventCommands.UiEvents },
     };
 
     static int Main(string[] args)

@@ -24,8 +24,13 @@ namespace Clarion.ASL {
       public unsafe UINetEvent(__Clarion.INetEvent * ev) {
         Ev = ev;
       }
-      internal unsafe void Register(UIEventInvoker* invoker) { throw new NotImplementedException(); }
-      internal void UnRegister() { throw new NotImplementedException(); }
+      // The native event's slots (stubs/native/clarion.h): Register, UnRegister.
+      internal unsafe void Register(UIEventInvoker* invoker) {
+        ((delegate* unmanaged[Cdecl]<__Clarion.INetEvent*, UIEventInvoker*, void>)c.Module1.Slot(Ev, 0))(Ev, invoker);
+      }
+      internal unsafe void UnRegister() {
+        ((delegate* unmanaged[Cdecl]<__Clarion.INetEvent*, void>)c.Module1.Slot(Ev, 1))(Ev);
+      }
    }
 
    [Serializable, ComVisible(true)]

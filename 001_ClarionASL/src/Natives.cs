@@ -85,7 +85,8 @@ namespace Clarion.ASL
     public struct CFileDriverListCallBack { }
 
     /// <summary>
-    /// +4 holds the GCHandle of the IUIEventInvoker; the rest is the native side's.
+    /// Laid out by c.Module1: +4 holds the GCHandle of the IUIEventInvoker, +8 the table of its
+    /// functions (UIEventInvokerTable in stubs/native/clarion.h).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     public struct UIEventInvoker { }

@@ -11,10 +11,32 @@ namespace Clarion.ASL
         /// </summary>
         private int count = 0;
 
-        unsafe UINetBinding(__Clarion.INetBinding* b) { throw new NotImplementedException(); }
-        internal UINetEvent Event(UIControlEvents ev) { throw new NotImplementedException(); }
-        void Disconnect() { throw new NotImplementedException(); }
-        bool IsCompatible(string iid) { throw new NotImplementedException(); }
+        unsafe UINetBinding(__Clarion.INetBinding* b) { obj = b; }
+        // The native binding's slots (stubs/native/clarion.h): IsCompatible, Event, Release.
+        internal unsafe UINetEvent Event(UIControlEvents ev)
+        {
+            if( obj == null ) return null;
+            __Clarion.INetEvent* e = ((delegate* unmanaged[Cdecl]<__Clarion.INetBinding*, int, __Clarion.INetEvent*>)c.Module1.Slot(obj, 1))(obj, (int)ev);
+            return e != null ? new UINetEvent(e) : null;
+        }
+        /// <summary>
+        /// Drops the native reference this wrapper holds; a disconnected binding is compatible with
+        /// nothing and has no events.
+        /// </summary>
+        unsafe void Disconnect()
+        {
+            if( obj == null ) return;
+            ((delegate* unmanaged[Cdecl]<__Clarion.INetBinding*, void>)c.Module1.Slot(obj, 2))(obj);
+            obj = null;
+        }
+        unsafe bool IsCompatible(string iid)
+        {
+            if( obj == null ) return false;
+            IntPtr id = Marshal.StringToHGlobalAnsi(iid);
+            int r = ((delegate* unmanaged[Cdecl]<__Clarion.INetBinding*, sbyte*, int>)c.Module1.Slot(obj, 0))(obj, (sbyte*)id.ToPointer());
+            Marshal.FreeHGlobal(id);
+            return r != 0;
+        }
         
         #region GUIDs
         /// <summary>

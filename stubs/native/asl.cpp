@@ -1,7 +1,8 @@
 // Stand-in for the native ASL library that 001 loads as ClaASL90.dll (Win32ASL): the registry of
 // file drivers and database engines, read at the first query from the plain text file named by
 // the environment variable ASL_REGISTRY (format: example/drivers.txt); the entry points a native
-// applet calls to add or remove one, which the registered callbacks hear of; value holders (Ufo).
+// applet calls to add or remove one, which the registered callbacks hear of; value holders (Ufo);
+// the dialog service and other UI bindings, with their events.
 #include "clarion.h"
 #include <algorithm>
 #include <fstream>
@@ -241,6 +242,43 @@ public:
     void Release() override { delete this; }
 };
 
+
+class NetEvent final : public INetEvent {
+public:
+    UIEventInvoker* invoker = nullptr;
+    void Register(UIEventInvoker* i) override { invoker = i; }
+    void UnRegister() override { invoker = nullptr; }
+};
+
+// Knows the interface ids it was made with; one the runtime made goes at its last Release.
+class Binding final : public INetBinding {
+    std::set<std::string> iids;
+    bool made;
+    NetEvent events[25];
+public:
+    int references = 0;
+    Binding(const char* ids, bool m) : made(m)
+    {
+        std::istringstream in(ids);
+        std::string id;
+        while (in >> id)
+            iids.insert(id);
+    }
+    int IsCompatible(const char* iid) override { return iids.count(iid) != 0; }
+    INetEvent* Event(int code) override
+    {
+        return code < 0 || code > 24 || (code >= 16 && code <= 19) ? nullptr : &events[code];
+    }
+    void Release() override
+    {
+        if (--references == 0 && made)
+            delete this;
+    }
+};
+
+// A dialog service is a binding too (IID_NetDialogService, IID_NetBinding).
+Binding service("5e61212c-a4c8-2542-a4e3-6301a8bf28eb c2b61077-bc0b-42db-8970-bd7f29bb6ee9", false);
+
 }
 
 extern "C" {
@@ -261,5 +299,40 @@ int AddToRegistry(const char* text)
 // Tell the callbacks, then remove the driver or engine of exactly this name; 0 when none.
 int RemoveFileDriver(const char* name) { Load(); return drivers.Remove(name); }
 int RemoveDatabaseEngine(const char* name) { Load(); return engines.Remove(name); }
+
+}
+
+extern "C" {
+
+// The dialog service, with a reference for the caller.
+INetBinding* GetCWDialogService()
+{
+    service.references++;
+    return &service;
+}
+
+// For a native applet (and the example host): a binding with the interface ids in iids (separated
+// by spaces), with a reference for the caller.
+INetBinding* MakeBinding(const char* iids)
+{
+    Binding* b = new Binding(iids, true);
+    b->references++;
+    return b;
+}
+
+// For a native applet: fires event code of source with a payload of shape type (UIEventTypes); a
+// binding payload hands the caller's reference on to the receiver. Returns 1 when an invoker got
+// it, 0 when none is registered, -1 when source has no such event.
+int FireUIEvent(INetBinding* source, int code, int type, int v1, int v2, const char* s1,
+                const char* s2, INetBinding* binding)
+{
+    NetEvent* ev = (NetEvent*)source->Event(code);
+    if (ev == nullptr)
+        return -1;
+    if (ev->invoker == nullptr)
+        return 0;
+    ev->invoker->table->Invoke(ev->invoker, code, type, v1, v2, s1, s2, binding);
+    return 1;
+}
 
 }

@@ -93,3 +93,38 @@ typedef ListCallBack<IFileDriver> CFileDriverListCallBack;
 typedef ListCallBack<IDataDictionary> CDatabaseEngineListCallBack;
 typedef ItemList<IFileDriver> IFileDriverList;
 typedef ItemList<IDataDictionary> IDDList;
+
+// UI bindings: the dialog service and the bindings the runtime hands out. A binding has an event
+// for each UIControlEvents code (0..15, 20..24); an event delivers to the one invoker registered.
+class INetBinding;
+
+// The .NET part's event receiver, laid out by c.Module1 without a C++ vtable (an 8-byte one at +0
+// would cover the GCHandle that the .NET side keeps at +4): +8 holds its function table. Destroy
+// (flags & 1 also frees the memory) and Dispose end the invoker; the .NET side does that itself,
+// so the runtime only calls Invoke: event code with a payload of shape type (UIEventTypes), the
+// arguments the shape does not use being ignored.
+struct UIEventInvoker;
+struct UIEventInvokerTable {
+    void* (*Destroy)(UIEventInvoker* self, unsigned flags);
+    void (*Dispose)(UIEventInvoker* self);
+    void (*Invoke)(UIEventInvoker* self, int code, int type, int v1, int v2, const char* s1,
+                   const char* s2, INetBinding* binding);
+};
+struct UIEventInvoker {
+    int reserved;
+    int handle;
+    const UIEventInvokerTable* table;
+};
+
+class INetEvent {
+public:
+    virtual void Register(UIEventInvoker* invoker) = 0;  // 0: takes the place of the one before
+    virtual void UnRegister() = 0;                       // 1
+};
+
+class INetBinding {
+public:
+    virtual int IsCompatible(const char* iid) = 0;       // 0: iid as text (UINetBinding's IID_*)
+    virtual INetEvent* Event(int code) = 0;              // 1: null when it has no such event
+    virtual void Release() = 0;                          // 2: drops one reference
+};

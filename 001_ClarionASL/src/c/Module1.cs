@@ -1031,6 +1031,37 @@ namespace c
 			handle.Target = t;
 			return b;
 		}
+		/// <summary>
+		/// What the runtime calls to fire event code: the payload's shape (UIEventTypes) picks
+		/// the Fire method of the invoker whose GCHandle sits at +4.
+		/// </summary>
+		internal static unsafe void UIEventInvokerInvoke(Clarion.ASL.UIEventInvoker* b, int code, int type, int v1, int v2, sbyte* s1, sbyte* s2, __Clarion.INetBinding* binding)
+		{
+			Clarion.ASL.IUIEventInvoker t = (Clarion.ASL.IUIEventInvoker)((GCHandle)new IntPtr(*(int*)((byte*)b + 4))).Target;
+			Clarion.ASL.UIControlEvents ev = (Clarion.ASL.UIControlEvents)code;
+			switch ((Clarion.ASL.UIEventTypes)type)
+			{
+			case Clarion.ASL.UIEventTypes.EvTypeVoid: t.Fire(ev); break;
+			case Clarion.ASL.UIEventTypes.EvTypeLong: t.FireLong(ev, v1); break;
+			case Clarion.ASL.UIEventTypes.EvTypeLong2: t.FireLong2(ev, v1, v2); break;
+			case Clarion.ASL.UIEventTypes.EvTypeString: t.FireString(ev, new string(s1)); break;
+			case Clarion.ASL.UIEventTypes.EvTypeString2: t.FireString2(ev, new string(s1), new string(s2)); break;
+			case Clarion.ASL.UIEventTypes.EvTypeLongString: t.FireLongString(ev, v1, new string(s1)); break;
+			case Clarion.ASL.UIEventTypes.EvTypeBinding: t.FireBinding(ev, Clarion.ASL.UINetBinding.MakeDialogService(new IntPtr(binding))); break;
+			default: ThrowUnknownEventCode(); break;
+			}
+		}
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void* UIEventInvokerDestroyFn(Clarion.ASL.UIEventInvoker* b, uint flags);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void UIEventInvokerDisposeFn(Clarion.ASL.UIEventInvoker* b);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void UIEventInvokerInvokeFn(Clarion.ASL.UIEventInvoker* b, int code, int type, int v1, int v2, sbyte* s1, sbyte* s2, __Clarion.INetBinding* binding);
+		// UIEventInvokerTable in stubs/native/clarion.h: Destroy, Dispose, Invoke.
+		static readonly unsafe Delegate[] uiEventInvokerSlots = {
+			new UIEventInvokerDestroyFn(UIEventInvokerDestroy), new UIEventInvokerDisposeFn(UIEventInvokerDispose),
+			new UIEventInvokerInvokeFn(UIEventInvokerInvoke) };
+		static readonly unsafe void** uiEventInvokerTable = VTable(uiEventInvokerSlots);
 
 		internal static unsafe uint sa(__Clarion.ThreadedCInterface* b)
 		{
@@ -1138,7 +1169,10 @@ namespace c
 		}
 		internal static unsafe Clarion.ASL.UIEventInvoker* ti(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
 		{
-			throw new NotImplementedException();
+			*(int*)b = 0;
+			InvokerHandleAssign(InvokerHandleCreate((dp*)((byte*)b + 4)), target);
+			*(void***)((byte*)b + 8) = uiEventInvokerTable;
+			return b;
 		}
 		internal static unsafe int pu(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
 		{
