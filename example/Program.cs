@@ -16,6 +16,7 @@ static class Program
         { "engines", AslCommands.Engines },
         { "newfile", DctCommands.NewFile },
         { "symbols", GenCommands.Symbols },
+        { "ui-events", UiEventCommands.UiEvents },
     };
 
     static int Main(string[] args)
