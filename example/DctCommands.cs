@@ -1,10 +1,15 @@
-// The job "build a file class from an XML structure": FileGenerator.NewFile as the dictionary calls
-// it, the record stored into the file's buffer and retrieved into the record of a fresh file.
+// The jobs of the dictionary part: "build a file class from an XML structure" (FileGenerator.NewFile
+// as the dictionary calls it, the record stored into the file's buffer and retrieved into the
+// record of a fresh file); "open or create a dictionary" (Win32Dictionary), where the dictionary
+// editor would add a file or change a field the host calls the engine's entry; and the file class
+// from the engine's file block (FileGenerator.FromDictionary), printed as the XML one.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Clarion;
 using Clarion.Dct;
 
@@ -18,7 +23,13 @@ static class DctCommands
             return 2;
         }
         string xml = File.ReadAllText(args[0]);
-        CFile file = FileGenerator.NewFile(xml);
+        return Print(FileGenerator.NewFile(xml), () => FileGenerator.NewFile(xml), args.Skip(1));
+    }
+
+    // Prints the fields, keys and memos of a file class, stores the assignments into its buffer
+    // and retrieves the buffer into another file of the class that fresh makes.
+    static int Print(CFile file, Func<CFile> fresh, IEnumerable<string> assignments)
+    {
         CGroup record = file.__CLA_GetRecord();
         Console.WriteLine("file {0} {1}", file.GetType().Name, Attributes(file.GetType()));
         Walk(record.GetType(), null, "");
@@ -27,8 +38,8 @@ static class DctCommands
         foreach (CMemo memo in file.Memos)
             Console.WriteLine("{0} {1} {2}", (memo is CBlob && ((CBlob)memo).IsBlob) ? "blob" : "memo", memo.Index, NameOf(file, memo));
 
-        for (int i = 1; i < args.Length; i++)
-            Assign(record, args[i]);
+        foreach (string assignment in assignments)
+            Assign(record, assignment);
         file.__CLA_Store(file.RecordBuffer);
         byte[] bytes = file.RecordBuffer.Bytes;
         Console.WriteLine("buffer ({0} bytes):", bytes.Length);
@@ -38,11 +49,81 @@ static class DctCommands
             Console.WriteLine("  {0:x4}  {1,-47}  {2}", line, BitConverter.ToString(part).Replace('-', ' '),
                 new string(part.Select(b => b >= 32 && b < 127 ? (char)b : '.').ToArray()));
         }
-        CFile fresh = FileGenerator.NewFile(xml);
-        fresh.__CLA_Retrieve(file.RecordBuffer);
+        CFile other = fresh();
+        other.__CLA_Retrieve(file.RecordBuffer);
         Console.WriteLine("retrieved into a fresh record:");
-        Walk(fresh.__CLA_GetRecord().GetType(), fresh.__CLA_GetRecord(), "");
+        Walk(other.__CLA_GetRecord().GetType(), other.__CLA_GetRecord(), "");
         return 0;
+    }
+
+    // Where the dictionary editor would: the engine's entries (stubs/native/dct.cpp), the error or null.
+    [DllImport("ClaDCT90.dll")] static extern IntPtr DctAddFile(string dictionary, string text);
+    [DllImport("ClaDCT90.dll")] static extern IntPtr DctChangeField(string dictionary, string file, string field, string attributes);
+
+    static Win32Dictionary Open(string path, string user)
+    {
+        string message = null;
+        Win32Dictionary dictionary = Win32Dictionary.Create(path, user, "", "1.0", ref message);
+        if (dictionary == null)
+            Console.Error.WriteLine(message);
+        else
+            dictionary.DictionaryCausedWarning += (sender, e) => Console.WriteLine("warning {0}: {1}: {2}", e.Item, e.Changed, e.Reason);
+        return dictionary;
+    }
+
+    static int Done(IntPtr error)
+    {
+        if (error != IntPtr.Zero)
+            Console.Error.WriteLine(Marshal.PtrToStringAnsi(error));
+        return (error == IntPtr.Zero) ? 0 : 1;
+    }
+
+    public static int DctCreate(string[] args)
+    {
+        if (args.Length != 2)
+        {
+            Console.Error.WriteLine("usage: dct-create <dictionary> <file description>");
+            return 2;
+        }
+        using (Win32Dictionary dictionary = Open(args[0], ""))
+            return (dictionary == null) ? 1 : Done(DctAddFile(args[0], File.ReadAllText(args[1])));
+    }
+
+    public static int DctSync(string[] args)
+    {
+        if (args.Length != 2 && args.Length < 5)
+        {
+            Console.Error.WriteLine("usage: dct-sync <dictionary> <user> [<file> <field> attribute=value ...]");
+            return 2;
+        }
+        using (Win32Dictionary dictionary = Open(args[0], args[1]))
+        {
+            if (dictionary == null || (args.Length > 2 && Done(DctChangeField(args[0], args[2], args[3], string.Join(" ", args.Skip(4)))) != 0))
+                return 1;
+            List<KeyValuePair<Guid, Guid>> changed;
+            dictionary.SetupSynchronise(out changed);
+            foreach (KeyValuePair<Guid, Guid> pair in changed)
+                Console.WriteLine("changed {0} of file {1}", pair.Key, pair.Value);
+            Console.WriteLine("{0} changed since {1}'s last synchronise", changed.Count, args[1]);
+        }
+        return 0;
+    }
+
+    public static int DctFile(string[] args)
+    {
+        if (args.Length < 2)
+        {
+            Console.Error.WriteLine("usage: dct-file <dictionary> <file> [field=value ...]");
+            return 2;
+        }
+        FileGenerator generator = new FileGenerator();
+        CFile file = generator.FromDictionary(args[0], args[1]);
+        if (file == null)
+        {
+            Console.Error.WriteLine(generator.UserCancelled ? "cancelled" : "no file " + args[1] + " in " + args[0]);
+            return 1;
+        }
+        return Print(file, () => generator.FromDictionary(args[0], args[1]), args.Skip(2));
     }
 
     // Prints the fields of a group type in the order of its field-name table (obj null), or the

@@ -15,6 +15,9 @@ static class Program
         { "driver-events", AslCommands.DriverEvents },
         { "engines", AslCommands.Engines },
         { "newfile", DctCommands.NewFile },
+        { "dct-create", DctCommands.DctCreate },
+        { "dct-sync", DctCommands.DctSync },
+        { "dct-file", DctCommands.DctFile },
     };
 
     static int Main(string[] args)

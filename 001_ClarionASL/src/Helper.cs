@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace Clarion.ASL
 {
@@ -8,7 +9,15 @@ namespace Clarion.ASL
         public Helper()
         {
         }
-        public static unsafe Guid ToGuid(_GUID* id) { throw new NotImplementedException(); }
+        /// <summary>
+        /// A GUID's 16 bytes in memory are those of a Guid made from the same bytes.
+        /// </summary>
+        public static unsafe Guid ToGuid(_GUID* id)
+        {
+            byte[] bytes = new byte[16];
+            Marshal.Copy((IntPtr)id, bytes, 0, 16);
+            return new Guid(bytes);
+        }
 
     }
 

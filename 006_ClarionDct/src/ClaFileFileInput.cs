@@ -4,12 +4,18 @@ using System.Runtime.InteropServices;
 namespace Clarion.Dct {
     /// <summary>
     /// Wraps a native file block; size, offset and dimension reads advance a shared cursor, so
-    /// callers must read them in stream order.
+    /// callers must read them in stream order. The field stream holds a group's field count and
+    /// size, then for each field its type and properties (bytes), size, decimal places (a byte),
+    /// label and name, then picture, offset and dimensions as the properties say, and a group's
+    /// own count, size and fields; a string is a length byte and that many characters.
     /// </summary>
     internal unsafe class ClaFileFileInput : Clarion.Dct.IDynFileInput, IDisposable {
         private const int DataOffset = 48;
         private const int NameOffset = 16;
-        private const int NameLengthOffset = 20;
+        private static readonly int NameLengthOffset = NameOffset + sizeof(void*);
+        private const int KeysOffset = 32;
+        private const int MemosOffset = 40;
+        private const int RecordSizeOffset = 56;
         private const int KeyCountOffset = 60;
         private const int MemoCountOffset = 61;
 
@@ -67,20 +73,44 @@ namespace Clarion.Dct {
             @in->Rewind(((ByteHolder)marker).value);
         }
 
-        public virtual bool IsGroup { get { throw new NotImplementedException(); } }
-        public virtual uint RecordFields { get { throw new NotImplementedException(); } }
-        public virtual uint Fields { get { throw new NotImplementedException(); } }
-        public virtual byte Type { get { throw new NotImplementedException(); } }
-        public virtual byte Properties { get { throw new NotImplementedException(); } }
-        public virtual uint GroupSize { get { throw new NotImplementedException(); } }
-        public virtual uint GroupInfo { get { throw new NotImplementedException(); } }
-        public virtual uint DecimalPlaces { get { throw new NotImplementedException(); } }
-        public virtual string Picture { get { throw new NotImplementedException(); } }
-        public virtual string Label { get { throw new NotImplementedException(); } }
-        public virtual string Name { get { throw new NotImplementedException(); } }
-        public virtual IMemoDesc Memo(uint m) { throw new NotImplementedException(); }
-        public virtual IKeyDesc Key(uint k) { throw new NotImplementedException(); }
-        public virtual void Finish(CFile newFile) { throw new NotImplementedException(); }
+        /// <summary>
+        /// A file with a field stream has a record.
+        /// </summary>
+        public virtual bool IsGroup { get { return *(void**)((byte*)winFile + DataOffset) != null; } }
+        public virtual uint RecordFields { get { return (uint)@in->ReadInt32(); } }
+        public virtual uint Fields { get { return (uint)@in->ReadInt32(); } }
+        public virtual byte Type { get { return @in->ReadByte(); } }
+        public virtual byte Properties { get { return @in->ReadByte(); } }
+        public virtual uint GroupSize { get { return (uint)@in->ReadInt32(); } }
+        /// <summary>
+        /// The stream tells no more of a group than its count and size.
+        /// </summary>
+        public virtual uint GroupInfo { get { return 0u; } }
+        public virtual uint DecimalPlaces { get { return @in->ReadByte(); } }
+        /// <summary>
+        /// Drops the first character of the stored picture, as XmlFileInput does.
+        /// </summary>
+        public virtual string Picture { get { return @in->ReadString().Substring(1); } }
+        public virtual string Label { get { return @in->ReadString(); } }
+        public virtual string Name { get { return @in->ReadString(); } }
+
+        /// <summary>
+        /// The block points to a list of pointers to the memo descriptors, and one to the keys'.
+        /// </summary>
+        public virtual IMemoDesc Memo(uint m) {
+            return new ClaMemoDesc((*(global::Cla_MEMODESC***)((byte*)winFile + MemosOffset))[m]);
+        }
+
+        public virtual IKeyDesc Key(uint k) {
+            return new ClaKeyDesc((*(global::Cla_KEYDESC***)((byte*)winFile + KeysOffset))[k]);
+        }
+
+        /// <summary>
+        /// Gives the file a record buffer of the block's record size.
+        /// </summary>
+        public virtual void Finish(CFile newFile) {
+            newFile.SetupFile(null, *(int*)((byte*)winFile + RecordSizeOffset));
+        }
 
         public virtual byte Memos {
             get {

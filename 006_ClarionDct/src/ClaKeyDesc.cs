@@ -9,14 +9,14 @@ namespace Clarion.Dct {
         public virtual string Name {
             get {
                 byte* desc = (byte*)key;
-                // When the int at offset 4 is zero, the name descriptor begins 8 bytes later.
-                if (*(int*)(desc + 4) == 0) {
-                    desc += 8;
+                // When the length of the first name descriptor is zero, the one after it is used.
+                if (*(int*)(desc + sizeof(void*)) == 0) {
+                    desc += sizeof(void*) + 4;
                 }
                 global::StrDesc* name = (global::StrDesc*)desc;
                 // The pointer and length are read from the first two fields of the name
                 // descriptor.
-                return new string(*(sbyte**)name, 0, *(int*)((byte*)name + 4));
+                return new string(*(sbyte**)name, 0, *(int*)((byte*)name + sizeof(void*)));
             }
         }
     }

@@ -29,6 +29,25 @@ namespace Clarion.Dct
         }
 
         /// <summary>
+        /// The file class of a file of a dictionary, from the engine's file block; null when the
+        /// engine gives none, its error code then telling why (UserCancelled).
+        /// </summary>
+        unsafe public CFile FromDictionary (string dictionary, string file)
+        {
+            DictionaryEngine engine = new DictionaryEngine();
+            IntPtr dictionaryName = Marshal.StringToHGlobalAnsi(dictionary);
+            IntPtr fileName = Marshal.StringToHGlobalAnsi(file);
+            Cla_FCBBLK* block = engine.FileBlock((sbyte*)dictionaryName, (sbyte*)fileName, errCode);
+            Marshal.FreeHGlobal(dictionaryName);
+            Marshal.FreeHGlobal(fileName);
+            if (block == null)
+                return null;
+            CFile result = Convert(block);
+            engine.FreeFileBlock(block);
+            return result;
+        }
+
+        /// <summary>
         /// Each call emits a new type, so two files built from the same XML are different types.
         /// </summary>
         public static CFile NewFile (string xmlFile)

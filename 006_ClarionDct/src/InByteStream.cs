@@ -28,5 +28,19 @@ namespace Clarion.Dct {
             Position += 4;
             return value;
         }
+
+        public byte ReadByte() {
+            return *Position++;
+        }
+
+        /// <summary>
+        /// A length byte, then that many characters.
+        /// </summary>
+        public string ReadString() {
+            int length = ReadByte();
+            string value = new string((sbyte*)Position, 0, length);
+            Position += length;
+            return value;
+        }
     }
 }

@@ -5,6 +5,10 @@ internal class Module1 {
     [DllImport("MSVCR80.dll", EntryPoint = "??2@YAPAXI@Z", CallingConvention = CallingConvention.Cdecl)]
     internal static extern unsafe void* @new(uint size);
 
+    // The dictionary engine's factory (stubs/native/dct.cpp).
+    [DllImport("ClaDCT90.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe global::__Clarion.IDictionaryEngine* CreateDictionaryEngine();
+
     /// <summary>
     /// Counts the node itself plus every nested Field at any depth, so a leaf yields 1 and a node
     /// with two leaf Fields yields 3.
