@@ -1,8 +1,7 @@
-// The jobs of the dictionary part: "build a file class from an XML structure" (FileGenerator.NewFile
-// as the dictionary calls it, the record stored into the file's buffer and retrieved into the
-// record of a fresh file); "open or create a dictionary" (Win32Dictionary), where the dictionary
-// editor would add a file or change a field the host calls the engine's entry; and the file class
-// from the engine's file block (FileGenerator.FromDictionary), printed as the XML one.
+// The jobs of 006: a file class from an XML structure (FileGenerator.NewFile as the dictionary calls
+// it, the record stored into the file's buffer and retrieved into the record of a fresh file) or
+// from the engine's file block; a dictionary opened or created (Win32Dictionary), where the
+// dictionary editor would add a file or change a field the host calls the engine's entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -73,29 +72,34 @@ static class DctCommands
 
     static int Done(IntPtr error)
     {
-        if (error != IntPtr.Zero)
-            Console.Error.WriteLine(Marshal.PtrToStringAnsi(error));
+        Console.Error.Write((error == IntPtr.Zero) ? "" : Marshal.PtrToStringAnsi(error) + "\n");
         return (error == IntPtr.Zero) ? 0 : 1;
+    }
+
+    static bool Usage(bool wrong, string usage)
+    {
+        if (wrong)
+            Console.Error.WriteLine("usage: " + usage);
+        return wrong;
     }
 
     public static int DctCreate(string[] args)
     {
-        if (args.Length != 2)
-        {
-            Console.Error.WriteLine("usage: dct-create <dictionary> <file description>");
+        if (Usage(args.Length != 2, "dct-create <dictionary> <file description>"))
             return 2;
-        }
         using (Win32Dictionary dictionary = Open(args[0], ""))
-            return (dictionary == null) ? 1 : Done(DctAddFile(args[0], File.ReadAllText(args[1])));
+        {
+            if (dictionary == null || Done(DctAddFile(args[0], File.ReadAllText(args[1]))) != 0)
+                return 1;
+        }
+        Console.WriteLine("added the file of {0} to {1}", args[1], args[0]);
+        return 0;
     }
 
     public static int DctSync(string[] args)
     {
-        if (args.Length != 2 && args.Length < 5)
-        {
-            Console.Error.WriteLine("usage: dct-sync <dictionary> <user> [<file> <field> attribute=value ...]");
+        if (Usage(args.Length != 2 && args.Length < 5, "dct-sync <dictionary> <user> [<file> <field> attribute=value ...]"))
             return 2;
-        }
         using (Win32Dictionary dictionary = Open(args[0], args[1]))
         {
             if (dictionary == null || (args.Length > 2 && Done(DctChangeField(args[0], args[2], args[3], string.Join(" ", args.Skip(4)))) != 0))
@@ -111,11 +115,8 @@ static class DctCommands
 
     public static int DctFile(string[] args)
     {
-        if (args.Length < 2)
-        {
-            Console.Error.WriteLine("usage: dct-file <dictionary> <file> [field=value ...]");
+        if (Usage(args.Length < 2, "dct-file <dictionary> <file> [field=value ...]"))
             return 2;
-        }
         FileGenerator generator = new FileGenerator();
         CFile file = generator.FromDictionary(args[0], args[1]);
         if (file == null)

@@ -1,14 +1,9 @@
 // Stand-in for the native dictionary engine that 006 loads as ClaDCT90.dll (DictionaryEngine):
-// dictionaries kept in plain text files of this engine's own format; their files with fields,
-// groups, memos and keys, each with an id (a GUID) and the serial number of its last change; per
-// user the serial of the last synchronise; the file control block of a file laid out as 006's
-// ClaFileFileInput, ClaKeyDesc and ClaMemoDesc read it; and the entry points the dictionary editor
-// would call to add a file or change a field.
-//
-// Format, one item a line, "kind [label] key=value ...": "dictionary" (version, password, serial),
-// "user ID" (serial), "file" (prefix, name), "field" (type, size, places, name, picture, over,
-// dim), "group" (as a field), "memo", "blob" and "key" (name); a file and a group hold the lines
-// up to their "end". A file the editor adds is described the same way (example/customer.txt).
+// dictionaries in plain text files of its own format (README), files with fields, groups, memos
+// and keys, each with an id (a GUID) and the serial of its last change; per user the serial of the
+// last synchronise; a file's control block laid out as 006's ClaFileFileInput, ClaKeyDesc and
+// ClaMemoDesc read it; the entry points the dictionary editor would call to add a file or change a
+// field.
 #include "clarion.h"
 #include <errno.h>
 #include <limits.h>
@@ -27,9 +22,7 @@
 
 struct _GUID { unsigned a; unsigned short b, c; unsigned char d[8]; };
 
-// The file control block. 006 reads the name (+16) and its length (after the pointer), the field
-// stream (+48) and the key and memo counts (+60, +61); the record size and the lists of key and
-// memo descriptors are where ClaFileFileInput looks for them.
+// The file control block and the descriptors at the offsets 006 reads (ClaFileFileInput).
 #pragma pack(push, 4)
 struct StrDesc { const char* text; int length; };
 struct Cla_KEYDESC { StrDesc name, label; };          // name empty (length 0): the label is used
@@ -148,14 +141,14 @@ _GUID ToGuid(const std::string& text)
     return g;
 }
 
-// Gives every item of n, and n, an id if it has none, and the serial.
+// Gives n and every item of it an id and the serial.
 void Stamp(Node& n, const std::string& serial)
 {
     static std::random_device random;
     char id[40];
     snprintf(id, sizeof id, "%08x-%04x-%04x-%04x-%04x%08x", random(), random() & 0xffff,
         random() & 0xffff, random() & 0xffff, random() & 0xffff, random());
-    n.at.emplace("id", id);
+    n.at["id"] = id;
     n.at["serial"] = serial;
     for (Node& i : n.items)
         Stamp(i, serial);
@@ -168,7 +161,7 @@ public:
     WarningCall warning;
     void* self;
     const char* GetValue() override { return path.c_str(); }
-    void SetValue(const char* text) override { path = text; }   // saved there from now on
+    void SetValue(const char* text) override { path = text; }
     bool Save()
     {
         std::ofstream out(path);
@@ -251,20 +244,11 @@ int Offset(const Node& g, const Node& f)
     return -offset;
 }
 
-// The error of the first field of unknown type in g, if any.
-const char* Check(const Node& g)
-{
-    for (const Node& f : g.items)
-        if (f.InRecord() && (Type(f) < 0 ? Fail(f.label + ": unknown type " + f.Get("type")) : Check(f)))
-            return error.c_str();
-    return nullptr;
-}
-
 struct Block : Cla_FCBBLK {
     std::vector<unsigned char> stream;
     std::list<std::string> texts;
-    std::vector<Cla_KEYDESC> keyList;
-    std::vector<Cla_MEMODESC> memoList;
+    std::list<Cla_KEYDESC> keyList;
+    std::list<Cla_MEMODESC> memoList;
     std::vector<Cla_KEYDESC*> keyPointers;
     std::vector<Cla_MEMODESC*> memoPointers;
 
@@ -274,9 +258,7 @@ struct Block : Cla_FCBBLK {
     void Int(int i) { Put(&i, 4); }
     void Str(const std::string& s) { Byte((unsigned char)s.size()); Put(s.data(), s.size()); }
 
-    // A group's field count (at any depth) and size, then each field: type, properties, size,
-    // places, label, name (else prefix:label), then the picture, the offset and the dimension
-    // (after its count) as the properties say, and a group's own fields.
+    // The group's fields as ClaFileFileInput reads them; a name defaults to prefix:label.
     void Fields(const Node& g, const std::string& prefix)
     {
         Int(Count(g));
@@ -393,19 +375,18 @@ public:
         b->fields = b->stream.data();
         b->recordSize = GroupSize(*f);
         for (const Node& i : f->items) {
-            if (i.kind == "key")
+            if (i.kind == "key") {
                 b->keyList.push_back({b->Text(i.Get("name")), b->Text(i.label)});
-            else if (i.kind == "memo" || i.kind == "blob")
+                b->keyPointers.push_back(&b->keyList.back());
+            } else if (i.kind == "memo" || i.kind == "blob") {
                 b->memoList.push_back({b->Text(i.Get("name")), b->Text(i.label), {0, (unsigned char)(i.kind == "blob" ? 4 : 0)}});
+                b->memoPointers.push_back(&b->memoList.back());
+            }
         }
-        for (Cla_KEYDESC& k : b->keyList)
-            b->keyPointers.push_back(&k);
-        for (Cla_MEMODESC& m : b->memoList)
-            b->memoPointers.push_back(&m);
         b->keys = b->keyPointers.data();
         b->memos = b->memoPointers.data();
-        b->keyCount = (unsigned char)b->keyList.size();
-        b->memoCount = (unsigned char)b->memoList.size();
+        b->keyCount = (unsigned char)b->keyPointers.size();
+        b->memoCount = (unsigned char)b->memoPointers.size();
         return b;
     }
 
@@ -433,9 +414,6 @@ const char* DctAddFile(const char* dictionary, const char* text)
     Node added;
     std::istringstream in(text);
     Read(in, added);
-    for (const Node& f : added.items)
-        if (f.kind != "file" ? Fail("not a file: " + f.kind + " " + f.label) : Check(f))
-            return error.c_str();
     std::string serial = d->Next();
     for (Node& f : added.items) {
         Stamp(f, serial);
