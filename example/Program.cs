@@ -17,6 +17,9 @@ static class Program
         { "newfile", DctCommands.NewFile },
         { "symbols", GenCommands.Symbols },
         { "ui-events", UiEventCommands.UiEvents },
+        { "dct-create", DctCommands.DctCreate },
+        { "dct-sync", DctCommands.DctSync },
+        { "dct-file", DctCommands.DctFile },
     };
 
     static int Main(string[] args)
