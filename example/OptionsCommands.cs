@@ -21,28 +21,7 @@ static class OptionsCommands
             Console.Error.WriteLine("usage: winoptions FILE [SECTION/.../ENTRY=VALUE | -SECTION/.../ENTRY] ...");
             return 2;
         }
-        List<string> top = new List<string> { "Versions", "paths", "Project System", "Type32" };
-        Properties group = null;
-        foreach (string raw in File.ReadAllLines(args[0]))
-        {
-            string line = raw.Trim();
-            if (line.Length == 0 || line.StartsWith("#"))
-                continue;
-            if (line.StartsWith("[") && line.EndsWith("]"))
-            {
-                string[] path = line.Substring(1, line.Length - 2).Split('/');
-                group = PropertyService.Get(path[0], new Properties());
-                for (int i = 1; i < path.Length; i++)
-                    group = group.Get(path[i], new Properties());
-                if (!top.Contains(path[0]))
-                    top.Insert(0, path[0]);
-                continue;
-            }
-            int eq = line.IndexOf('=');
-            if (eq < 0 || group == null)
-                throw new FormatException("not a [group] or a key=value in a group: " + line);
-            group[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
-        }
+        List<string> top = Load(args[0]);
 
         Console.WriteLine("== read through WinOptions");
         WinOptions options = new WinOptions();
@@ -80,6 +59,37 @@ static class OptionsCommands
             if (name != "paths" && name != "Project System")
                 Dump(name, PropertyService.Get<Properties>(name, null), "");
         return 0;
+    }
+
+    /// <summary>
+    /// Loads an options file into the property store as the IDE loads its options; returns the top
+    /// sections it names, then the built ones.
+    /// </summary>
+    internal static List<string> Load(string file)
+    {
+        List<string> top = new List<string> { "Versions", "paths", "Project System", "Type32" };
+        Properties group = null;
+        foreach (string raw in File.ReadAllLines(file))
+        {
+            string line = raw.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+                continue;
+            if (line.StartsWith("[") && line.EndsWith("]"))
+            {
+                string[] path = line.Substring(1, line.Length - 2).Split('/');
+                group = PropertyService.Get(path[0], new Properties());
+                for (int i = 1; i < path.Length; i++)
+                    group = group.Get(path[i], new Properties());
+                if (!top.Contains(path[0]))
+                    top.Insert(0, path[0]);
+                continue;
+            }
+            int eq = line.IndexOf('=');
+            if (eq < 0 || group == null)
+                throw new FormatException("not a [group] or a key=value in a group: " + line);
+            group[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
+        }
+        return top;
     }
 
     /// <summary>Walks "section/sub/..." through WinOptions; with create, makes what is missing.</summary>

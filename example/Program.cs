@@ -15,6 +15,11 @@ static class Program
         { "driver-events", AslCommands.DriverEvents },
         { "engines", AslCommands.Engines },
         { "newfile", DctCommands.NewFile },
+        { "message", AslMessagesCommands.Message },
+        { "message-buttons", AslMessagesCommands.MessageButtons },
+        { "file-dialog", AslMessagesCommands.FileDialog },
+        { "runtime-options", AslMessagesCommands.Options },
+        { "applet-error", AslMessagesCommands.AppletError },
     };
 
     static int Main(string[] args)

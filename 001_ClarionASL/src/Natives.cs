@@ -7,10 +7,23 @@ public struct _RTL_CRITICAL_SECTION { }
 public struct _EXCEPTION_POINTERS { }
 public struct _GUID { }
 public struct tagMSG { }
+/// <summary>
+/// Laid out by c.Module1: the vtables of the reading side at +0 and of the writing side at +8,
+/// GCHandles at +40..+56, the count at +60, the section and entry valid flags at +64 and +65.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 72)]
 public struct COptionsSection { }
+/// <summary>
+/// Laid out by c.Module1: a vtable only.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)]
 public struct CDotNet { }
 public struct CriticalSection { }
 public struct CriticalProcedure { }
+/// <summary>
+/// Laid out by c.Module1: vtable at +0, references - 1 at +8, the string GCHandles at +36 and +40.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 48)]
 public struct TrapError { }
 public enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
@@ -74,6 +87,10 @@ namespace __Clarion.Collections
 
 namespace Clarion.ASL
 {
+    /// <summary>
+    /// Laid out by c.Module1: vtable at +0, references - 1 at +8, GCHandle of the IASLInit at +36.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
     public struct CAppError { }
 
     /// <summary>

@@ -83,6 +83,16 @@ namespace Clarion.ASL
         }
 
         /// <summary>
+        /// Init, then hands the runtime the IDE's options and its handler of applet load errors;
+        /// without a handler the runtime's last error is kept (c.Module1.AslHandOver).
+        /// </summary>
+        public static void Init(IASLInit init, IWinOptions options)
+        {
+            Init();
+            c.Module1.AslHandOver(init, options);
+        }
+
+        /// <summary>
         /// Calling this before Init, or twice, dereferences a null core and throws.
         /// </summary>
         public static void Cleanup()

@@ -16,7 +16,7 @@ namespace Clarion.ASL
     {
         private static Win32RTL rtl = null;
 
-        unsafe Win32RTL() : base(LibraryName("RTL")) { }
+        unsafe Win32RTL() : base(LibraryName("RTL")) { c.Module1.DotNetHandOver(); }
         unsafe public IStringValEx* MakeStringVal(sbyte* text) { return c.Module1.MakeStringVal(text); }
         public void AttachThreadToClarion(int attach) { c.Module1.AttachThreadToClarion(attach); }
 

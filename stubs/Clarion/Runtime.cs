@@ -318,8 +318,44 @@ namespace Clarion
 
     public static class RTLProcs
     {
+        /// <summary>
+        /// The third character of an icon's code form 255, 1, index, 127: nonzero and below 128, as
+        /// a native applet passes it in one byte.
+        /// </summary>
         public const char ICONHANDIDX = (char)1, ICONQUESTIONIDX = (char)2, ICONEXCLAMATIONIDX = (char)3, ICONASTERISKIDX = (char)4;
-        public static int MESSAGE(string text, string caption, string icon, string buttons, int defaultButton) { throw new NotImplementedException(); }
+        static readonly System.Windows.Forms.MessageBoxIcon[] icons = { System.Windows.Forms.MessageBoxIcon.None,
+            System.Windows.Forms.MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxIcon.Question,
+            System.Windows.Forms.MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxIcon.Asterisk };
+        // The button sets in the order of MessageBoxButtons, each the sum of its button codes (1 OK,
+        // 2 Yes, 4 No, 8 Abort, 16 Retry, 32 Ignore, 64 Cancel); a set shows its buttons in the
+        // order of their codes.
+        static readonly int[] buttonSets = { 1, 65, 56, 70, 6, 80 };
+        // The code of each DialogResult's button.
+        static readonly int[] resultCodes = { 0, 1, 64, 8, 16, 32, 2, 4 };
+
+        /// <summary>
+        /// A message box with the button set given as the sum of its codes (another sum gives OK),
+        /// no icon or one in the code form, and the button of code defaultButton first focused (the
+        /// first button when it is not in the set). Returns the code of the button pressed. An icon
+        /// given in another form (a file) is not known here: ArgumentException.
+        /// </summary>
+        public static int MESSAGE(string text, string caption, string icon, string buttons, int defaultButton)
+        {
+            System.Windows.Forms.MessageBoxIcon image = System.Windows.Forms.MessageBoxIcon.None;
+            if (!string.IsNullOrEmpty(icon))
+            {
+                if (icon.Length != 4 || icon[0] != '\u00FF' || icon[1] != '\u0001' || icon[3] != '\u007F' || icon[2] == 0 || icon[2] >= icons.Length)
+                    throw new ArgumentException("no such icon: " + icon, "icon");
+                image = icons[icon[2]];
+            }
+            int set = Math.Max(0, Array.IndexOf(buttonSets, int.Parse(buttons, CultureInfo.InvariantCulture)));
+            int position = 0;
+            for (int code = 1; code < defaultButton && (buttonSets[set] & defaultButton) != 0; code <<= 1)
+                if ((buttonSets[set] & code) != 0)
+                    position++;
+            return resultCodes[(int)System.Windows.Forms.MessageBox.Show(text, caption, (System.Windows.Forms.MessageBoxButtons)set,
+                image, (System.Windows.Forms.MessageBoxDefaultButton)(position << 8))];
+        }
         /// <summary>
         /// Numbers, decimals, dates and times to zero, STRINGs to blanks and other strings to
         /// empty, each element of an array and each field of a nested group.

@@ -263,3 +263,75 @@ int RemoveFileDriver(const char* name) { Load(); return drivers.Remove(name); }
 int RemoveDatabaseEngine(const char* name) { Load(); return engines.Remove(name); }
 
 }
+
+// The IDE's options and where applet errors go, handed over by 001 (SetIDE), and the entries a
+// native applet calls to report a load error or to read, write and walk options (clarion.h).
+namespace {
+IAppletError* appletErrors;
+IOptions* ideOptions;
+}
+
+extern "C" {
+
+void SetIDE(IAppletError* errors, IOptions* options)
+{
+    appletErrors = errors;
+    ideOptions = options;
+}
+
+// What the error's receiver answers; 0 when there is none.
+int ReportAppletError(const char* applet, const char* message)
+{
+    return appletErrors ? appletErrors->Report(applet, message) : 0;
+}
+
+// Whether the section holds the entry; *value and *isString as its getters read them (0 for a
+// missing entry). 0 when there is no such section.
+int ReadOption(const char* section, const char* entry, int* value, int* isString)
+{
+    COptionsSection* s = ideOptions ? ideOptions->Section(section, 0) : nullptr;
+    if (!s)
+        return 0;
+    *value = s->GetLong(entry);
+    *isString = s->IsString(entry);
+    int found = s->ContainsEntry(entry);
+    s->Release();
+    return found;
+}
+
+// Writes the entry (making the section and entry when missing): a whole number through SetLong,
+// other text through SetString; a null value removes the entry. 0 when there are no options.
+int WriteOption(const char* section, const char* entry, const char* value)
+{
+    COptionsSection* s = ideOptions ? ideOptions->Section(section, 1) : nullptr;
+    if (!s)
+        return 0;
+    IOptionsWriter* w = s;
+    char* end = nullptr;
+    long number = value ? strtol(value, &end, 10) : 0;
+    if (!value)
+        s->RemoveEntry(entry);
+    else if (*value && !*end)
+        w->SetLong(entry, (int)number);
+    else
+        w->SetString(entry, value, 0);
+    s->Release();
+    return 1;
+}
+
+// Counts the entries and the sections in a section by walking them; 0 when there is no section.
+int CountOptions(const char* section, int* entries, int* sections)
+{
+    COptionsSection* s = ideOptions ? ideOptions->Section(section, 0) : nullptr;
+    if (!s)
+        return 0;
+    *entries = *sections = 0;
+    for (s->FirstEntry(); s->EntryValid(); s->NextEntry())
+        ++*entries;
+    for (s->FirstSection(); s->SectionValid(); s->NextSection())
+        ++*sections;
+    s->Release();
+    return 1;
+}
+
+}

@@ -93,3 +93,73 @@ typedef ListCallBack<IFileDriver> CFileDriverListCallBack;
 typedef ListCallBack<IDataDictionary> CDatabaseEngineListCallBack;
 typedef ItemList<IFileDriver> IFileDriverList;
 typedef ItemList<IDataDictionary> IDDList;
+
+// Objects through which the runtime reaches the IDE, laid out by 001 in native memory
+// (c.Module1) and handed over when it connects: CDotNet to ClaRTL90.dll (SetDotNet), the options
+// and an IAppletError to ClaASL90.dll (SetIDE).
+
+// The IDE's dialogs. Message: buttons the sum of the button codes (1 OK, 2 Yes, 4 No, 8 Abort,
+// 16 Retry, 32 Ignore, 64 Cancel) of a set, defButton the code of the button first focused (0:
+// the first), icon null or the code form 255, 1, index, 127; with no icon, the icon bits of mode,
+// a Win32 message box type (0x10 hand, 0x20 question, 0x30 exclamation, 0x40 asterisk), give it.
+// It returns the code of the button pressed. MessageWithButtons: buttons '|'-separated names;
+// returns what the IDE's message form returns (the position of the button pressed, from 1).
+// SelectFile: flags 1 save, 2 remember the folder, 4 no existence checks, 8 several files (the
+// name then "folder|a|b"); name holds the start name and gets the chosen one, index the filter
+// index; 1 when a name is chosen, 0 when cancelled.
+class CDotNet {
+public:
+    virtual int SelectFile(const char* title, IStringVal* name, const char* filter, unsigned flags, int* index) = 0; // 0
+    virtual unsigned Message(const char* text, const char* title, const char* icon, short buttons, unsigned defButton, unsigned mode) = 0; // 1
+    virtual unsigned MessageWithButtons(const char* text, const char* title, const char* icon, const char* buttons, unsigned defButton, unsigned mode) = 0; // 2
+    virtual int ProcessMessage(void* msg) = 0;  // 3
+};
+
+// A section of the IDE's options (COptionsSection): the reading side's vtable at +0, the writing
+// side's at +8. A missing entry reads as 0; a setter makes a missing entry. Walking: First, then
+// Next while Valid. The count starts at 1; the last Release frees the section.
+class IOptionsReader {
+public:
+    virtual unsigned AddRef() = 0;              // 0
+    virtual unsigned RefCount() = 0;            // 1
+    virtual int IsString(const char* entry) = 0;            // 2
+    virtual int GetLong(const char* entry) = 0;             // 3
+    virtual unsigned GetULong(const char* entry) = 0;       // 4
+    virtual void FirstEntry() = 0;              // 5
+    virtual void NextEntry() = 0;               // 6
+    virtual int EntryValid() = 0;               // 7
+    virtual void FirstSection() = 0;            // 8
+    virtual void NextSection() = 0;             // 9
+    virtual int SectionValid() = 0;             // 10
+    virtual int ContainsEntry(const char* entry) = 0;       // 11
+    virtual void RemoveEntry(const char* entry) = 0;        // 12
+    virtual void RemoveEntries() = 0;           // 13
+    virtual int ContainsSection(const char* section) = 0;   // 14
+    virtual void RemoveSection(const char* section) = 0;    // 15
+    virtual void RemoveSections() = 0;          // 16
+    virtual unsigned Release() = 0;             // 17
+};
+
+class IOptionsWriter {
+public:
+    virtual void SetString(const char* entry, const char* value, int encrypt) = 0;  // 0
+    virtual void SetData(const char* entry, unsigned length, const void* data) = 0; // 1
+    virtual void SetLong(const char* entry, int value) = 0;                         // 2
+    virtual void SetULong(const char* entry, unsigned value) = 0;                   // 3
+};
+
+class COptionsSection : public IOptionsReader, public IOptionsWriter {};
+
+// The IDE's options (IWinOptions): a new section object by name; a missing section is made when
+// create is nonzero, else null.
+class IOptions {
+public:
+    virtual COptionsSection* Section(const char* name, int create) = 0; // 0
+};
+
+// Where the runtime reports an applet's load error: CAppError hands it to the IDE (its answer),
+// TrapError keeps the last one (1).
+class IAppletError {
+public:
+    virtual int Report(const char* applet, const char* message) = 0;   // 0
+};

@@ -29,3 +29,36 @@ void AttachThreadToClarion(int attach) { attached = attach != 0; }
 int ThreadAttached() { return attached; }
 
 }
+
+// The IDE's dialogs, handed over by 001 when it connects, and the entries a native applet calls to
+// show a message or to ask for a file (clarion.h, CDotNet); 0 (null) before the hand-over.
+namespace {
+CDotNet* dotNet;
+thread_local std::string chosen;
+}
+
+extern "C" {
+
+void SetDotNet(CDotNet* d) { dotNet = d; }
+
+unsigned ShowMessage(const char* text, const char* title, const char* icon, short buttons, unsigned defButton, unsigned mode)
+{
+    return dotNet ? dotNet->Message(text, title, icon, buttons, defButton, mode) : 0;
+}
+
+unsigned ShowMessageWithButtons(const char* text, const char* title, const char* icon, const char* buttons, unsigned defButton, unsigned mode)
+{
+    return dotNet ? dotNet->MessageWithButtons(text, title, icon, buttons, defButton, mode) : 0;
+}
+
+// The chosen name, or null when cancelled; *index in and out.
+const char* SelectFile(const char* title, const char* name, const char* filter, unsigned flags, int* index)
+{
+    StringVal value(name);
+    if (!dotNet || !dotNet->SelectFile(title, &value, filter, flags, index))
+        return nullptr;
+    chosen = value.GetValue();
+    return chosen.c_str();
+}
+
+}

@@ -459,21 +459,23 @@ namespace c
 			((IEnumerator)gCHandle3.Target).Reset();
 			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
 			enumerator = (IEnumerator<string>)gCHandle2.Target;
-			*(bool*)((byte*)b + 60) = enumerator.MoveNext();
+			// The section-valid flag sits at +64, beside the entry-valid one at +65; the int at +60
+			// is the count.
+			*(bool*)((byte*)b + 64) = enumerator.MoveNext();
 		}
 		internal static unsafe void OptionsSectionNextSection(COptionsSection* b)
 		{
-			if (*((byte*)b + 60) != 0)
+			if (*((byte*)b + 64) != 0)
 			{
 				IEnumerator<string> enumerator;
 				GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
 				enumerator = (IEnumerator<string>)gCHandle.Target;
-				*(bool*)((byte*)b + 60) = enumerator.MoveNext();
+				*(bool*)((byte*)b + 64) = enumerator.MoveNext();
 			}
 		}
 		internal static unsafe int OptionsSectionSectionValid(COptionsSection* b)
 		{
-			return *((byte*)b + 60);
+			return *((byte*)b + 64);
 		}
 
 		internal static unsafe int OptionsSectionContainsEntry(COptionsSection* b, sbyte* entry)
@@ -784,15 +786,19 @@ namespace c
 		}
 		internal static unsafe void AppErrorPointerRelease(__Clarion.ap* b)
 		{
-			// Zero means nothing is held. After release the slot is zeroed, so a second call does
+			// Null means nothing is held. After release the slot is cleared, so a second call does
 			// nothing.
-			uint pointer = (uint)(*(int*)b);
-			if (pointer != 0u)
+			Clarion.ASL.CAppError* pointer = *(Clarion.ASL.CAppError**)b;
+			if (pointer != null)
 			{
 				// The interface part is 4 bytes into the object, and that address is what gets
-				// released.
-				ob((__Clarion.ThreadedCInterface*)(pointer + 4u));
-				*(int*)b = 0;
+				// released; the last reference frees the object.
+				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
+				{
+					AslInitHandleFree((aj*)((byte*)pointer + 36));
+					delete(pointer);
+				}
+				*(Clarion.ASL.CAppError**)b = null;
 			}
 		}
 		internal static unsafe Clarion.ASL.CAppError* AppErrorPointerGet(__Clarion.ap* b)
@@ -827,11 +833,16 @@ namespace c
 		}
 		internal static unsafe void TrapErrorPointerRelease(__Clarion.ar* b)
 		{
-			uint pointer = (uint)(*(int*)b);
-			if (pointer != 0u)
+			TrapError* pointer = *(TrapError**)b;
+			if (pointer != null)
 			{
-				ob((__Clarion.ThreadedCInterface*)(pointer + 4u));
-				*(int*)b = 0;
+				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
+				{
+					StringHandleFree((aq*)((byte*)pointer + 36));
+					StringHandleFree((aq*)((byte*)pointer + 40));
+					delete(pointer);
+				}
+				*(TrapError**)b = null;
 			}
 		}
 		internal static unsafe TrapError* TrapErrorPointerGet(__Clarion.ar* b)
@@ -1140,13 +1151,213 @@ namespace c
 		{
 			throw new NotImplementedException();
 		}
+		/// <summary>
+		/// Shows the file dialog with the start name held in name; when a name is chosen, writes it
+		/// (or "folder|a|b" for several) into name and the filter index into index, and returns 1.
+		/// </summary>
 		internal static unsafe int pu(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
 		{
-			throw new NotImplementedException();
+			// IStringVal::GetValue and SetValue (stubs/native/clarion.h)
+			Clarion.ASL.ThreadSafeFileDialog dialog = new Clarion.ASL.ThreadSafeFileDialog();
+			dialog.title = title == null ? null : new string(title);
+			dialog.name = new string(((delegate* unmanaged[Cdecl]<__Clarion.IStringVal*, sbyte*>)Slot(name, 0))(name));
+			dialog.filter = filter == null ? null : new string(filter);
+			dialog.flags = flags;
+			dialog.index = *index;
+			int result = dialog.ShowDialog();
+			if (result != 0)
+			{
+				IntPtr chosen = Marshal.StringToHGlobalAnsi(dialog.name);
+				((delegate* unmanaged[Cdecl]<__Clarion.IStringVal*, sbyte*, void>)Slot(name, 1))(name, (sbyte*)chosen);
+				Marshal.FreeHGlobal(chosen);
+				*index = dialog.index;
+			}
+			return result;
 		}
+		/// <summary>
+		/// The icon of a message whose mode is a Win32 message box type: its icon bits (0x10 hand,
+		/// 0x20 question, 0x30 exclamation, 0x40 asterisk) in the code form 255, 1, index, 127;
+		/// null for none.
+		/// </summary>
 		internal static unsafe string pw(CDotNet* b, uint mode)
 		{
-			throw new NotImplementedException();
+			char[] icons = { '\0', Clarion.RTLProcs.ICONHANDIDX, Clarion.RTLProcs.ICONQUESTIONIDX, Clarion.RTLProcs.ICONEXCLAMATIONIDX, Clarion.RTLProcs.ICONASTERISKIDX };
+			uint kind = (mode & 0xF0u) >> 4;
+			if (kind == 0u || kind >= icons.Length)
+				return null;
+			return new string(new char[] { '\u00FF', '\u0001', icons[kind], '\u007F' });
+		}
+
+		// The objects through which the runtime reaches the IDE (stubs/native/clarion.h), and the
+		// runtime's entries that take them.
+		[DllImport("ClaRTL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe void SetDotNet(CDotNet* dotNet);
+		[DllImport("ClaASL90.dll", CallingConvention = CallingConvention.Cdecl)]
+		internal static extern unsafe void SetIDE(void* errors, void* options);
+
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate int DotNetSelectFileSlot(CDotNet* b, sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate uint DotNetMessageSlot(CDotNet* b, sbyte* message, sbyte* title, sbyte* icon, short buttons, uint defButton, uint mode);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate uint DotNetMessageWithButtonsSlot(CDotNet* b, sbyte* message, sbyte* title, sbyte* icon, sbyte* buttons, uint defButton, uint mode);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate int DotNetProcessMessageSlot(CDotNet* b, tagMSG* message);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate COptionsSection* OptionsSectionOpen(void* b, sbyte* name, int create);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate uint OptionsSectionCount(COptionsSection* b);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate int OptionsSectionQuery(COptionsSection* b, sbyte* name);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate uint OptionsSectionQueryULong(COptionsSection* b, sbyte* name);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void OptionsSectionStep(COptionsSection* b);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate int OptionsSectionFlag(COptionsSection* b);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void OptionsSectionRemove(COptionsSection* b, sbyte* name);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void OptionsSectionSetStringSlot(COptionsSection* b, sbyte* entry, sbyte* value, int encrypt);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void OptionsSectionSetDataSlot(COptionsSection* b, sbyte* entry, uint len, void* value);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void OptionsSectionSetLongSlot(COptionsSection* b, sbyte* entry, int value);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate void OptionsSectionSetULongSlot(COptionsSection* b, sbyte* entry, uint value);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate int AppErrorReportSlot(Clarion.ASL.CAppError* b, sbyte* obj, sbyte* msg);
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		internal unsafe delegate int TrapErrorStoreSlot(TrapError* b, sbyte* obj, sbyte* msg);
+
+		static readonly unsafe Delegate[] dotNetSlots = {
+			new DotNetSelectFileSlot(DotNetSelectFile), new DotNetMessageSlot(DotNetMessage),
+			new DotNetMessageWithButtonsSlot(DotNetMessageWithButtons), new DotNetProcessMessageSlot(DotNetProcessMessage) };
+		static readonly unsafe void** dotNetTable = VTable(dotNetSlots);
+		static readonly unsafe Delegate[] optionsSlots = { new OptionsSectionOpen(OptionsOpenSection) };
+		static readonly unsafe void** optionsTable = VTable(optionsSlots);
+		static readonly unsafe Delegate[] optionsSectionSlots = {
+			new OptionsSectionCount(OptionsSectionAddRef), new OptionsSectionCount(OptionsSectionRefCount),
+			new OptionsSectionQuery(OptionsSectionIsString), new OptionsSectionQuery(OptionsSectionGetLong),
+			new OptionsSectionQueryULong(OptionsSectionGetULong), new OptionsSectionStep(OptionsSectionFirstEntry),
+			new OptionsSectionStep(OptionsSectionNextEntry), new OptionsSectionFlag(OptionsSectionEntryValid),
+			new OptionsSectionStep(OptionsSectionFirstSection), new OptionsSectionStep(OptionsSectionNextSection),
+			new OptionsSectionFlag(OptionsSectionSectionValid), new OptionsSectionQuery(OptionsSectionContainsEntry),
+			new OptionsSectionRemove(OptionsSectionRemoveEntry), new OptionsSectionStep(OptionsSectionRemoveEntries),
+			new OptionsSectionQuery(OptionsSectionContainsSection), new OptionsSectionRemove(OptionsSectionRemoveSection),
+			new OptionsSectionStep(OptionsSectionRemoveSections), new OptionsSectionCount(OptionsSectionRelease) };
+		static readonly unsafe void** optionsSectionTable = VTable(optionsSectionSlots);
+		static readonly unsafe Delegate[] optionsSectionWriterSlots = {
+			new OptionsSectionSetStringSlot(OptionsSectionSetString), new OptionsSectionSetDataSlot(OptionsSectionSetData),
+			new OptionsSectionSetLongSlot(OptionsSectionSetLong), new OptionsSectionSetULongSlot(OptionsSectionSetULong) };
+		static readonly unsafe void** optionsSectionWriterTable = VTable(optionsSectionWriterSlots);
+		static readonly unsafe Delegate[] appErrorSlots = { new AppErrorReportSlot(AppErrorReport) };
+		static readonly unsafe void** appErrorTable = VTable(appErrorSlots);
+		static readonly unsafe Delegate[] trapErrorSlots = { new TrapErrorStoreSlot(TrapErrorStore) };
+		static readonly unsafe void** trapErrorTable = VTable(trapErrorSlots);
+
+		static unsafe CDotNet* dotNet;
+		// The options object (vtable at +0, GCHandle of the IWinOptions at +8) and the holders of
+		// the error object handed to the runtime.
+		static unsafe void* options;
+		static unsafe __Clarion.ap* appError;
+		static unsafe __Clarion.ar* trapError;
+
+		/// <summary>
+		/// Hands the runtime the IDE's dialogs (CDotNet, made once).
+		/// </summary>
+		internal static unsafe void DotNetHandOver()
+		{
+			if (dotNet == null)
+			{
+				dotNet = (CDotNet*)@new((uint)sizeof(CDotNet));
+				*(void***)dotNet = dotNetTable;
+			}
+			SetDotNet(dotNet);
+		}
+		/// <summary>
+		/// Hands the runtime the IDE's options and where applet errors go: a CAppError over the
+		/// IDE's IASLInit or, with none, a TrapError that keeps the last error. The error object
+		/// handed before is released.
+		/// </summary>
+		internal static unsafe void AslHandOver(Clarion.ASL.IASLInit init, Clarion.ASL.IWinOptions winOptions)
+		{
+			if (options == null)
+			{
+				options = @new(16u);
+				*(void***)options = optionsTable;
+				OptionsHandleCreate((ao*)((byte*)options + 8));
+				appError = AppErrorPointerInit((__Clarion.ap*)@new(8u), null);
+				trapError = TrapErrorPointerInit((__Clarion.ar*)@new(8u), null);
+			}
+			OptionsHandleAssign((ao*)((byte*)options + 8), winOptions);
+			AppErrorPointerRelease(appError);
+			TrapErrorPointerRelease(trapError);
+			void* errors;
+			if (init != null)
+			{
+				errors = @new((uint)sizeof(Clarion.ASL.CAppError));
+				*(void***)errors = appErrorTable;
+				AslInitHandleCreate((aj*)((byte*)errors + 36), init);
+				AppErrorPointerInit(appError, (Clarion.ASL.CAppError*)errors);
+			}
+			else
+			{
+				errors = @new((uint)sizeof(TrapError));
+				*(void***)errors = trapErrorTable;
+				StringHandleCreate((aq*)((byte*)errors + 36));
+				StringHandleCreate((aq*)((byte*)errors + 40));
+				TrapErrorPointerInit(trapError, (TrapError*)errors);
+			}
+			// One reference, the holder's.
+			*(int*)((byte*)errors + 8) = 0;
+			SetIDE(errors, options);
+		}
+		/// <summary>
+		/// The options object's one method: a new COptionsSection (one reference, the caller's)
+		/// over the named section; a missing one is made when create is nonzero, else null.
+		/// </summary>
+		internal static unsafe COptionsSection* OptionsOpenSection(void* b, sbyte* name, int create)
+		{
+			string text = new string(name);
+			GCHandle handle = (GCHandle)new IntPtr(*(int*)((byte*)b + 8));
+			Clarion.ASL.IWinOptions winOptions = (Clarion.ASL.IWinOptions)handle.Target;
+			Clarion.ASL.IWinOptionSection section = winOptions.Section(text);
+			if (section == null && create != 0)
+				section = winOptions.CreateSection(text);
+			if (section == null)
+				return null;
+			COptionsSection* result = (COptionsSection*)@new((uint)sizeof(COptionsSection));
+			*(void***)result = optionsSectionTable;
+			*(void***)((byte*)result + 8) = optionsSectionWriterTable;
+			// Iteration sources, the enumerator, the read and the write section.
+			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 40)), section);
+			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 44)), section);
+			ObjectHandleCreate((am*)((byte*)result + 48));
+			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 52)), section);
+			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 56)), section);
+			*(int*)((byte*)result + 60) = 1;
+			*(short*)((byte*)result + 64) = 0;
+			return result;
+		}
+		/// <summary>
+		/// Drops a reference; the last one frees the handles and the memory.
+		/// </summary>
+		internal static unsafe uint OptionsSectionRelease(COptionsSection* b)
+		{
+			uint count = (uint)Interlocked.Decrement(ref *(int*)((byte*)b + 60));
+			if (count == 0u)
+			{
+				for (int offset = 40; offset <= 56; offset += 4)
+				{
+					if (offset == 48)
+						ObjectHandleFree((am*)((byte*)b + offset));
+					else
+						SectionHandleFree((al*)((byte*)b + offset));
+				}
+				delete(b);
+			}
+			return count;
 		}
 
 		// This module has no per-process or native initializers of its own.
