@@ -1,5 +1,6 @@
 // Stand-in for the native runtime library that 001 loads as ClaRTL90.dll (Win32RTL): string
-// values that keep a copy of their text, and the attach of .NET threads to the runtime.
+// values that keep a copy of their text, the attach of .NET threads to the runtime, and the
+// message boxes and file dialogs of native applets, shown by the IDE (CDotNet).
 #include "clarion.h"
 #include <string>
 

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+using Clarion;
+using Clarion.ASL;
+using Clarion.Base;
+using ICSharpCode.Core;
+using Xunit;
+
+// The runtime reaching the IDE (001) over the native stand-ins, joined as the example host joins
+// it: the test calls the runtime's entries where a native applet would and answers the dialogs
+// (DialogAnswer, from the example).
+public unsafe class AslMessagesTests
+{
+    [DllImport("ClaRTL90.dll")] static extern uint ShowMessage(string text, string title, byte[] icon, short buttons, uint defButton, uint mode);
+    [DllImport("ClaRTL90.dll")] static extern uint ShowMessageWithButtons(string text, string title, byte[] icon, string buttons, uint defButton, uint mode);
+    [DllImport("ClaRTL90.dll")] static extern IntPtr SelectFile(string title, string name, string filter, uint flags, ref int index);
+    [DllImport("ClaASL90.dll")] static extern int ReportAppletError(string applet, string message);
+    [DllImport("ClaASL90.dll")] static extern int ReadOption(string section, string entry, out int value, out int isString);
+    [DllImport("ClaASL90.dll")] static extern int WriteOption(string section, string entry, string value);
+    [DllImport("ClaASL90.dll")] static extern int CountOptions(string section, out int entries, out int sections);
+
+    static readonly string folder = Path.Combine(Path.GetTempPath(), "asl-messages");
+    static readonly List<string> heard = new List<string>();
+
+    // The IDE's handler of applet errors and its message form.
+    class Ide : IASLInit, IMessage
+    {
+        public bool Error(string applet, AppletLoadError code) { return false; }
+        public bool Error(string applet, string cause) { heard.Add(applet + ": " + cause); return cause != "refused"; }
+        public int Show(string message, string title, string[] buttons) { heard.Add(title + ": " + message + " " + string.Join(",", buttons)); return buttons.Length; }
+    }
+
+    static AslMessagesTests()
+    {
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "");
+        File.WriteAllText(Path.Combine(folder, "b.txt"), "");
+        Commands.AttachToClarion();
+        AddInTree.Register("/Clarion/Messaging", new Ide());
+        Win32ASL.Init(new Ide(), new WinOptions());
+    }
+
+    static string Choose(uint flags, string answer, ref int index)
+    {
+        DialogAnswer.Next(answer, 100);
+        return Marshal.PtrToStringAnsi(SelectFile("Pick", folder, "Text|*.txt|All|*.*", flags, ref index));
+    }
+
+    [Fact]
+    public void AMessageShowsItsButtonSetAndReturnsTheCodeOfTheButtonPressed()
+    {
+        DialogAnswer.Next("No", 100);
+        Assert.Equal(4u, ShowMessage("Save?", "Editor", null, 70, 64, 0x20));
+        Assert.Equal("\"Editor\" [Yes] [No] [Cancel]", DialogAnswer.Seen);
+    }
+
+    [Fact]
+    public void AMessageWithAnIconTheRuntimeLibraryCannotShowComesWithoutIt()
+    {
+        DialogAnswer.Next("Retry", 100);
+        Assert.Equal(16u, ShowMessage("Again?", "Disk", Encoding.ASCII.GetBytes("disk.ico\0"), 80, 0, 0));
+    }
+
+    [Fact]
+    public void AMessageWithNamedButtonsGoesToTheIdesMessageForm()
+    {
+        heard.Clear();
+        Assert.Equal(3u, ShowMessageWithButtons("Export?", "Dict", null, "&Now|&Later|Never", 0, 0));
+        Assert.Equal(new[] { "Dict: Export? &Now,&Later,Never" }, heard);
+    }
+
+    [Fact]
+    public void TheFileDialogWritesTheChosenNameAndIndexBack()
+    {
+        int index = 0;
+        Assert.Equal(Path.Combine(folder, "a.txt"), Choose(0, "a.txt", ref index));
+        Assert.Equal("\"Pick\" [Cancel] [Open] [Help]", DialogAnswer.Seen);
+        Assert.Equal(1, index);
+        index = 0;
+        Assert.Null(Choose(0, "Cancel", ref index));
+        Assert.Equal(0, index);
+    }
+
+    [Fact]
+    public void FlagsAskForSeveralFilesOrASaveNameAndDropExistenceChecks()
+    {
+        int index = 1;
+        Assert.Equal(folder + "|a.txt|b.txt", Choose(8, "\"a.txt\" \"b.txt\"", ref index));
+        Assert.Equal(Path.Combine(folder, "new.txt"), Choose(9, "new.txt", ref index));
+        Assert.Contains("[Save]", DialogAnswer.Seen);
+        Assert.Equal(Path.Combine(folder, "missing.txt"), Choose(4, "missing.txt", ref index));
+    }
+
+    [Fact]
+    public void AnOptionWrittenByTheRuntimeIsReadBackThroughWinOptions()
+    {
+        int value, isString;
+        Assert.Equal(1, WriteOption("Runtime Test", "Width", "80"));
+        Assert.Equal(1, WriteOption("Runtime Test", "Title", "Main window"));
+        IReadOnlyEntries entries = new WinOptions().Section("Runtime Test").Entries;
+        Assert.Equal(new[] { "80", "Main window" }, new[] { entries["Width"].Value(false), entries["Title"].Value(false) });
+        Assert.Equal(1, ReadOption("Runtime Test", "Width", out value, out isString));
+        Assert.Equal(new[] { 80, 0 }, new[] { value, isString });
+    }
+
+    [Fact]
+    public void MissingEntriesReadAsZeroAndSettersMakeWhatIsMissing()
+    {
+        int value, isString;
+        PropertyService.Get("Getters", new Properties())["Name"] = "text";
+        Assert.Equal(0, ReadOption("Getters", "Missing", out value, out isString));
+        Assert.Equal(new[] { 0, 0 }, new[] { value, isString });
+        Assert.Equal(1, ReadOption("Getters", "Name", out value, out isString));
+        Assert.Equal(new[] { 0, 1 }, new[] { value, isString });
+        Assert.Equal(0, ReadOption("No Such Section", "Name", out value, out isString));
+
+        WriteOption("Made", "Count", "3");
+        Assert.Equal("3", new WinOptions().Section("Made").Entries["Count"].Value(false));
+        WriteOption("Made", "Count", null);
+        Assert.False(new WinOptions().Section("Made").Entries.ContainsEntry("Count"));
+    }
+
+    [Fact]
+    public void TheRuntimeWalksTheEntriesAndSectionsOfASection()
+    {
+        int entries, sections;
+        Properties walk = PropertyService.Get("Walk", new Properties());
+        walk["a"] = "1";
+        walk["b"] = "x";
+        walk.Get("Sub", new Properties())["c"] = "2";
+        walk.Get("Sub2", new Properties());
+        Assert.Equal(1, CountOptions("Walk", out entries, out sections));
+        Assert.Equal(new[] { 2, 2 }, new[] { entries, sections });
+        PropertyService.Get("Walk Empty", new Properties());
+        Assert.Equal(1, CountOptions("Walk Empty", out entries, out sections));
+        Assert.Equal(new[] { 0, 0 }, new[] { entries, sections });
+    }
+
+    [Fact]
+    public void AppletErrorsReachTheIdesHandlerAndAreKeptWithoutOne()
+    {
+        heard.Clear();
+        Win32ASL.Init(new Ide(), new WinOptions());
+        Assert.Equal(1, ReportAppletError("REPORTS.DLL", "no entry point"));
+        Assert.Equal(0, ReportAppletError("OTHER.DLL", "refused"));
+        Win32ASL.Init(null, new WinOptions());
+        Assert.Equal(1, ReportAppletError("LATE.DLL", "kept"));
+        Win32ASL.Init(new Ide(), new WinOptions());
+        Assert.Equal(new[] { "REPORTS.DLL: no entry point", "OTHER.DLL: refused" }, heard);
+    }
+
+    static readonly Assembly asl = typeof(Commands).Assembly;
+
+    static T Read<T>(short buttons, uint defaultButton, string icon, string property)
+    {
+        Type type = asl.GetType("Clarion.ASL.ThreadSafeMessageBox");
+        object box = Activator.CreateInstance(type, true);
+        type.GetField("buttons").SetValue(box, buttons);
+        type.GetField("defaultButton").SetValue(box, defaultButton);
+        type.GetField("icon").SetValue(box, icon);
+        return (T)type.GetProperty(property).GetValue(box);
+    }
+
+    static string Code(char index) { return "\u00FF\u0001" + index + "\u007F"; }
+
+    [Fact]
+    public void TheMessageBoxMapsButtonSetsIconsAndTheDefaultButton()
+    {
+        Assert.Equal(new[] { MessageBoxButtons.YesNo, MessageBoxButtons.AbortRetryIgnore, MessageBoxButtons.OKCancel,
+            MessageBoxButtons.YesNoCancel, MessageBoxButtons.RetryCancel, MessageBoxButtons.OK },
+            new short[] { 6, 56, 65, 70, 80, 3 }.Select(b => Read<MessageBoxButtons>(b, 0, null, "Buttons")).ToArray());
+        Assert.Equal(new[] { MessageBoxIcon.Question, MessageBoxIcon.Hand, MessageBoxIcon.Exclamation, MessageBoxIcon.Asterisk,
+            MessageBoxIcon.None, MessageBoxIcon.None },
+            new[] { Code(RTLProcs.ICONQUESTIONIDX), Code(RTLProcs.ICONHANDIDX), Code(RTLProcs.ICONEXCLAMATIONIDX),
+                Code(RTLProcs.ICONASTERISKIDX), "\u00FF\u0001\u0002\0", "disk" }.Select(i => Read<MessageBoxIcon>(0, 0, i, "Icon")).ToArray());
+        // Retry is second of Abort/Retry/Ignore, first of Retry/Cancel; Cancel third of
+        // Yes/No/Cancel, else second.
+        Assert.Equal(new[] { 2, 2, 1, 3, 3, 2, 1 }.Select(n => (MessageBoxDefaultButton)((n - 1) << 8)).ToArray(),
+            new[] { (6, 4u), (56, 16u), (80, 16u), (56, 32u), (70, 64u), (65, 64u), (70, 2u) }
+                .Select(p => Read<MessageBoxDefaultButton>((short)p.Item1, p.Item2, null, "DefaultButton")).ToArray());
+    }
+
+    // Mono's reflection takes a pointer argument as an IntPtr.
+    static string Module1(string method, object argument)
+    {
+        return (string)asl.GetType("c.Module1").GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new[] { null, argument });
+    }
+
+    static string IconName(byte[] icon)
+    {
+        fixed (byte* p = icon)
+            return Module1("DotNetIconName", (IntPtr)p);
+    }
+
+    [Fact]
+    public void IconsComeInTheCodeFormAsANameOrFromTheMode()
+    {
+        Assert.Equal(Code('\u0002'), IconName(new byte[] { 0xFF, 1, 2, 0x7F, 0 }));
+        Assert.Equal("\u00FF\u0001\0\0", IconName(new byte[] { 0xFF, 1, 0, 0x55 }));
+        Assert.Equal("disk.ico", IconName(Encoding.ASCII.GetBytes("disk.ico\0")));
+        Assert.Null(IconName(null));
+        Assert.Equal(new[] { null, Code(RTLProcs.ICONHANDIDX), Code(RTLProcs.ICONASTERISKIDX), null },
+            new uint[] { 0x1, 0x10, 0x41, 0x50 }.Select(mode => Module1("pw", mode)));
+    }
+}
