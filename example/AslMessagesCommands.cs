@@ -1,8 +1,7 @@
 // Commands of the runtime reaching the IDE (001): message boxes, file dialogs, options and applet
 // errors. The example plays the IDE (its message form, its handler of applet errors, its options)
 // and, where a native applet would call the runtime, calls the runtime stand-in's entries
-// (stubs/native/rtl.cpp, asl.cpp). A dialog whose answer is given is answered by the example after
-// ANSWER_PAUSE ms (default 1000).
+// (Applet). A dialog whose answer is given is answered after ANSWER_PAUSE ms (default 1000).
 using System;
 using System.IO;
 using System.Linq;
@@ -12,17 +11,10 @@ using Clarion;
 using Clarion.ASL;
 using Clarion.Base;
 using ICSharpCode.Core;
+using static Applet;
 
 static class AslMessagesCommands
 {
-    [DllImport("ClaRTL90.dll")] static extern uint ShowMessage(string text, string title, byte[] icon, short buttons, uint defButton, uint mode);
-    [DllImport("ClaRTL90.dll")] static extern uint ShowMessageWithButtons(string text, string title, byte[] icon, string buttons, uint defButton, uint mode);
-    [DllImport("ClaRTL90.dll")] static extern IntPtr SelectFile(string title, string name, string filter, uint flags, ref int index);
-    [DllImport("ClaASL90.dll")] static extern int ReportAppletError(string applet, string message);
-    [DllImport("ClaASL90.dll")] static extern int ReadOption(string section, string entry, out int value, out int isString);
-    [DllImport("ClaASL90.dll")] static extern int WriteOption(string section, string entry, string value);
-    [DllImport("ClaASL90.dll")] static extern int CountOptions(string section, out int entries, out int sections);
-
     static readonly string[] buttonNames = { "OK", "Yes", "No", "Abort", "Retry", "Ignore", "Cancel" };
 
     static string Names(long codes)

@@ -11,20 +11,13 @@ using Clarion.ASL;
 using Clarion.Base;
 using ICSharpCode.Core;
 using Xunit;
+using static Applet;
 
 // The runtime reaching the IDE (001) over the native stand-ins, joined as the example host joins
-// it: the test calls the runtime's entries where a native applet would and answers the dialogs
-// (DialogAnswer, from the example).
+// it: the test calls the runtime's entries where a native applet would (Applet) and answers the
+// dialogs (DialogAnswer); both files are the example's.
 public unsafe class AslMessagesTests
 {
-    [DllImport("ClaRTL90.dll")] static extern uint ShowMessage(string text, string title, byte[] icon, short buttons, uint defButton, uint mode);
-    [DllImport("ClaRTL90.dll")] static extern uint ShowMessageWithButtons(string text, string title, byte[] icon, string buttons, uint defButton, uint mode);
-    [DllImport("ClaRTL90.dll")] static extern IntPtr SelectFile(string title, string name, string filter, uint flags, ref int index);
-    [DllImport("ClaASL90.dll")] static extern int ReportAppletError(string applet, string message);
-    [DllImport("ClaASL90.dll")] static extern int ReadOption(string section, string entry, out int value, out int isString);
-    [DllImport("ClaASL90.dll")] static extern int WriteOption(string section, string entry, string value);
-    [DllImport("ClaASL90.dll")] static extern int CountOptions(string section, out int entries, out int sections);
-
     static readonly string folder = Path.Combine(Path.GetTempPath(), "asl-messages");
     static readonly List<string> heard = new List<string>();
 
