@@ -20,6 +20,11 @@ static class Program
         { "dct-create", DctCommands.DctCreate },
         { "dct-sync", DctCommands.DctSync },
         { "dct-file", DctCommands.DctFile },
+        { "message", AslMessagesCommands.Message },
+        { "message-buttons", AslMessagesCommands.MessageButtons },
+        { "file-dialog", AslMessagesCommands.FileDialog },
+        { "runtime-options", AslMessagesCommands.Options },
+        { "applet-error", AslMessagesCommands.AppletError },
     };
 
     static int Main(string[] args)
