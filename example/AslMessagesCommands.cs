@@ -11,6 +11,7 @@ using Clarion;
 using Clarion.ASL;
 using Clarion.Base;
 using ICSharpCode.Core;
+using ICSharpCode.SharpDevelop.Gui;
 using static Applet;
 
 static class AslMessagesCommands
@@ -139,6 +140,30 @@ static class AslMessagesCommands
         if (CountOptions(section, out entries, out sections) != 0)
             Console.WriteLine("runtime walked [" + section + "]: " + entries + " entries, " + sections + " sections");
         return 0;
+    }
+
+    /// <summary>
+    /// window-message KEY ...: the runtime hands a key-down message for each key (a Keys name) to
+    /// the IDE, whose main form takes F5 as its make shortcut.
+    /// </summary>
+    public static int WindowMessage(string[] args)
+    {
+        Commands.AttachToClarion();
+        WorkbenchSingleton.MainForm = new MainForm();
+        foreach (string key in args)
+            Console.WriteLine("runtime: " + key + (ProcessWindowMessage(0, 0x100, (int)Enum.Parse(typeof(Keys), key), 0) != 0 ? " handled by the IDE" : " not handled"));
+        return 0;
+    }
+
+    class MainForm : Form
+    {
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData != Keys.F5)
+                return base.ProcessCmdKey(ref msg, keyData);
+            Console.WriteLine("IDE: make");
+            return true;
+        }
     }
 
     /// <summary>

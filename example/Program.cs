@@ -25,6 +25,7 @@ static class Program
         { "file-dialog", AslMessagesCommands.FileDialog },
         { "runtime-options", AslMessagesCommands.Options },
         { "applet-error", AslMessagesCommands.AppletError },
+        { "window-message", AslMessagesCommands.WindowMessage },
     };
 
     static int Main(string[] args)

@@ -202,4 +202,25 @@ public unsafe class AslMessagesTests
         Assert.Equal(new[] { null, Code(RTLProcs.ICONHANDIDX), Code(RTLProcs.ICONASTERISKIDX), null },
             new uint[] { 0x1, 0x10, 0x41, 0x50 }.Select(mode => Module1("pw", mode)));
     }
+
+    // The IDE's main form, which takes the key-down messages its ProcessCmdKey handles.
+    class MainForm : Form
+    {
+        public readonly List<Keys> keys = new List<Keys>();
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            keys.Add(keyData);
+            return keyData == Keys.F5;
+        }
+    }
+
+    [Fact]
+    public void AWindowMessageOfTheAppletReachesTheMainFormWithItsKey()
+    {
+        MainForm main = new MainForm();
+        ICSharpCode.SharpDevelop.Gui.WorkbenchSingleton.MainForm = main;
+        Assert.Equal(1, ProcessWindowMessage(0, 0x100, (int)Keys.F5, 0));
+        Assert.Equal(0, ProcessWindowMessage(0, 0x100, (int)Keys.F6, 0));
+        Assert.Equal(new[] { Keys.F5, Keys.F6 }, main.keys.ToArray());
+    }
 }

@@ -52,6 +52,15 @@ unsigned ShowMessageWithButtons(const char* text, const char* title, const char*
     return dotNet ? dotNet->MessageWithButtons(text, title, icon, buttons, defButton, mode) : 0;
 }
 
+// Hands a window message of the applet's message loop to the IDE, in the layout
+// CDotNet::ProcessMessage reads (hwnd, message, wParam, lParam, 32 bits each); 1 when the IDE
+// handled it.
+int ProcessWindowMessage(int hwnd, unsigned message, int wParam, int lParam)
+{
+    int msg[4] = { hwnd, (int)message, wParam, lParam };
+    return dotNet ? dotNet->ProcessMessage(msg) : 0;
+}
+
 // The chosen name, or null when cancelled; *index in and out.
 const char* SelectFile(const char* title, const char* name, const char* filter, unsigned flags, int* index)
 {
