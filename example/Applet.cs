@@ -1,7 +1,8 @@
-// The runtime's entries that a native applet calls to show a message, ask for a file, report a
-// load error or read and write options (stubs/native/rtl.cpp, asl.cpp); the tests use them too.
+// The native stand-ins' entries that a native applet, the generator or the dictionary editor
+// calls (stubs/native/*.cpp), where the example plays them; the tests use them too.
 using System;
 using System.Runtime.InteropServices;
+using Clarion.ASL;
 
 static class Applet
 {
@@ -13,4 +14,16 @@ static class Applet
     [DllImport("ClaASL90.dll")] public static extern int ReadOption(string section, string entry, out int value, out int isString);
     [DllImport("ClaASL90.dll")] public static extern int WriteOption(string section, string entry, string value);
     [DllImport("ClaASL90.dll")] public static extern int CountOptions(string section, out int entries, out int sections);
+    [DllImport("ClaRTL90.dll")] public static extern int ThreadAttached();
+    [DllImport("ClaASL90.dll")] public static extern int AddToRegistry(string text);
+    [DllImport("ClaASL90.dll")] public static extern int RemoveFileDriver(string name);
+    [DllImport("ClaASL90.dll")] public static extern int RemoveDatabaseEngine(string name);
+    [DllImport("ClaDCT90.dll")] public static extern IntPtr DctAddFile(string dictionary, string text);
+    [DllImport("ClaDCT90.dll")] public static extern IntPtr DctChangeField(string dictionary, string file, string field, string attributes);
+    [DllImport("AppGen.dll")] public static extern IntPtr NewSymbolTable();
+    [DllImport("AppGen.dll")] public static extern IntPtr SymbolTableText(IntPtr table);
+    [DllImport("AppGen.dll")] public static extern IntPtr NewServiceDlg();
+    [DllImport("AppGen.dll")] public static extern int OpenServiceDlgs();
+    [DllImport("ClaASL90.dll")] public static extern IntPtr MakeBinding(string iids);
+    [DllImport("ClaASL90.dll")] public static extern int FireUIEvent(IntPtr source, UIControlEvents code, UIEventTypes type, int v1, int v2, string s1, string s2, IntPtr binding);
 }

@@ -5,17 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Clarion.ASL;
 using __Clarion;
+using static Applet;
 
 static unsafe class AslCommands
 {
-    [DllImport("ClaRTL90.dll")] static extern int ThreadAttached();
-    [DllImport("ClaASL90.dll")] static extern int AddToRegistry(string text);
-    [DllImport("ClaASL90.dll")] static extern int RemoveFileDriver(string name);
-    [DllImport("ClaASL90.dll")] static extern int RemoveDatabaseEngine(string name);
-
     // Connects as the IDE does; the runtime reads its registry from the file the user names.
     static void Connect(string registry)
     {

@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Clarion;
 using Clarion.Dct;
+using static Applet;
 
 static class DctCommands
 {
@@ -56,8 +57,6 @@ static class DctCommands
     }
 
     // Where the dictionary editor would: the engine's entries (stubs/native/dct.cpp), the error or null.
-    [DllImport("ClaDCT90.dll")] static extern IntPtr DctAddFile(string dictionary, string text);
-    [DllImport("ClaDCT90.dll")] static extern IntPtr DctChangeField(string dictionary, string file, string field, string attributes);
 
     static Win32Dictionary Open(string path, string user)
     {

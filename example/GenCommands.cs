@@ -6,14 +6,10 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Clarion.ASL;
 using Clarion.GEN;
+using static Applet;
 
 static class GenCommands
 {
-    [DllImport("AppGen.dll")] static extern IntPtr NewSymbolTable();
-    [DllImport("AppGen.dll")] static extern IntPtr SymbolTableText(IntPtr table);
-    [DllImport("AppGen.dll")] static extern IntPtr NewServiceDlg();
-    [DllImport("AppGen.dll")] static extern int OpenServiceDlgs();
-
     // symbols NAME=VALUE | NAME[N]=VALUE | =VALUE | [N]=VALUE ...: without a name the value goes
     // to the current symbol; a whole number goes in as a number, any other value as text.
     public static int Symbols(string[] args)

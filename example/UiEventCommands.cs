@@ -5,14 +5,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Clarion.ASL;
+using static Applet;
 
 static class UiEventCommands
 {
-    [DllImport("ClaASL90.dll")] static extern IntPtr MakeBinding(string iids);
-    [DllImport("ClaASL90.dll")] static extern int FireUIEvent(IntPtr source, UIControlEvents code, UIEventTypes type, int v1, int v2, string s1, string s2, IntPtr binding);
-
     // Prints what arrives, with the payload.
     class PrintingInvoker : EventInvokerCPPBase
     {

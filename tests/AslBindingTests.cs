@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Clarion.ASL;
 using Xunit;
+using static Applet;
 
 // UI bindings and their events (001) over the runtime stand-in, joined as the example host joins
 // them; where the runtime makes a binding or fires an event, the test calls the stand-in's entry.
 public class AslBindingTests
 {
-    [DllImport("ClaASL90.dll")] static extern IntPtr MakeBinding(string iids);
-    [DllImport("ClaASL90.dll")] static extern int FireUIEvent(IntPtr source, UIControlEvents code, UIEventTypes type, int v1, int v2, string s1, string s2, IntPtr binding);
-
     class Recorder : EventInvokerCPPBase
     {
         public List<string> Got = new List<string>();

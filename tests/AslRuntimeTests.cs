@@ -8,16 +8,12 @@ using Clarion;
 using Clarion.ASL;
 using __Clarion;
 using Xunit;
+using static Applet;
 
 // The runtime link of 001 over the native stand-ins, joined as the example host joins it; where
 // a native applet would add or remove a driver or engine, the test calls the stand-in's entry.
 public unsafe class AslRuntimeTests
 {
-    [DllImport("ClaRTL90.dll")] static extern int ThreadAttached();
-    [DllImport("ClaASL90.dll")] static extern int AddToRegistry(string text);
-    [DllImport("ClaASL90.dll")] static extern int RemoveFileDriver(string name);
-    [DllImport("ClaASL90.dll")] static extern int RemoveDatabaseEngine(string name);
-
     // The runtime reads its registry at the first query, so every test sees this file.
     static AslRuntimeTests()
     {

@@ -2,19 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Clarion;
 using Clarion.Dct;
 using Xunit;
+using static Applet;
 
 // The dictionary jobs of 006 over the native dictionary engine stand-in, joined as the example host
 // joins them; where the dictionary editor would add a file or change a field, the test calls the
 // engine's entry.
 public class DctDictionaryTests
 {
-    [DllImport("ClaDCT90.dll")] static extern IntPtr DctAddFile(string dictionary, string text);
-    [DllImport("ClaDCT90.dll")] static extern IntPtr DctChangeField(string dictionary, string file, string field, string attributes);
-
     static readonly string Folder = Path.Combine(Path.GetTempPath(), "dct-tests");
 
     static DctDictionaryTests()

@@ -5,16 +5,12 @@ using System.Runtime.InteropServices;
 using Clarion.ASL;
 using Clarion.GEN;
 using Xunit;
+using static Applet;
 
 // The template generator's symbol table (004), joined as the example host joins it: the test
 // plays the generator (stubs/native/appgen.cpp), making the table and reading back what it holds.
 public class GenSymbolsTests
 {
-    [DllImport("AppGen.dll")] static extern IntPtr NewSymbolTable();
-    [DllImport("AppGen.dll")] static extern IntPtr SymbolTableText(IntPtr table);
-    [DllImport("AppGen.dll")] static extern IntPtr NewServiceDlg();
-    [DllImport("AppGen.dll")] static extern int OpenServiceDlgs();
-
     static GenSymbolsTests()
     {
         Win32ASL.Init();
