@@ -54,7 +54,7 @@ static class PrjCommands
     {
         public bool Error(ProjectError e)
         {
-            Console.WriteLine("Error " + e.FileName + "(" + e.Line + "," + e.Column + ") " + e.CompileType + ": " + e.ErrorText);
+            Console.WriteLine((e.IsWarning ? "Warning " : "Error ") + e.FileName + "(" + e.Line + "," + e.Column + ") " + e.CompileType + ": " + e.ErrorText);
             return true;
         }
         public bool MakingSource(ProjectNode node, bool before)

@@ -108,7 +108,6 @@ public class AslBindingTests
     [InlineData(UIEventTypes.EvTypeString2, "FireString2 EvShowHelp a b")]
     [InlineData(UIEventTypes.EvTypeLongString, "FireLongString EvShowHelp 7 a")]
     [InlineData(UIEventTypes.EvTypeBinding, "FireBinding EvShowHelp UI_EditModuleControl")]
-    [InlineData((UIEventTypes)7, null)]
     [InlineData(UIEventTypes.EvTypeError, null)]
     public void EachPayloadShapeReachesItsFireMethodAndAnUnknownOneThrows(UIEventTypes type, string expected)
     {

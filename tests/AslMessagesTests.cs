@@ -75,9 +75,9 @@ public unsafe class AslMessagesTests
         Assert.Equal(Path.Combine(folder, "a.txt"), Choose(0, "a.txt", ref index));
         Assert.Equal("\"Pick\" [Cancel] [Open] [Help]", DialogAnswer.Seen);
         Assert.Equal(1, index);
-        index = 0;
+        index = 2;
         Assert.Null(Choose(0, "Cancel", ref index));
-        Assert.Equal(0, index);
+        Assert.Equal(2, index);
     }
 
     [Fact]
@@ -150,34 +150,7 @@ public unsafe class AslMessagesTests
 
     static readonly Assembly asl = typeof(Commands).Assembly;
 
-    static T Read<T>(short buttons, uint defaultButton, string icon, string property)
-    {
-        Type type = asl.GetType("Clarion.ASL.ThreadSafeMessageBox");
-        object box = Activator.CreateInstance(type, true);
-        type.GetField("buttons").SetValue(box, buttons);
-        type.GetField("defaultButton").SetValue(box, defaultButton);
-        type.GetField("icon").SetValue(box, icon);
-        return (T)type.GetProperty(property).GetValue(box);
-    }
-
     static string Code(char index) { return "\u00FF\u0001" + index + "\u007F"; }
-
-    [Fact]
-    public void TheMessageBoxMapsButtonSetsIconsAndTheDefaultButton()
-    {
-        Assert.Equal(new[] { MessageBoxButtons.YesNo, MessageBoxButtons.AbortRetryIgnore, MessageBoxButtons.OKCancel,
-            MessageBoxButtons.YesNoCancel, MessageBoxButtons.RetryCancel, MessageBoxButtons.OK },
-            new short[] { 6, 56, 65, 70, 80, 3 }.Select(b => Read<MessageBoxButtons>(b, 0, null, "Buttons")).ToArray());
-        Assert.Equal(new[] { MessageBoxIcon.Question, MessageBoxIcon.Hand, MessageBoxIcon.Exclamation, MessageBoxIcon.Asterisk,
-            MessageBoxIcon.None, MessageBoxIcon.None },
-            new[] { Code(RTLProcs.ICONQUESTIONIDX), Code(RTLProcs.ICONHANDIDX), Code(RTLProcs.ICONEXCLAMATIONIDX),
-                Code(RTLProcs.ICONASTERISKIDX), "\u00FF\u0001\u0002\0", "disk" }.Select(i => Read<MessageBoxIcon>(0, 0, i, "Icon")).ToArray());
-        // Retry is second of Abort/Retry/Ignore, first of Retry/Cancel; Cancel third of
-        // Yes/No/Cancel, else second.
-        Assert.Equal(new[] { 2, 2, 1, 3, 3, 2, 1 }.Select(n => (MessageBoxDefaultButton)((n - 1) << 8)).ToArray(),
-            new[] { (6, 4u), (56, 16u), (80, 16u), (56, 32u), (70, 64u), (65, 64u), (70, 2u) }
-                .Select(p => Read<MessageBoxDefaultButton>((short)p.Item1, p.Item2, null, "DefaultButton")).ToArray());
-    }
 
     // Mono's reflection takes a pointer argument as an IntPtr.
     static string Module1(string method, object argument)

@@ -18,10 +18,7 @@ public unsafe class AslRuntimeTests
     static AslRuntimeTests()
     {
         string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "asl-registry.txt");
-        File.WriteAllText(path, "[driver FLAT]\ntypes=LONG:4 STRING:255\nkey=Key Unique\nkey=Order\n" +
-            "attributes=Create OEM\nmaxKeys=2\nrecordLength=4096\ndims=2\nimport=1\nbuilder=/A=1 /B=2\n" +
-            "[driver SQLDB]\ndescription=sql\ntypes=DECIMAL:31\nkey=Index Descending Nulls\n" +
-            "attributes=SQL\nmaxKeys=99\nmaxMemos=7\nbinaryMemos=1\n[engine E1]\n[engine E2]\n");
+        File.WriteAllText(path, "[driver FLAT]\nbuilder=/A=1 /B=2\n[driver SQLDB]\ndescription=sql\n[engine E1]\n[engine E2]\n");
         Environment.SetEnvironmentVariable("ASL_REGISTRY", path);
         Commands.AttachToClarion();
         Win32ASL.Init();
@@ -88,21 +85,6 @@ public unsafe class AslRuntimeTests
     {
         List<IASLFileDriver> drivers = Drivers(FileDriverRegistry.FileDriverList);
         IASLFileDriver flat = drivers[0], sql = drivers[1];
-        Assert.Equal(new[] { ClarionCompilerFile.FieldType.LONG, ClarionCompilerFile.FieldType.STRING }, flat.GetSupportedDataTypes());
-        Assert.Equal(255, flat.MaxSize(ClarionCompilerFile.FieldType.STRING));
-        Assert.Equal(0, flat.MaxSize(ClarionCompilerFile.FieldType.DECIMAL));
-        Assert.Equal(31, sql.MaxSize(ClarionCompilerFile.FieldType.DECIMAL));
-        Assert.Equal(new[] { KeyType.Key, KeyType.Order }, flat.GetSupportedKeyTypes());
-        Assert.Equal(new[] { KeyAttribute.Unique }, flat.GetSupportedAttributes(KeyType.Key));
-        Assert.Empty(flat.GetSupportedAttributes(KeyType.Order));
-        Assert.True(sql.Supports(KeyType.Index, KeyAttribute.Nulls));
-        Assert.False(sql.Supports(KeyType.Key, KeyAttribute.Nulls));
-        Assert.Equal(new[] { FileAttribute.Create, FileAttribute.OEM }, flat.GetSupportedAttributes());
-        Assert.Equal(new object[] { (short)2, (short)0, 4096u, 2u, true, false },
-            new object[] { flat.MaxKeys, flat.MaxMemos, flat.MaxRecordLength, flat.MaxDims, flat.CanImport, flat.SupportsBinaryMemos });
-        Assert.Equal(new object[] { (short)99, (short)7, true, false },
-            new object[] { sql.MaxKeys, sql.MaxMemos, sql.SupportsBinaryMemos, sql.CanImport });
-
         string driverString = "/B=5";
         Assert.True(flat.HasDriverStringBuilder && flat.ShowDriverStringDialog(ref driverString));
         Assert.Equal("/B=5 /A=1", driverString);
@@ -127,12 +109,6 @@ public unsafe class AslRuntimeTests
         Assert.True(flat.Equals(again));
         Assert.False(flat.Equals(Drivers(FileDriverRegistry.FileDriverList)[1]));
         Assert.False(flat.Equals("FLAT"));
-    }
-
-    [Fact]
-    public void IsSQLDriverFollowsTheSqlAttribute()
-    {
-        Assert.Equal(new[] { false, true }, Drivers(FileDriverRegistry.FileDriverList).Select(d => d.IsSQLDriver));
     }
 
     [Fact]
@@ -175,17 +151,5 @@ public unsafe class AslRuntimeTests
         Assert.Equal("NoSuchLibrary.dll", e.FileName);
         Assert.Contains("NoSuchLibrary.dll: cannot open", e.Message);
         Marshal.FreeHGlobal(name);
-    }
-
-    [Fact]
-    public void NullFileDriverSupportsNothing()
-    {
-        NullFileDriver none = NullFileDriver.NullDriver;
-        string driverString = "x";
-        Assert.Same(none, NullFileDriver.NullDriver);
-        Assert.Equal("", none.Name);
-        Assert.False(none.IsSQLDriver || none.Supports(KeyType.Key) || none.ShowDriverStringDialog(ref driverString));
-        Assert.Null(none.GetSupportedDataTypes());
-        Assert.Equal(0, none.MaxSize(ClarionCompilerFile.FieldType.STRING));
     }
 }

@@ -41,24 +41,29 @@ public class DctXmlTests
         CFile file = FileGenerator.NewFile(xml);
         CGroup record = file.__CLA_GetRecord();
         object[] values = { (byte)200, (short)-2, (ushort)60000, new ClaDate { Value = new DateTime(2024, 3, 1) },
-            new ClaTime { Value = new TimeSpan(0, 13, 45, 10, 500) }, -70000, 4000000000u, 1.5f, -2.25, -1234567.89m, 1234.567m, -0.375, 12345.678 };
+            new ClaTime { Value = new TimeSpan(0, 13, 45, 10, 500) }, -70000, 4000000000u, 1.5f, -2.25, -1234567.89m, 1234.567m, -0.375, 12345.678, "abc", "abc", "abc" };
         for (int i = 0; i < values.Length; i++)
         {
-            object value = values[i];
-            if (value is decimal)
+            object value = values[i], field = Get(record, "F" + i);
+            if (field is ClaString)
+                ((ClaString)field).Value = (string)value;
+            else
             {
-                ClaDecimal d = (ClaDecimal)Get(record, "F" + i);
-                d.Value = (decimal)value;
-                value = d;
+                if (field is ClaDecimal)
+                {
+                    ClaDecimal d = (ClaDecimal)field;
+                    d.Value = (decimal)value;
+                    value = d;
+                }
+                Set(record, "F" + i, value);
             }
-            Set(record, "F" + i, value);
         }
-        for (int i = 13; i < 16; i++)
-            ((ClaString)Get(record, "F" + i)).Value = "abc";
 
         CGroup fresh = StoreAndRetrieve(xml, file);
         for (int i = 0; i < types.Length; i++)
             Assert.Equal(Text(record, "F" + i), Text(fresh, "F" + i));
+        Assert.Equal(EClaType.ecsUdec, Attr<ClaTypeAttribute>(Fld(record, "F9")));
+        Assert.Equal(EClaType.ecsPdec, Attr<ClaTypeAttribute>(Fld(record, "F10")));
     }
 
     [Fact]
@@ -70,8 +75,6 @@ public class DctXmlTests
         CGroup record = file.__CLA_GetRecord();
         Assert.Equal("CUS", Attr<PreAttribute>(file.GetType()));
         Assert.Equal("cust.tps", Attr<NameAttribute>(file.GetType()));
-        Assert.Equal("CUS", record.Prefix);
-        Assert.Equal("CUS", ((CGroup)Get(record, "Adr")).Prefix);
         Assert.Equal("CustName", Attr<NameAttribute>(Fld(record, "Nm")));
         Assert.Null(Attr<NameAttribute>(Fld(record, "Id")));
         Hashtable extNames = (Hashtable)record.GetType().GetField("__CLA____FldExtNames").GetValue(null);
@@ -81,7 +84,6 @@ public class DctXmlTests
 
         CFile plain = FileGenerator.NewFile(Xml(body));
         Assert.Null(Attr<PreAttribute>(plain.GetType()));
-        Assert.Null(plain.__CLA_GetRecord().Prefix);
         Assert.NotNull(plain.GetType().GetField("CUS:ByName"));
     }
 
@@ -149,7 +151,7 @@ public class DctXmlTests
         CGroup inner = (CGroup)Get(outer, "Inner");
         Assert.Equal(record.GetType(), outer.GetType().DeclaringType);
         Assert.Equal(outer.GetType(), inner.GetType().DeclaringType);
-        Assert.Equal(6, outer.__CLA___GetSize());
+        Assert.Equal(6, outer.GetType().GetMethod("__CLA___GetSize").Invoke(outer, null));
         Set(inner, "X", 1);
         Set(outer, "Y", (short)2);
         Set(record, "Z", (byte)3);
@@ -168,7 +170,6 @@ public class DctXmlTests
             + "<Key label='K1' compatible='1'/><Key label='K2' compatible='1'/><Key label='K3' compatible='1'/>"));
         Assert.Equal(new object[] { Get(file, "K1"), Get(file, "K2"), Get(file, "K3") }, file.Keys);
         Assert.Equal(new[] { 1, 2, 3 }, file.Keys.Select(k => k.Index));
-        Assert.All(file.Keys, k => Assert.Same(file, k.File));
         Assert.Equal(new object[] { Get(file, "M1"), Get(file, "B1"), Get(file, "M2") }, file.Memos);
         Assert.Equal(new[] { 1, 2, 3 }, file.Memos.Select(m => m.Index));
         Assert.Equal(typeof(CMemo), Fld(file, "M1").FieldType);

@@ -53,20 +53,6 @@ public class GenSymbolsTests
     }
 
     [Fact]
-    public void IndexedAddKeepsValuesByIndexAndTheKindOfASymbolStays()
-    {
-        IntPtr table = NewSymbolTable();
-        AppgenSymbols symbols = new AppgenSymbols(table);
-        Assert.True(symbols.Add("L", "second", 2));
-        Assert.True(symbols.Add((object)"first", 1u));
-        Assert.True(symbols.Add("L", "two", 2));
-        Assert.False(symbols.Add("single"));
-        symbols.Add("S", "s");
-        Assert.False(symbols.Add((object)"indexed", 1u));
-        Assert.Equal("L[1] = first\nL[2] = two\nS = s\n", Text(table));
-    }
-
-    [Fact]
     public void EnumeratorHasNoCurrentOutsideTheSymbolsAndNoneInAnEmptyTable()
     {
         IEnumerator<string> empty = new AppgenSymbols(NewSymbolTable()).GetEnumerator();

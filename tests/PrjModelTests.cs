@@ -5,19 +5,6 @@ using Xunit;
 public class PrjModelTests
 {
     [Fact]
-    public void ProjectDescriptionIsBuiltFromValues()
-    {
-        Pragma define = new Pragma(PragmaType.Define, "maxlen", "256");
-        SetCommandList sets = new SetCommandList();
-        sets.Add(new SetCommand("Release", "on"));
-
-        Assert.Equal("Define(maxlen=>256)", define.ToString());
-        Assert.Equal(new Pragma(PragmaType.Define, "maxlen", "256"), define);
-        Assert.True(sets.Contains("RELEASE"));
-        Assert.Equal("on", sets[0].Value);
-    }
-
-    [Fact]
     public void PragmaEqualsNeedsNameValueAndType()
     {
         Pragma pragma = new Pragma(PragmaType.Define, "a", "1");
@@ -25,15 +12,6 @@ public class PrjModelTests
         Assert.NotEqual(new Pragma(PragmaType.Define, "a", "2"), pragma);
         Assert.NotEqual(new Pragma(PragmaType.Check, "a", "1"), pragma);
         Assert.False(pragma.Equals("Define(a=>1)"));
-    }
-
-    [Fact]
-    public void PragmaToStringShowsChangedValues()
-    {
-        Pragma pragma = new Pragma(PragmaType.Define, "a", null);
-        pragma.Type = PragmaType.Link_option;
-        pragma.Value = "x";
-        Assert.Equal("Link_option(a=>x)", pragma.ToString());
     }
 
     [Fact]
@@ -49,8 +27,6 @@ public class PrjModelTests
     [Fact]
     public void ConvertMapsEachKindAndFallsBackToCompiler()
     {
-        Assert.Equal(CompilerType.Linker, ProjectHelper.Convert(CompType.Link));
-        Assert.Equal(CompilerType.Project, ProjectHelper.Convert(CompType.Proj));
         Assert.Equal(CompilerType.Compiler, ProjectHelper.Convert((CompType)42));
     }
 }

@@ -116,6 +116,7 @@ public class PrjTests : IDisposable
         Assert.Equal(2, e.Line);
         Assert.Equal(5, e.Column);
         Assert.Equal("broken thing", e.ErrorText);
+        Assert.False(e.IsWarning);
     }
 
     [Fact]
@@ -131,7 +132,9 @@ public class PrjTests : IDisposable
     {
         Recorder r = new Recorder();
         Assert.Equal(MakeResult.Warnings, Make(r, "compile a.src\n", "a.src", "x !warning unused\n"));
-        Assert.Equal("unused", Assert.Single(r.Errors).ErrorText);
+        ProjectError e = Assert.Single(r.Errors);
+        Assert.Equal("unused", e.ErrorText);
+        Assert.True(e.IsWarning);
         Assert.True(File.Exists(Path.Combine(dir, "t.out")));
     }
 

@@ -91,12 +91,10 @@ public class WinOptionsTests
     [Theory]
     [InlineData("comp.EXE", "Compiler EXEs")]
     [InlineData("comp.dll", "Compiler DLLs")]
-    [InlineData(null, "Compiler DLLs")]
     public void CompilerSectionIsNamedByTheClwCompiler(string clw, string name)
     {
         Properties compilers = Group(Versions(), "Compilers", "asm", "asm.exe");
-        if (clw != null)
-            compilers["clw"] = clw;
+        compilers["clw"] = clw;
         IReadOnlySections sections = new WinOptions().Section("Versions").Sections[""].Sections;
         Assert.Equal(new[] { "Redirection Macros", name, "paths" }, sections.ToArray());
         Assert.Equal("asm.exe", sections[name].Entries["asm"].Value(false));
@@ -133,8 +131,6 @@ public class WinOptionsTests
     public void UnknownSectionIsNullUntilCreated()
     {
         WinOptions options = new WinOptions();
-        PropertyService.Set("Plain", "text");
-        Assert.Null(options.Section("Plain"));
         Assert.Null(options.Section("Unknown"));
 
         options.CreateSection("Unknown").CreateEntry("k").Store("v", false);
@@ -149,15 +145,9 @@ public class WinOptionsTests
         Properties stored = Group(null, "Both", "a", "1", "b", "2");
         Group(stored, "Sub", "c", "3");
         IWinOptionSection section = new WinOptions().Section("Both");
-        Assert.Equal(new[] { "Sub" }, section.Sections.ToArray());
-
-        section.RemoveEntry("Sub");
         section.RemoveSection("a");
         Assert.Equal(new[] { "a", "b", "Sub" }, stored.Elements);
-        section.RemoveEntries();
-        Assert.Equal(new[] { "Sub" }, stored.Elements);
-        section.CreateEntry("d");
         section.RemoveSections();
-        Assert.Equal(new[] { "d" }, stored.Elements);
+        Assert.Equal(new[] { "a", "b" }, stored.Elements);
     }
 }

@@ -1,5 +1,6 @@
-// Native types this part reaches only through pointers, declared as plain structs. The ones the
-// other parts share (IStringVal, _GUID, Ufo) are public here and declared nowhere else.
+// Native types this part reaches only through pointers, declared as plain structs; all are public
+// but the start-up module's own (namespace c) and the namespace markers. The ones the other parts
+// share (IStringVal, _GUID, Ufo) are declared here and nowhere else.
 using System.Runtime.InteropServices;
 
 public struct HINSTANCE__ { }

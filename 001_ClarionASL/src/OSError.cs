@@ -13,14 +13,13 @@ namespace Clarion.ASL
             @base = baseErr;
         }
 
+        /// <summary>
+        /// Only the pointer is dropped.
+        /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
         {
-            if (disposing && @base != null)
-            {
-                // IOSError::Release (stubs/native/clarion.h)
-                ((delegate* unmanaged[Cdecl]<__Clarion.IOSError*, void>)c.Module1.Slot(@base, 0))(@base);
+            if( disposing )
                 @base = null;
-            }
         }
         public void Dispose()
         {

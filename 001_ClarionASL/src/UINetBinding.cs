@@ -11,7 +11,10 @@ namespace Clarion.ASL
         /// </summary>
         private int count = 0;
 
-        unsafe UINetBinding(__Clarion.INetBinding* b) { obj = b; }
+        unsafe UINetBinding(__Clarion.INetBinding* b)
+        {
+            obj = b;
+        }
         // The native binding's slots (stubs/native/clarion.h): IsCompatible, Event, Release.
         internal unsafe UINetEvent Event(UIControlEvents ev)
         {

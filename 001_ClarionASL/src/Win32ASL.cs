@@ -72,11 +72,25 @@ namespace Clarion.ASL
     {
         static Win32ASL core = null;
 
-        unsafe Win32ASL() : base(LibraryName("ASL")) { }
-        unsafe public IntPtr GetCWDialogService() { return new IntPtr(c.Module1.GetCWDialogService()); }
-        unsafe public IFileDriverList* QueryRegisteredFileDrivers() { return c.Module1.QueryRegisteredFileDrivers(); }
-        unsafe public IDDList* QueryRegisteredDDs() { return c.Module1.QueryRegisteredDDs(); }
-        unsafe public Ufo* LongToUfo(int value) { return c.Module1.LongToUfo(value); }
+        unsafe Win32ASL() : base(LibraryName("ASL"))
+        {
+        }
+        unsafe public IntPtr GetCWDialogService()
+        {
+            return new IntPtr(c.Module1.GetCWDialogService());
+        }
+        unsafe public IFileDriverList* QueryRegisteredFileDrivers()
+        {
+            return c.Module1.QueryRegisteredFileDrivers();
+        }
+        unsafe public IDDList* QueryRegisteredDDs()
+        {
+            return c.Module1.QueryRegisteredDDs();
+        }
+        unsafe public Ufo* LongToUfo(int value)
+        {
+            return c.Module1.LongToUfo(value);
+        }
         public static void Init()
         {
             core = new Win32ASL();

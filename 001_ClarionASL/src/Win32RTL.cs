@@ -16,9 +16,18 @@ namespace Clarion.ASL
     {
         private static Win32RTL rtl = null;
 
-        unsafe Win32RTL() : base(LibraryName("RTL")) { c.Module1.DotNetHandOver(); }
-        unsafe public IStringValEx* MakeStringVal(sbyte* text) { return c.Module1.MakeStringVal(text); }
-        public void AttachThreadToClarion(int attach) { c.Module1.AttachThreadToClarion(attach); }
+        unsafe Win32RTL() : base(LibraryName("RTL"))
+        {
+            c.Module1.DotNetHandOver();
+        }
+        unsafe public IStringValEx* MakeStringVal(sbyte* text)
+        {
+            return c.Module1.MakeStringVal(text);
+        }
+        public void AttachThreadToClarion(int attach)
+        {
+            c.Module1.AttachThreadToClarion(attach);
+        }
 
         /// <summary>
         /// Copies all 16 bytes of the Guid in ToByteArray order; res must point to at least 16
@@ -75,7 +84,13 @@ namespace Clarion.ASL
         /// The engine last moved to; each enumerator keeps its own position.
         /// </summary>
         unsafe IDataDictionary* current;
-        public unsafe object Current { get { return current != null ? new DatabaseEngine(current) : null; } }
+        public unsafe object Current
+        {
+            get
+            {
+                return current != null ? new DatabaseEngine(current) : null;
+            }
+        }
         public unsafe bool MoveNext()
         {
             // IDDList::First and Next (stubs/native/clarion.h)
@@ -110,7 +125,7 @@ namespace Clarion.ASL
         private static FileDriverList driverList = null;
         
         /// <summary>
-        /// Queried once and cached for the process lifetime; drivers registered later are not seen.
+        /// Queried once and cached for the process lifetime.
         /// The lazy check is not locked, so concurrent first calls may each query.
         /// </summary>
         public static FileDriverList FileDriverList

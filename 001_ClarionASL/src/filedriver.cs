@@ -41,29 +41,95 @@ namespace Clarion.ASL
         }
 
         // The native driver's methods by vtable slot (IFileDriver in stubs/native/clarion.h).
-        private unsafe string Text(int slot) { return new string(((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, sbyte*>)c.Module1.Slot(driver, slot))(driver)); }
-        private unsafe int Get(int slot) { return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int>)c.Module1.Slot(driver, slot))(driver); }
-        private unsafe int Get(int slot, int a) { return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int, int>)c.Module1.Slot(driver, slot))(driver, a); }
+        private unsafe string Text(int slot)
+        {
+            return new string(((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, sbyte*>)c.Module1.Slot(driver, slot))(driver));
+        }
+        private unsafe int Get(int slot)
+        {
+            return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int>)c.Module1.Slot(driver, slot))(driver);
+        }
+        private unsafe int Get(int slot, int a)
+        {
+            return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int, int>)c.Module1.Slot(driver, slot))(driver, a);
+        }
 
-        public string Name { get { return Text(0); } }
-        public string Description { get { return Text(1); } }
-        public string Extensions { get { return Text(2); } }
-        public string ExtensionName { get { return Text(3); } }
-        public string Id { get { return Text(4); } }
-        public string DLLName { get { return Text(5); } }
-        public string LibName { get { return Text(6); } }
-        public string DSI { get { return Text(7); } }
-        public bool CanImport { get { return Get(8) != 0; } }
-        public bool HasDriverStringBuilder { get { return Get(9) != 0; } }
-        public bool SupportsBinaryMemos { get { return Get(10) != 0; } }
-        public short MaxKeys { get { return (short)Get(11); } }
-        public short MaxMemos { get { return (short)Get(12); } }
-        public uint MaxRecordLength { get { return (uint)Get(13); } }
-        public uint MaxDims { get { return (uint)Get(14); } }
-        public bool Supports(ClarionCompilerFile.FieldType type) { return Get(15, (int)type) != 0; }
-        public int MaxSize(ClarionCompilerFile.FieldType type) { return Get(16, (int)type); }
-        public bool Supports(KeyType type) { return Get(17, (int)type) != 0; }
-        public bool Supports(FileAttribute attr) { return Get(18, (int)attr) != 0; }
+        public string Name
+        {
+            get { return Text(0); }
+        }
+        public string Description
+        {
+            get { return Text(1); }
+        }
+        public string Extensions
+        {
+            get { return Text(2); }
+        }
+        public string ExtensionName
+        {
+            get { return Text(3); }
+        }
+        public string Id
+        {
+            get { return Text(4); }
+        }
+        public string DLLName
+        {
+            get { return Text(5); }
+        }
+        public string LibName
+        {
+            get { return Text(6); }
+        }
+        public string DSI
+        {
+            get { return Text(7); }
+        }
+        public bool CanImport
+        {
+            get { return Get(8) != 0; }
+        }
+        public bool HasDriverStringBuilder
+        {
+            get { return Get(9) != 0; }
+        }
+        public bool SupportsBinaryMemos
+        {
+            get { return Get(10) != 0; }
+        }
+        public short MaxKeys
+        {
+            get { return (short)Get(11); }
+        }
+        public short MaxMemos
+        {
+            get { return (short)Get(12); }
+        }
+        public uint MaxRecordLength
+        {
+            get { return (uint)Get(13); }
+        }
+        public uint MaxDims
+        {
+            get { return (uint)Get(14); }
+        }
+        public bool Supports(ClarionCompilerFile.FieldType type)
+        {
+            return Get(15, (int)type) != 0;
+        }
+        public int MaxSize(ClarionCompilerFile.FieldType type)
+        {
+            return Get(16, (int)type);
+        }
+        public bool Supports(KeyType type)
+        {
+            return Get(17, (int)type) != 0;
+        }
+        public bool Supports(FileAttribute attr)
+        {
+            return Get(18, (int)attr) != 0;
+        }
         public unsafe bool Supports(KeyType type, KeyAttribute attr)
         {
             return ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, int, int, int>)c.Module1.Slot(driver, 19))(driver, (int)type, (int)attr) != 0;
@@ -72,8 +138,14 @@ namespace Clarion.ASL
         {
             return Array.FindAll((KeyAttribute[])Enum.GetValues(typeof(KeyAttribute)), attr => Supports(type, attr));
         }
-        public FileAttribute[] GetSupportedAttributes() { return Array.FindAll((FileAttribute[])Enum.GetValues(typeof(FileAttribute)), Supports); }
-        public KeyType[] GetSupportedKeyTypes() { return Array.FindAll((KeyType[])Enum.GetValues(typeof(KeyType)), Supports); }
+        public FileAttribute[] GetSupportedAttributes()
+        {
+            return Array.FindAll((FileAttribute[])Enum.GetValues(typeof(FileAttribute)), Supports);
+        }
+        public KeyType[] GetSupportedKeyTypes()
+        {
+            return Array.FindAll((KeyType[])Enum.GetValues(typeof(KeyType)), Supports);
+        }
         public ClarionCompilerFile.FieldType[] GetSupportedDataTypes()
         {
             return Array.FindAll((ClarionCompilerFile.FieldType[])Enum.GetValues(typeof(ClarionCompilerFile.FieldType)), Supports);
@@ -84,11 +156,11 @@ namespace Clarion.ASL
         /// </summary>
         public unsafe bool ShowDriverStringDialog(ref string driverString)
         {
-            __Clarion.IStringValEx* text = Commands.MakeIStringVal(driverString ?? String.Empty);
+            __Clarion.IStringValEx* text = Commands.MakeIStringVal(driverString);
             DisableIDEFrame(true);
             bool built = ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriver*, __Clarion.IStringValEx*, int>)c.Module1.Slot(driver, 20))(driver, text) != 0;
             DisableIDEFrame(false);
-            if (built)
+            if( built )
                 driverString = new string(((delegate* unmanaged[Cdecl]<__Clarion.IStringValEx*, sbyte*>)c.Module1.Slot(text, 0))(text));
             ((delegate* unmanaged[Cdecl]<__Clarion.IStringValEx*, void>)c.Module1.Slot(text, 2))(text);
             return built;
@@ -99,7 +171,7 @@ namespace Clarion.ASL
         /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
         {
-            if (disposing)
+            if( disposing )
                 driver = null;
         }
         public unsafe FileDriver(__Clarion.IFileDriver* d)
@@ -169,13 +241,16 @@ namespace Clarion.ASL
         /// not disturb each other.
         /// </summary>
         private unsafe __Clarion.IFileDriver*       current = null;
-        public unsafe object Current { get { return current != null ? new FileDriver(current) : null; } }
+        public unsafe object Current
+        {
+            get { return current != null ? new FileDriver(current) : null; }
+        }
         public unsafe bool MoveNext()
         {
             // IFileDriverList::First and Next (stubs/native/clarion.h)
-            if (atStart)
+            if( atStart )
                 current = ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, __Clarion.IFileDriver*>)c.Module1.Slot(list, 0))(list);
-            else if (current != null)
+            else if( current != null )
                 current = ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, __Clarion.IFileDriver*, __Clarion.IFileDriver*>)c.Module1.Slot(list, 1))(list, current);
             atStart = false;
             return current != null;
@@ -213,7 +288,7 @@ namespace Clarion.ASL
         }
         unsafe void ReleaseResources()
         {
-            if (callback != null)
+            if( callback != null )
             {
                 // IFileDriverList::RemoveCallBack
                 ((delegate* unmanaged[Cdecl]<__Clarion.IFileDriverList*, CFileDriverListCallBack*, void>)c.Module1.Slot(list, 3))(list, callback);

@@ -163,12 +163,12 @@ namespace Clarion.PRJ
         CompilerType cclass;
 
         /// <summary>
-        /// The err flag is accepted but not passed on, so IsWarning keeps the base class default.
         /// The error number is always the string "0".
         /// </summary>
         public ProjectError(string m, string f,bool err, CompilerType cc, uint ln, uint c)
             : base(f, (int)ln, (int)c, "0", m)
         {
+            IsWarning = !err;
             cclass = cc;
         }
 

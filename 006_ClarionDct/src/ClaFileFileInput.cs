@@ -4,10 +4,7 @@ using System.Runtime.InteropServices;
 namespace Clarion.Dct {
     /// <summary>
     /// Wraps a native file block; size, offset and dimension reads advance a shared cursor, so
-    /// callers must read them in stream order. The field stream holds a group's field count and
-    /// size, then for each field its type and properties (bytes), size, decimal places (a byte),
-    /// label and name, then picture, offset and dimensions as the properties say, and a group's
-    /// own count, size and fields; a string is a length byte and that many characters.
+    /// callers must read them in stream order.
     /// </summary>
     internal unsafe class ClaFileFileInput : Clarion.Dct.IDynFileInput, IDisposable {
         private const int DataOffset = 48;
@@ -76,23 +73,77 @@ namespace Clarion.Dct {
         /// <summary>
         /// A file with a field stream has a record.
         /// </summary>
-        public virtual bool IsGroup { get { return *(void**)((byte*)winFile + DataOffset) != null; } }
-        public virtual uint RecordFields { get { return (uint)@in->ReadInt32(); } }
-        public virtual uint Fields { get { return (uint)@in->ReadInt32(); } }
-        public virtual byte Type { get { return @in->ReadByte(); } }
-        public virtual byte Properties { get { return @in->ReadByte(); } }
-        public virtual uint GroupSize { get { return (uint)@in->ReadInt32(); } }
+        public virtual bool IsGroup {
+            get {
+                return *(void**)((byte*)winFile + DataOffset) != null;
+            }
+        }
+
+        public virtual uint RecordFields {
+            get {
+                return (uint)@in->ReadInt32();
+            }
+        }
+
+        public virtual uint Fields {
+            get {
+                return (uint)@in->ReadInt32();
+            }
+        }
+
+        public virtual byte Type {
+            get {
+                return @in->ReadByte();
+            }
+        }
+
+        public virtual byte Properties {
+            get {
+                return @in->ReadByte();
+            }
+        }
+
+        public virtual uint GroupSize {
+            get {
+                return (uint)@in->ReadInt32();
+            }
+        }
+
         /// <summary>
         /// The stream tells no more of a group than its count and size.
         /// </summary>
-        public virtual uint GroupInfo { get { return 0u; } }
-        public virtual uint DecimalPlaces { get { return @in->ReadByte(); } }
+        public virtual uint GroupInfo {
+            get {
+                return 0u;
+            }
+        }
+
+        public virtual uint DecimalPlaces {
+            get {
+                return @in->ReadByte();
+            }
+        }
+
         /// <summary>
         /// Drops the first character of the stored picture, as XmlFileInput does.
         /// </summary>
-        public virtual string Picture { get { return @in->ReadString().Substring(1); } }
-        public virtual string Label { get { return @in->ReadString(); } }
-        public virtual string Name { get { return @in->ReadString(); } }
+        public virtual string Picture {
+            get {
+                return @in->ReadString().Substring(1);
+            }
+        }
+
+        public virtual string Label {
+            get {
+                return @in->ReadString();
+            }
+        }
+
+        public virtual string Name {
+            get {
+                return @in->ReadString();
+            }
+        }
 
         /// <summary>
         /// The block points to a list of pointers to the memo descriptors, and one to the keys'.

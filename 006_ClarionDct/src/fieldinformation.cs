@@ -68,7 +68,7 @@ namespace Clarion.Dct
 		/// </summary>
 		public string name = null;
         /// <summary>
-        /// Separate from name, with no comment of its own. The shown code never reads or writes it.
+        /// The external name of this field.
         /// </summary>
         public string extName = null;
 

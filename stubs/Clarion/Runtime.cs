@@ -1,7 +1,6 @@
 // Stand-in for the managed runtime library (namespace Clarion), which is not available here.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
 using System.Xml;
@@ -35,26 +34,16 @@ namespace Clarion
     /// <summary>
     /// The base of a group or record class; the emitted classes store and retrieve their fields.
     /// </summary>
-    public abstract class CGroup : INotifyPropertyChanged
+    public abstract class CGroup
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-        public string Prefix { get; private set; }
         public CGroup() { }
-        public CGroup(string prefix) { Prefix = prefix; }
+        public CGroup(string prefix) { }
         public virtual CGroup __CLA____Clone() { return (CGroup)MemberwiseClone(); }
-        public virtual CFile __CLA____GetFile() { return null; }
-        public void OnPropertyChanged()
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-                handler(this, new PropertyChangedEventArgs(null));
-        }
+        // Nothing here listens for changes.
+        public void OnPropertyChanged() { }
         // CGroup holds no field values itself; each emitted group calls this, then copies its own.
         public virtual void ___CLA_CopyFrom(object source) { }
         public void __CLA_CopyFrom(object source) { ___CLA_CopyFrom(source); }
-        public abstract void __CLA___Retrieve(CGroupBuffer buffer);
-        public abstract void __CLA___Store(CGroupBuffer buffer);
-        public abstract int __CLA___GetSize();
     }
 
     /// <summary>
@@ -184,15 +173,13 @@ namespace Clarion
     public class CKey
     {
         public readonly int Index;
-        public readonly CFile File;
-        public CKey(int index, CFile file) { Index = index; File = file; }
+        public CKey(int index, CFile file) { Index = index; }
     }
 
     public class CMemo
     {
         public readonly int Index;
-        public readonly CFile File;
-        public CMemo(int index, CFile file) { Index = index; File = file; }
+        public CMemo(int index, CFile file) { Index = index; }
     }
 
     public class CBlob : CMemo

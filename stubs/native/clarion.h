@@ -28,11 +28,6 @@ public:
     virtual void SetText(const char* text) = 0; // 4
 };
 
-class IOSError {
-public:
-    virtual void Release() = 0;                 // 0
-};
-
 // A registered file driver. Codes: field types as ClarionCompilerFile.FieldType, key types,
 // key attributes and file attributes as the enums KeyType, KeyAttribute, FileAttribute of 001.
 class IFileDriver {
@@ -91,8 +86,6 @@ public:
     virtual void RemoveCallBack(ListCallBack<Item>* cb) = 0;  // 3
 };
 
-typedef ListCallBack<IFileDriver> CFileDriverListCallBack;
-typedef ListCallBack<IDataDictionary> CDatabaseEngineListCallBack;
 typedef ItemList<IFileDriver> IFileDriverList;
 typedef ItemList<IDataDictionary> IDDList;
 
@@ -182,7 +175,6 @@ public:
     virtual void SetString(const char* entry, const char* value, int encrypt) = 0;  // 0
     virtual void SetData(const char* entry, unsigned length, const void* data) = 0; // 1
     virtual void SetLong(const char* entry, int value) = 0;                         // 2
-    virtual void SetULong(const char* entry, unsigned value) = 0;                   // 3
 };
 
 class COptionsSection : public IOptionsReader, public IOptionsWriter {};

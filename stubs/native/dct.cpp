@@ -258,7 +258,10 @@ struct Block : Cla_FCBBLK {
     void Int(int i) { Put(&i, 4); }
     void Str(const std::string& s) { Byte((unsigned char)s.size()); Put(s.data(), s.size()); }
 
-    // The group's fields as ClaFileFileInput reads them; a name defaults to prefix:label.
+    // The group's fields as ClaFileFileInput reads them: the field count and size, then for each
+    // field its type and properties (bytes), size, decimal places (a byte), label and name, then
+    // picture, offset and dimensions as the properties say, and a group's own count, size and
+    // fields; a string is a length byte and that many characters. A name defaults to prefix:label.
     void Fields(const Node& g, const std::string& prefix)
     {
         Int(Count(g));

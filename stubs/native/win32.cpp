@@ -2,7 +2,6 @@
 // import, for Linux: each part's .dll.config maps both names to this library. Functions the C
 // library has under the same name (calloc, ...) are found through it.
 #include <dlfcn.h>
-#include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -41,24 +40,16 @@ unsigned GetLastError()
     return lastError;
 }
 
-// FORMAT_MESSAGE_ALLOCATE_BUFFER (0x100) makes *buffer a new allocation that LocalFree releases.
-// The text of the last load failure is the only message this stand-in knows.
-unsigned FormatMessageA(unsigned flags, const void*, unsigned id, unsigned, char* buffer, unsigned size, void*)
+// The parts always ask for FORMAT_MESSAGE_ALLOCATE_BUFFER (0x100): *buffer becomes a new
+// allocation that LocalFree releases. The text of the last load failure is the only message this
+// stand-in knows.
+unsigned FormatMessageA(unsigned, const void*, unsigned id, unsigned, char* buffer, unsigned, void*)
 {
     const char* text = (id == lastError && lastErrorText[0]) ? lastErrorText : "unknown error";
     size_t length = strlen(text);
-    if (flags & 0x100) {
-        char* copy = (char*)malloc(length + 1);
-        memcpy(copy, text, length + 1);
-        *(char**)buffer = copy;
-        return (unsigned)length;
-    }
-    if (size == 0)
-        return 0;
-    if (length >= size)
-        length = size - 1;
-    memcpy(buffer, text, length);
-    buffer[length] = 0;
+    char* copy = (char*)malloc(length + 1);
+    memcpy(copy, text, length + 1);
+    *(char**)buffer = copy;
     return (unsigned)length;
 }
 
@@ -68,28 +59,13 @@ void* LocalFree(void* p)
     return nullptr;
 }
 
-// A critical section is a recursive mutex in the caller's memory (at least 40 bytes).
-void InitializeCriticalSection(pthread_mutex_t* cs)
-{
-    pthread_mutexattr_t attr;
-    pthread_mutexattr_init(&attr);
-    pthread_mutexattr_settype(&attr, PTHREAD_MUTEX_RECURSIVE);
-    pthread_mutex_init(cs, &attr);
-    pthread_mutexattr_destroy(&attr);
-}
-
-void EnterCriticalSection(pthread_mutex_t* cs) { pthread_mutex_lock(cs); }
-void LeaveCriticalSection(pthread_mutex_t* cs) { pthread_mutex_unlock(cs); }
-void DeleteCriticalSection(pthread_mutex_t* cs) { pthread_mutex_destroy(cs); }
-
 // operator new and operator delete; each .dll.config maps their C runtime export names here.
 void* operator_new(unsigned size) { return malloc(size ? size : 1); }
 void operator_delete(void* p) { free(p); }
 
-// Pointers are encoded with a per-process key.
+// Pointers are encoded with a fixed key.
 static const uintptr_t pointerKey = 0x5a5a5a5a5a5a5a5aULL;
 void* _encode_pointer(void* p) { return (void*)((uintptr_t)p ^ pointerKey); }
 void* _decode_pointer(void* p) { return (void*)((uintptr_t)p ^ pointerKey); }
-void* _encoded_null() { return _encode_pointer(nullptr); }
 
 }

@@ -1052,14 +1052,30 @@ namespace c
 			Clarion.ASL.UIControlEvents ev = (Clarion.ASL.UIControlEvents)code;
 			switch ((Clarion.ASL.UIEventTypes)type)
 			{
-			case Clarion.ASL.UIEventTypes.EvTypeVoid: t.Fire(ev); break;
-			case Clarion.ASL.UIEventTypes.EvTypeLong: t.FireLong(ev, v1); break;
-			case Clarion.ASL.UIEventTypes.EvTypeLong2: t.FireLong2(ev, v1, v2); break;
-			case Clarion.ASL.UIEventTypes.EvTypeString: t.FireString(ev, new string(s1)); break;
-			case Clarion.ASL.UIEventTypes.EvTypeString2: t.FireString2(ev, new string(s1), new string(s2)); break;
-			case Clarion.ASL.UIEventTypes.EvTypeLongString: t.FireLongString(ev, v1, new string(s1)); break;
-			case Clarion.ASL.UIEventTypes.EvTypeBinding: t.FireBinding(ev, Clarion.ASL.UINetBinding.MakeDialogService(new IntPtr(binding))); break;
-			default: ThrowUnknownEventCode(); break;
+				case Clarion.ASL.UIEventTypes.EvTypeVoid:
+					t.Fire(ev);
+					break;
+				case Clarion.ASL.UIEventTypes.EvTypeLong:
+					t.FireLong(ev, v1);
+					break;
+				case Clarion.ASL.UIEventTypes.EvTypeLong2:
+					t.FireLong2(ev, v1, v2);
+					break;
+				case Clarion.ASL.UIEventTypes.EvTypeString:
+					t.FireString(ev, new string(s1));
+					break;
+				case Clarion.ASL.UIEventTypes.EvTypeString2:
+					t.FireString2(ev, new string(s1), new string(s2));
+					break;
+				case Clarion.ASL.UIEventTypes.EvTypeLongString:
+					t.FireLongString(ev, v1, new string(s1));
+					break;
+				case Clarion.ASL.UIEventTypes.EvTypeBinding:
+					t.FireBinding(ev, Clarion.ASL.UINetBinding.MakeDialogService(new IntPtr(binding)));
+					break;
+				default:
+					ThrowUnknownEventCode();
+					break;
 			}
 		}
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
