@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Clarion;
 using Clarion.ASL;
 using __Clarion;
 using Xunit;
