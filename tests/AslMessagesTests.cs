@@ -133,6 +133,15 @@ public unsafe class AslMessagesTests
         PropertyService.Get("Walk Empty", new Properties());
         Assert.Equal(1, CountOptions("Walk Empty", out entries, out sections));
         Assert.Equal(new[] { 0, 0 }, new[] { entries, sections });
+
+        // The walk's valid flag lies beside the section object's reference count and leaves it 1.
+        IntPtr options = Marshal.AllocHGlobal(16);
+        Marshal.WriteInt32(options, 8, GCHandle.ToIntPtr(GCHandle.Alloc(new WinOptions())).ToInt32());
+        IntPtr section = (IntPtr)Pointer.Unbox(Call("OptionsOpenSection", options, Marshal.StringToHGlobalAnsi("Walk"), 0));
+        Call("OptionsSectionFirstSection", section);
+        Call("OptionsSectionNextSection", section);
+        Call("OptionsSectionNextSection", section);
+        Assert.Equal(new object[] { 0, 1u }, new[] { Call("OptionsSectionSectionValid", section), Call("OptionsSectionRefCount", section) });
     }
 
     [Fact]
@@ -155,8 +164,12 @@ public unsafe class AslMessagesTests
     // Mono's reflection takes a pointer argument as an IntPtr.
     static string Module1(string method, object argument)
     {
-        return (string)asl.GetType("c.Module1").GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)
-            .Invoke(null, new[] { null, argument });
+        return (string)Call(method, null, argument);
+    }
+
+    static object Call(string method, params object[] arguments)
+    {
+        return asl.GetType("c.Module1").GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);
     }
 
     static string IconName(byte[] icon)
