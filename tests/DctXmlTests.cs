@@ -85,6 +85,11 @@ public class DctXmlTests
         CFile plain = FileGenerator.NewFile(Xml(body));
         Assert.Null(Attr<PreAttribute>(plain.GetType()));
         Assert.NotNull(plain.GetType().GetField("CUS:ByName"));
+
+        CFile declared = FileGenerator.NewFile("<?xml version='1.0'?><!-- customers -->" + Xml(body, " prefix='CUS'"));
+        Assert.Equal("CUS", Attr<PreAttribute>(declared.GetType()));
+        Assert.Equal("CustName", Attr<NameAttribute>(Fld(declared.__CLA_GetRecord(), "Nm")));
+        Assert.NotNull(declared.GetType().GetField("ByName"));
     }
 
     [Fact]

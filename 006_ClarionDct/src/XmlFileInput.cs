@@ -22,9 +22,9 @@ namespace Clarion.Dct
 			this.xmlFile.LoadXml(xmlFile);
 			// The root element must carry compatible="1". A missing attribute fails with a null
 			// reference rather than this message.
-			if (!this.xmlFile.FirstChild.Attributes["compatible"].Value.Equals("1"))
+			if (!this.xmlFile.DocumentElement.Attributes["compatible"].Value.Equals("1"))
 				throw new InvalidOperationException("Can only read version 1 compatible file structures");
-			XmlAttribute prefixAttr = this.xmlFile.FirstChild.Attributes["prefix"];
+			XmlAttribute prefixAttr = this.xmlFile.DocumentElement.Attributes["prefix"];
 			if (prefixAttr == null)
 				prefix = null;
 			else
@@ -42,7 +42,7 @@ namespace Clarion.Dct
 			{
 				// Reading RecordFields resets the cursor to the root, so it must come before any
 				// field walk.
-				curNode = xmlFile.FirstChild;
+				curNode = xmlFile.DocumentElement;
 				return Module1.Fields(curNode) - 1;
 			}
 		}
@@ -197,7 +197,7 @@ namespace Clarion.Dct
 				// A zero count means later calls search again.
 				if (memoCount == 0)
 				{
-					xnl = xmlFile.FirstChild.SelectNodes("Memo");
+					xnl = xmlFile.DocumentElement.SelectNodes("Memo");
 					if (xnl != null && xnl.Count > 0)
 					{
 						XmlNode xn = xnl[0];
@@ -231,7 +231,7 @@ namespace Clarion.Dct
 				XmlNodeList xnl;
 				if (keyCount == 0)
 				{
-					xnl = xmlFile.FirstChild.SelectNodes("Key");
+					xnl = xmlFile.DocumentElement.SelectNodes("Key");
 					if (xnl != null && xnl.Count > 0)
 					{
 						XmlNode xn = xnl[0];
@@ -262,7 +262,7 @@ namespace Clarion.Dct
 		{
 			get
 			{
-				XmlAttribute name = xmlFile.FirstChild.Attributes["name"];
+				XmlAttribute name = xmlFile.DocumentElement.Attributes["name"];
 				if (name != null)
 					return name.Value;
 				return null;
@@ -271,7 +271,7 @@ namespace Clarion.Dct
 
 		public void Finish(CFile newFile)
 		{
-			uint groupSize = ClaXmlField.GroupSize(xmlFile.FirstChild);
+			uint groupSize = ClaXmlField.GroupSize(xmlFile.DocumentElement);
 			newFile.SetupFile(xmlFile, (int)groupSize);
 		}
 
