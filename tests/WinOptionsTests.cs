@@ -144,8 +144,10 @@ public class WinOptionsTests
     {
         Properties stored = Group(null, "Both", "a", "1", "b", "2");
         Group(stored, "Sub", "c", "3");
+        Group(stored, "My Sub_1");
         IWinOptionSection section = new WinOptions().Section("Both");
         section.RemoveSection("a");
+        section.RemoveSection("My Sub_1");
         Assert.Equal(new[] { "a", "b", "Sub" }, stored.Elements);
         section.RemoveSections();
         Assert.Equal(new[] { "a", "b" }, stored.Elements);

@@ -366,7 +366,7 @@ namespace Clarion.Base
 
 		public void RemoveEntry(string entry) {
 			string key = WinOptionEntry.MakeKey(entry);
-			if(info.Contains(key) && info[key] != null) {
+			if(info.Contains(key) && !(info.Get(key) is Properties)) {
 				info.Remove(key);
 			}
 		}
@@ -376,15 +376,15 @@ namespace Clarion.Base
 			// live list would change it mid-loop.
 			string [] names = (string [])info.Elements.Clone();
 			foreach (string anEntry in names) {
-				// Only non-null values are removed here; RemoveSections removes only Properties
-				// values, so nested sections go the same way.
-				if(info[anEntry] != null)
+				// Nested sections are left for RemoveSections, which removes only Properties
+				// values.
+				if(!(info.Get(anEntry) is Properties))
 					this.info.Remove(anEntry);
 			}
 		}
 
 		public void RemoveSection(string name) {
-			string key = WinOptionEntry.MakeKey(name);
+			string key = name;
 			if(info.Contains(key) && info.Get(key) is Properties) {
 				info.Remove(key);
 			}
@@ -590,6 +590,7 @@ namespace Clarion.Base
 				// The default mappings are written back so later reads find a stored Type32
 				// section.
 				PropertyService.Set("Type32",info);
+				entries = new WinOptionEntryList(info, new WinOptionEntryList.GetEntryName(EntryName));
 			}
 		}
 		
