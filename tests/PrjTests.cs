@@ -139,11 +139,11 @@ public class PrjTests : IDisposable
     }
 
     [Fact]
-    public void CompileListContainsComparesNamesExactly()
+    public void CompileListContainsComparesNamesIgnoringCase()
     {
         ProjectCompileList compiles = PRJFile.Merge(null, "compile Main.src\n").Compiles;
         Assert.True(compiles.Contains("Main.src"));
-        Assert.False(compiles.Contains("main.src"));
+        Assert.True(compiles.Contains("main.src"));
         Assert.False(compiles.Contains("Main"));
     }
 }

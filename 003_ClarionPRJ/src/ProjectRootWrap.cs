@@ -481,9 +481,9 @@ namespace Clarion.PRJ
         {
             foreach (ProjectCompile prj in this)
             {
-                // File names are compared ordinally and with case, so two paths differing only in
-                // case are treated as different files.
-                if (string.Equals(prj.FileName, fileName))
+                // File names are compared ignoring case, as the file system of the IDE's host
+                // does, so "Main.src" and "MAIN.SRC" name the same file.
+                if (string.Equals(prj.FileName, fileName, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
