@@ -1,4 +1,4 @@
-// Commands of the runtime link (001): attach and string values, file drivers, database engines.
+// Commands of the runtime link (ClarionASL): attach and string values, file drivers, database engines.
 // Where a native applet would add or remove a driver or engine, the example calls the runtime
 // stand-in's entry point (stubs/native/asl.cpp) itself.
 using System;

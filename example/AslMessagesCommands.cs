@@ -1,4 +1,4 @@
-// Commands of the runtime reaching the IDE (001): message boxes, file dialogs, options and applet
+// Commands of the runtime reaching the IDE (ClarionASL): message boxes, file dialogs, options and applet
 // errors. The example plays the IDE (its message form, its handler of applet errors, its options)
 // and, where a native applet would call the runtime, calls the runtime stand-in's entries
 // (Applet). A dialog whose answer is given is answered after ANSWER_PAUSE ms (default 1000).

@@ -1,4 +1,4 @@
-// The jobs of 006: a file class from an XML structure (FileGenerator.NewFile as the dictionary calls
+// The jobs of ClarionDct: a file class from an XML structure (FileGenerator.NewFile as the dictionary calls
 // it, the record stored into the file's buffer and retrieved into the record of a fresh file) or
 // from the engine's file block; a dictionary opened or created (Win32Dictionary), where the
 // dictionary editor would add a file or change a field the host calls the engine's entry.

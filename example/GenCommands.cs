@@ -1,4 +1,4 @@
-// The template generator's symbol table (004). The example plays the generator
+// The template generator's symbol table (ClarionGEN). The example plays the generator
 // (stubs/native/appgen.cpp): it makes a symbol table, hands it to AppgenSymbols, and reads back
 // what the table holds; and it opens a service dialog that ServiceDialog releases.
 using System;

@@ -1,4 +1,4 @@
-// The UI event job of 001: the IDE's invoker (a subclass of EventInvokerCPPBase) registered with
+// The UI event job of ClarionASL: the IDE's invoker (a subclass of EventInvokerCPPBase) registered with
 // the runtime's dialog service. Where the runtime fires an event (or makes the binding an event
 // carries), the example calls the runtime stand-in's entry (stubs/native/asl.cpp) itself.
 using System;

@@ -5,7 +5,7 @@ using Clarion.ASL;
 using Xunit;
 using static Applet;
 
-// UI bindings and their events (001) over the runtime stand-in, joined as the example host joins
+// UI bindings and their events (ClarionASL) over the runtime stand-in, joined as the example host joins
 // them; where the runtime makes a binding or fires an event, the test calls the stand-in's entry.
 public class AslBindingTests
 {

@@ -13,7 +13,7 @@ using ICSharpCode.Core;
 using Xunit;
 using static Applet;
 
-// The runtime reaching the IDE (001) over the native stand-ins, joined as the example host joins
+// The runtime reaching the IDE (ClarionASL) over the native stand-ins, joined as the example host joins
 // it: the test calls the runtime's entries where a native applet would (Applet) and answers the
 // dialogs (DialogAnswer); both files are the example's.
 public unsafe class AslMessagesTests

@@ -9,7 +9,7 @@ using __Clarion;
 using Xunit;
 using static Applet;
 
-// The runtime link of 001 over the native stand-ins, joined as the example host joins it; where
+// The runtime link of ClarionASL over the native stand-ins, joined as the example host joins it; where
 // a native applet would add or remove a driver or engine, the test calls the stand-in's entry.
 public unsafe class AslRuntimeTests
 {

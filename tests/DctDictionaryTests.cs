@@ -7,7 +7,7 @@ using Clarion.Dct;
 using Xunit;
 using static Applet;
 
-// The dictionary jobs of 006 over the native dictionary engine stand-in, joined as the example host
+// The dictionary jobs of ClarionDct over the native dictionary engine stand-in, joined as the example host
 // joins them; where the dictionary editor would add a file or change a field, the test calls the
 // engine's entry.
 public class DctDictionaryTests

@@ -7,7 +7,7 @@ using Clarion.GEN;
 using Xunit;
 using static Applet;
 
-// The template generator's symbol table (004), joined as the example host joins it: the test
+// The template generator's symbol table (ClarionGEN), joined as the example host joins it: the test
 // plays the generator (stubs/native/appgen.cpp), making the table and reading back what it holds.
 public class GenSymbolsTests
 {

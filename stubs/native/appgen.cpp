@@ -1,4 +1,4 @@
-// Stand-in for the template generator's native side that 004_ClarionGEN imports as AppGen.dll:
+// Stand-in for the template generator's native side that ClarionGEN imports as AppGen.dll:
 // its symbol table (named symbols, each holding one value or values by index, every value a
 // runtime value holder Ufo that the table takes over), the symbols read by position, and its
 // service dialog. NewSymbolTable, SymbolTableText and NewServiceDlg are the generator's own

@@ -1,4 +1,4 @@
-// Stand-in for the native ASL library that 001 loads as ClaASL90.dll (Win32ASL): the registry of
+// Stand-in for the native ASL library that ClarionASL loads as ClaASL90.dll (Win32ASL): the registry of
 // file drivers and database engines, read at the first query from the plain text file named by
 // the environment variable ASL_REGISTRY (format: example/drivers.txt); the entry points a native
 // applet calls to add or remove one, which the registered callbacks hear of; value holders (Ufo);
@@ -18,7 +18,7 @@
 namespace {
 
 struct Code { const char* name; int code; };
-// The codes of ClarionCompilerFile.FieldType and of 001's KeyType, KeyAttribute and FileAttribute.
+// The codes of ClarionCompilerFile.FieldType and of ClarionASL's KeyType, KeyAttribute and FileAttribute.
 const Code fieldTypes[] = {{"BYTE", 1}, {"SHORT", 2}, {"USHORT", 3}, {"DATE", 4}, {"TIME", 5},
     {"LONG", 6}, {"ULONG", 7}, {"SREAL", 8}, {"REAL", 9}, {"DECIMAL", 10}, {"PDECIMAL", 11},
     {"BFLOAT4", 13}, {"BFLOAT8", 14}, {"STRING", 18}, {"CSTRING", 19}, {"PSTRING", 20},
@@ -341,7 +341,7 @@ int FireUIEvent(INetBinding* source, int code, int type, int v1, int v2, const c
 
 }
 
-// The IDE's options and where applet errors go, handed over by 001 (SetIDE), and the entries a
+// The IDE's options and where applet errors go, handed over by ClarionASL (SetIDE), and the entries a
 // native applet calls to report a load error or to read, write and walk options (clarion.h).
 namespace {
 IAppletError* appletErrors;

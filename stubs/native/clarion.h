@@ -29,7 +29,7 @@ public:
 };
 
 // A registered file driver. Codes: field types as ClarionCompilerFile.FieldType, key types,
-// key attributes and file attributes as the enums KeyType, KeyAttribute, FileAttribute of 001.
+// key attributes and file attributes as the enums KeyType, KeyAttribute, FileAttribute of ClarionASL.
 class IFileDriver {
 public:
     virtual const char* Name() = 0;             // 0
@@ -124,7 +124,7 @@ public:
     virtual void Release() = 0;                          // 2: drops one reference
 };
 
-// Objects through which the runtime reaches the IDE, laid out by 001 in native memory
+// Objects through which the runtime reaches the IDE, laid out by ClarionASL in native memory
 // (c.Module1) and handed over when it connects: CDotNet to ClaRTL90.dll (SetDotNet), the options
 // and an IAppletError to ClaASL90.dll (SetIDE).
 

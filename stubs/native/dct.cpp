@@ -1,7 +1,7 @@
-// Stand-in for the native dictionary engine that 006 loads as ClaDCT90.dll (DictionaryEngine):
+// Stand-in for the native dictionary engine that ClarionDct loads as ClaDCT90.dll (DictionaryEngine):
 // dictionaries in plain text files of its own format (README), files with fields, groups, memos
 // and keys, each with an id (a GUID) and the serial of its last change; per user the serial of the
-// last synchronise; a file's control block laid out as 006's ClaFileFileInput, ClaKeyDesc and
+// last synchronise; a file's control block laid out as ClarionDct's ClaFileFileInput, ClaKeyDesc and
 // ClaMemoDesc read it; the entry points the dictionary editor would call to add a file or change a
 // field.
 #include "clarion.h"
@@ -22,7 +22,7 @@
 
 struct _GUID { unsigned a; unsigned short b, c; unsigned char d[8]; };
 
-// The file control block and the descriptors at the offsets 006 reads (ClaFileFileInput).
+// The file control block and the descriptors at the offsets ClarionDct reads (ClaFileFileInput).
 #pragma pack(push, 4)
 struct StrDesc { const char* text; int length; };
 struct Cla_KEYDESC { StrDesc name, label; };          // name empty (length 0): the label is used
@@ -40,12 +40,12 @@ struct Cla_FCBBLK {
 };
 static_assert(offsetof(Cla_FCBBLK, name) == 16 && offsetof(Cla_FCBBLK, nameLength) == 16 + sizeof(void*)
     && offsetof(Cla_FCBBLK, fields) == 48 && offsetof(Cla_FCBBLK, keyCount) == 60
-    && offsetof(Cla_MEMODESC, options) + 1 == 25, "the layout 006 reads");
+    && offsetof(Cla_MEMODESC, options) + 1 == 25, "the layout ClarionDct reads");
 
 typedef void (*WarningCall)(void* self, const _GUID* item, const char* changed, const char* reason);
 typedef void (*ChangedCall)(void* self, const _GUID* field, const _GUID* file);
 
-// The engine as 006 calls it: slots in declaration order, this first.
+// The engine as ClarionDct calls it: slots in declaration order, this first.
 class IDictionaryEngine {
 public:
     // Opens the dictionary file, or creates it with the version; null and *message on failure.
@@ -182,7 +182,7 @@ Dictionary* Opened(const char* path)
     return nullptr;
 }
 
-// The type codes of FieldTypes (006) and the sizes of the types of fixed size.
+// The type codes of FieldTypes (ClarionDct) and the sizes of the types of fixed size.
 const char* const types[] = {nullptr, "BYTE", "SHORT", "USHORT", "DATE", "TIME", "LONG", "ULONG",
     "SREAL", "REAL", "DECIMAL", "PDECIMAL", nullptr, "BFLOAT4", "BFLOAT8", nullptr, nullptr, nullptr,
     "STRING", "CSTRING", "PSTRING", nullptr, "GROUP"};
@@ -400,7 +400,7 @@ public:
 
 extern "C" {
 
-// The factory 006 asks for the engine.
+// The factory ClarionDct asks for the engine.
 IDictionaryEngine* CreateDictionaryEngine()
 {
     static Engine engine;

@@ -1,4 +1,4 @@
-// Stand-in for the native runtime library that 001 loads as ClaRTL90.dll (Win32RTL): string
+// Stand-in for the native runtime library that ClarionASL loads as ClaRTL90.dll (Win32RTL): string
 // values that keep a copy of their text, the attach of .NET threads to the runtime, and the
 // message boxes and file dialogs of native applets, shown by the IDE (CDotNet).
 #include "clarion.h"
@@ -31,7 +31,7 @@ int ThreadAttached() { return attached; }
 
 }
 
-// The IDE's dialogs, handed over by 001 when it connects, and the entries a native applet calls to
+// The IDE's dialogs, handed over by ClarionASL when it connects, and the entries a native applet calls to
 // show a message or to ask for a file (clarion.h, CDotNet); 0 (null) before the hand-over.
 namespace {
 CDotNet* dotNet;

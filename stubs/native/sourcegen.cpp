@@ -1,8 +1,8 @@
-// Stand-in for the native project engine (SourceGen.dll) that 003_ClarionPRJ loads: it parses
+// Stand-in for the native project engine (SourceGen.dll) that ClarionPRJ loads: it parses
 // project text line by line into commands, keeps them, and makes a project by walking its compile
 // entries (opening each source, reporting its lines and the lines marked as errors or warnings,
 // then creating the target file). Not a compiler. The syntax is in the README.
-// 003 calls the classes below through their vtables: the slot order is the order of the virtual
+// ClarionPRJ calls the classes below through their vtables: the slot order is the order of the virtual
 // methods as declared here. Objects handed out as IPragmaEx, ISet, IProjectFile and IProject are
 // counted; slot 0 (Release) drops the caller's count. IProjectFiles belongs to its project.
 #include <fstream>
@@ -15,7 +15,7 @@ enum CompType { Comp, Asml, Link, Gen, Proj };
 enum MakeResult { Success = 0, UserCanceled = 1, Errors = 2, Warnings = 4 };
 enum ListKind { LinkList, IncludeList, ReferenceList };
 
-// The object through which the engine calls IPrjCallBack, laid out by 003 (Module1.NewCallBack):
+// The object through which the engine calls IPrjCallBack, laid out by ClarionPRJ (Module1.NewCallBack):
 // its slots follow IPrjCallBack's order.
 struct PrjCallBack {
     virtual int Error(const char* message, const char* file, int isError, int comp, unsigned line, unsigned column) = 0;
@@ -31,7 +31,7 @@ struct PrjCallBack {
     virtual void FileNotFound(const char* file) = 0;
 };
 
-// The pragma kinds, in the order and spelling of 003's PragmaType.
+// The pragma kinds, in the order and spelling of ClarionPRJ's PragmaType.
 static const char* const pragmaTypes[] = { "Call", "Check", "Data", "Debug", "Define", "Expr",
     "Link_option", "Module", "Name", "Optimize", "Option", "Warn" };
 
