@@ -270,10 +270,10 @@ namespace Clarion.Base
 				string [] names = entryList.Elements;
 				sections =
 					new Dictionary<string, IWinOptionSection>(names.Length);
-				foreach (string aToken in names) {
-					Properties properties = entryList.Get(aToken) as Properties;
+				foreach (string aSection in names) {
+					Properties properties = entryList.Get(aSection) as Properties;
 					if (properties != null) {
-						sections.Add(aToken, new WinOptionSection(properties));
+						sections.Add(aSection, new WinOptionSection(properties));
 					}
 				}
 			}
@@ -534,8 +534,8 @@ namespace Clarion.Base
 		{
 			sections = new WinOptionSectionList();
 			ClarionVersion version = Versions.GetVersion(true);
-			Properties q = (Properties)version.Properties.Get("Compilers");
-			sections.Add("Compilers", new WinOptionSection(q));
+			Properties compilerList = (Properties)version.Properties.Get("Compilers");
+			sections.Add("Compilers", new WinOptionSection(compilerList));
 		}
 		public override IReadOnlyEntries Entries
 		{
