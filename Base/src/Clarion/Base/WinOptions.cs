@@ -384,9 +384,8 @@ namespace Clarion.Base
 		}
 
 		public void RemoveSection(string name) {
-			string key = name;
-			if(info.Contains(key) && info.Get(key) is Properties) {
-				info.Remove(key);
+			if(info.Contains(name) && info.Get(name) is Properties) {
+				info.Remove(name);
 			}
 		}
 
