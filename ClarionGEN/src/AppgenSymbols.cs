@@ -12,7 +12,7 @@ namespace Clarion.GEN {
     public unsafe partial class AppgenSymbols : IEnumerable<string>, IDisposable {
         private InternalSymbol* win32;
         public AppgenSymbols(IntPtr win32InternalSymbol) {
-            win32 = (InternalSymbol*)(void*)win32InternalSymbol;
+            win32 = (InternalSymbol*)win32InternalSymbol;
         }
 
         private AppgenSymbols(InternalSymbol* win32) {
@@ -60,16 +60,14 @@ namespace Clarion.GEN {
         }
 
         private void AddRef() {
-            nint intPtr = new IntPtr(win32);
-            if (intPtr != IntPtr.Zero) {
-                win32 = (InternalSymbol*)0;
+            if (win32 != null) {
+                win32 = null;
             }
         }
 
         private void SubRef() {
-            nint intPtr = new IntPtr(win32);
-            if (intPtr != IntPtr.Zero) {
-                win32 = (InternalSymbol*)0;
+            if (win32 != null) {
+                win32 = null;
             }
         }
 
@@ -92,9 +90,8 @@ namespace Clarion.GEN {
         /// </summary>
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
             if (disposing) {
-                nint intPtr = new IntPtr(win32);
-                if (intPtr != IntPtr.Zero) {
-                    win32 = (InternalSymbol*)0;
+                if (win32 != null) {
+                    win32 = null;
                 }
             }
             else {

@@ -20,7 +20,7 @@ namespace Clarion.GEN {
             // -1 means before the first symbol, so Current has no symbol until MoveNext advances.
             pos = -1;
             finished = false;
-            posUfo = (Ufo*)Win32ASL.ASL().LongToUfo(0);
+            posUfo = Win32ASL.ASL().LongToUfo(0);
         }
 
         public virtual string Current {

@@ -11,7 +11,7 @@ namespace Clarion.GEN {
         /// lifetime.
         /// </summary>
         public ServiceDialog(IntPtr win32Service) {
-            win32 = (ServiceDlg*)(void*)win32Service;
+            win32 = (ServiceDlg*)win32Service;
         }
 
         protected virtual void Dispose(bool disposing) {
