@@ -80,19 +80,19 @@ internal unsafe class Module1
     }
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate int ErrorCall(CPrjCallBack* b, sbyte* message, sbyte* file, int isError, int comp, uint line, uint column);
+    delegate int ErrorCall(CPrjCallBack* nativeCallBack, sbyte* message, sbyte* file, int isError, int comp, uint line, uint column);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate int NodeCall(CPrjCallBack* b, sbyte* name, int comp, int before);
+    delegate int NodeCall(CPrjCallBack* nativeCallBack, sbyte* name, int comp, int before);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate int EventCall(CPrjCallBack* b, sbyte* message, sbyte* file, int comp);
+    delegate int EventCall(CPrjCallBack* nativeCallBack, sbyte* message, sbyte* file, int comp);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate int ProgressCall(CPrjCallBack* b, uint line, uint position, uint size);
+    delegate int ProgressCall(CPrjCallBack* nativeCallBack, uint line, uint position, uint size);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate int AskCall(CPrjCallBack* b);
+    delegate int AskCall(CPrjCallBack* nativeCallBack);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate void AbortCall(CPrjCallBack* b, sbyte* message, sbyte* file, int comp);
+    delegate void AbortCall(CPrjCallBack* nativeCallBack, sbyte* message, sbyte* file, int comp);
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    delegate void FileCall(CPrjCallBack* b, sbyte* file);
+    delegate void FileCall(CPrjCallBack* nativeCallBack, sbyte* file);
 
     // The vtable's delegates, in IPrjCallBack's order, kept alive for the native side.
     static readonly Delegate[] callBackSlots =
@@ -122,75 +122,75 @@ internal unsafe class Module1
             }
             callBackVtable = vtable;
         }
-        CPrjCallBack* b = (CPrjCallBack*)@new(16);
-        *(void***)b = callBackVtable;
-        *(int*)((byte*)b + 8) = ((IntPtr)GCHandle.Alloc(callBack)).ToInt32();
-        return b;
+        CPrjCallBack* nativeCallBack = (CPrjCallBack*)@new(16);
+        *(void***)nativeCallBack = callBackVtable;
+        *(int*)((byte*)nativeCallBack + 8) = ((IntPtr)GCHandle.Alloc(callBack)).ToInt32();
+        return nativeCallBack;
     }
 
-    internal static void DeleteCallBack(CPrjCallBack* b)
+    internal static void DeleteCallBack(CPrjCallBack* nativeCallBack)
     {
-        ((GCHandle)new IntPtr(*(int*)((byte*)b + 8))).Free();
-        delete(b);
+        ((GCHandle)new IntPtr(*(int*)((byte*)nativeCallBack + 8))).Free();
+        delete(nativeCallBack);
     }
 
-    static IPrjCallBack CallBack(CPrjCallBack* b)
+    static IPrjCallBack CallBack(CPrjCallBack* nativeCallBack)
     {
-        return (IPrjCallBack)((GCHandle)new IntPtr(*(int*)((byte*)b + 8))).Target;
+        return (IPrjCallBack)((GCHandle)new IntPtr(*(int*)((byte*)nativeCallBack + 8))).Target;
     }
 
-    static int Error(CPrjCallBack* b, sbyte* message, sbyte* file, int isError, int comp, uint line, uint column)
+    static int Error(CPrjCallBack* nativeCallBack, sbyte* message, sbyte* file, int isError, int comp, uint line, uint column)
     {
-        return CallBack(b).Error(new ProjectError(new string(message), new string(file), isError != 0, ProjectHelper.Convert((CompType)comp), line, column)) ? 1 : 0;
+        return CallBack(nativeCallBack).Error(new ProjectError(new string(message), new string(file), isError != 0, ProjectHelper.Convert((CompType)comp), line, column)) ? 1 : 0;
     }
 
-    static int MakingSource(CPrjCallBack* b, sbyte* name, int comp, int before)
+    static int MakingSource(CPrjCallBack* nativeCallBack, sbyte* name, int comp, int before)
     {
-        return CallBack(b).MakingSource(new ProjectNode(new string(name), ProjectHelper.Convert((CompType)comp)), before != 0) ? 1 : 0;
+        return CallBack(nativeCallBack).MakingSource(new ProjectNode(new string(name), ProjectHelper.Convert((CompType)comp)), before != 0) ? 1 : 0;
     }
 
-    static int CompilerEvent(CPrjCallBack* b, sbyte* message, sbyte* file, int comp)
+    static int CompilerEvent(CPrjCallBack* nativeCallBack, sbyte* message, sbyte* file, int comp)
     {
-        return CallBack(b).CompilerEvent(new ProjectEvent(new string(message), new string(file), ProjectHelper.Convert((CompType)comp))) ? 1 : 0;
+        return CallBack(nativeCallBack).CompilerEvent(new ProjectEvent(new string(message), new string(file), ProjectHelper.Convert((CompType)comp))) ? 1 : 0;
     }
 
-    static int CompilerProgress(CPrjCallBack* b, uint line, uint position, uint size)
+    static int CompilerProgress(CPrjCallBack* nativeCallBack, uint line, uint position, uint size)
     {
-        return CallBack(b).CompilerProgress(new ProjectProgress(line, position, size)) ? 1 : 0;
+        return CallBack(nativeCallBack).CompilerProgress(new ProjectProgress(line, position, size)) ? 1 : 0;
     }
 
-    static int CompilerFrontFinished(CPrjCallBack* b)
+    static int CompilerFrontFinished(CPrjCallBack* nativeCallBack)
     {
-        return CallBack(b).CompilerFrontFinished() ? 1 : 0;
+        return CallBack(nativeCallBack).CompilerFrontFinished() ? 1 : 0;
     }
 
-    static int CompileFinished(CPrjCallBack* b)
+    static int CompileFinished(CPrjCallBack* nativeCallBack)
     {
-        return CallBack(b).CompileFinished() ? 1 : 0;
+        return CallBack(nativeCallBack).CompileFinished() ? 1 : 0;
     }
 
-    static void AbortMessage(CPrjCallBack* b, sbyte* message, sbyte* file, int comp)
+    static void AbortMessage(CPrjCallBack* nativeCallBack, sbyte* message, sbyte* file, int comp)
     {
-        CallBack(b).AbortMessage(new ProjectEvent(new string(message), new string(file), ProjectHelper.Convert((CompType)comp)));
+        CallBack(nativeCallBack).AbortMessage(new ProjectEvent(new string(message), new string(file), ProjectHelper.Convert((CompType)comp)));
     }
 
-    static int ShouldContinue(CPrjCallBack* b)
+    static int ShouldContinue(CPrjCallBack* nativeCallBack)
     {
-        return CallBack(b).ShouldContinue() ? 1 : 0;
+        return CallBack(nativeCallBack).ShouldContinue() ? 1 : 0;
     }
 
-    static void CreatingFile(CPrjCallBack* b, sbyte* file)
+    static void CreatingFile(CPrjCallBack* nativeCallBack, sbyte* file)
     {
-        CallBack(b).CreatingFile(new string(file));
+        CallBack(nativeCallBack).CreatingFile(new string(file));
     }
 
-    static void OpeningFile(CPrjCallBack* b, sbyte* file)
+    static void OpeningFile(CPrjCallBack* nativeCallBack, sbyte* file)
     {
-        CallBack(b).OpeningFile(new string(file));
+        CallBack(nativeCallBack).OpeningFile(new string(file));
     }
 
-    static void FileNotFound(CPrjCallBack* b, sbyte* file)
+    static void FileNotFound(CPrjCallBack* nativeCallBack, sbyte* file)
     {
-        CallBack(b).FileNotFound(new string(file));
+        CallBack(nativeCallBack).FileNotFound(new string(file));
     }
 }

@@ -291,7 +291,7 @@ namespace Clarion.PRJ
         static unsafe MakeResult Make(PRJFile prj, string prjFile, IPrjCallBack callBack, string version, string redPath, string section, bool changeDir)
         {
             IApplet* app = PRJFile.Applet;
-            CPrjCallBack* cb = Module1.NewCallBack(callBack);
+            CPrjCallBack* nativeCallBack = Module1.NewCallBack(callBack);
             IntPtr file = Marshal.StringToHGlobalAnsi(prjFile);
             IntPtr ver = Marshal.StringToHGlobalAnsi(version);
             IntPtr red = Marshal.StringToHGlobalAnsi(redPath);
@@ -299,7 +299,7 @@ namespace Clarion.PRJ
             try
             {
                 return (MakeResult)((delegate* unmanaged[Cdecl]<IApplet*, IProject*, sbyte*, CPrjCallBack*, sbyte*, sbyte*, sbyte*, int, int>)Module1.Slot(app, 1))(
-                    app, prj == null ? null : prj.Project, (sbyte*)file, cb, (sbyte*)ver, (sbyte*)red, (sbyte*)sec, changeDir ? 1 : 0);
+                    app, prj == null ? null : prj.Project, (sbyte*)file, nativeCallBack, (sbyte*)ver, (sbyte*)red, (sbyte*)sec, changeDir ? 1 : 0);
             }
             finally
             {
@@ -307,7 +307,7 @@ namespace Clarion.PRJ
                 Marshal.FreeHGlobal(ver);
                 Marshal.FreeHGlobal(red);
                 Marshal.FreeHGlobal(sec);
-                Module1.DeleteCallBack(cb);
+                Module1.DeleteCallBack(nativeCallBack);
             }
         }
 

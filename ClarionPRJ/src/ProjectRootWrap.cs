@@ -405,11 +405,11 @@ namespace Clarion.PRJ
     {
         public bool Contains(string command)
         {
-            foreach (SetCommand prj in this)
+            foreach (SetCommand setCommand in this)
             {
                 // Set names are matched with invariant culture, ignoring case, so "Foo" and "FOO"
                 // count as the same command.
-                if (prj.Name.Equals(command, StringComparison.InvariantCultureIgnoreCase))
+                if (setCommand.Name.Equals(command, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return true;
                 }
@@ -579,9 +579,9 @@ namespace Clarion.PRJ
                 references = new List<string>();
                 sets = new SetCommandList();
             }
-            IntPtr p = Marshal.StringToHGlobalAnsi(text);
-            sbyte* error = ((delegate* unmanaged[Cdecl]<IProject*, sbyte*, sbyte*>)Module1.Slot(@base, 1))(@base, (sbyte*)p);
-            Marshal.FreeHGlobal(p);
+            IntPtr nativeText = Marshal.StringToHGlobalAnsi(text);
+            sbyte* error = ((delegate* unmanaged[Cdecl]<IProject*, sbyte*, sbyte*>)Module1.Slot(@base, 1))(@base, (sbyte*)nativeText);
+            Marshal.FreeHGlobal(nativeText);
 
             Module1.AddPragmas(@base, pragmas);
             for (int i = sets.Count; i < Module1.Int(@base, 4); i++)
@@ -604,9 +604,9 @@ namespace Clarion.PRJ
 
         unsafe string Item(int kind, int index, out bool generated)
         {
-            int flag;
-            sbyte* name = ((delegate* unmanaged[Cdecl]<IProject*, int, int, int*, sbyte*>)Module1.Slot(@base, 8))(@base, kind, index, &flag);
-            generated = flag != 0;
+            int isGenerated;
+            sbyte* name = ((delegate* unmanaged[Cdecl]<IProject*, int, int, int*, sbyte*>)Module1.Slot(@base, 8))(@base, kind, index, &isGenerated);
+            generated = isGenerated != 0;
             return new string(name);
         }
 
