@@ -281,7 +281,7 @@ namespace Clarion.PRJ
             Pragma pg = obj as Pragma;
             if (pg != null)
             {
-                return (this.Name.Equals(pg.Name) && this.Value.Equals(pg.Value) && this.Type == pg.Type) ? true : false;
+                return this.Name.Equals(pg.Name) && this.Value.Equals(pg.Value) && this.Type == pg.Type;
             }
             else
             {
