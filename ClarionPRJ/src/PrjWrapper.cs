@@ -109,7 +109,7 @@ namespace Clarion.PRJ
     {
         private string message;
         private string fName;
-        private CompilerType cclass;
+        private CompilerType compileType;
 
         /// <summary>
         /// Constructor
@@ -118,7 +118,7 @@ namespace Clarion.PRJ
         {
             message = m;
             fName = f;
-            cclass = cc;
+            compileType = cc;
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Clarion.PRJ
         {
             get
             {
-                return this.cclass;
+                return this.compileType;
             }
         }
     };
@@ -160,7 +160,7 @@ namespace Clarion.PRJ
     /// </summary>
     public class ProjectError : System.CodeDom.Compiler.CompilerError
     {
-        CompilerType cclass;
+        CompilerType compileType;
 
         /// <summary>
         /// The error number is always the string "0".
@@ -169,14 +169,14 @@ namespace Clarion.PRJ
             : base(f, (int)ln, (int)c, "0", m)
         {
             IsWarning = !err;
-            cclass = cc;
+            compileType = cc;
         }
 
         public CompilerType CompileType
         {
             get
             {
-                return cclass;
+                return compileType;
             }
         }
     };
@@ -184,9 +184,9 @@ namespace Clarion.PRJ
 
     public class ProjectProgress
     {
-        private uint ln;
-        private uint pos;
-        private uint fs;
+        private uint line;
+        private uint position;
+        private uint fileSize;
 
         /// <summary>
         /// The arguments are stored as given with no check, so Position may exceed FileSize. A
@@ -194,9 +194,9 @@ namespace Clarion.PRJ
         /// </summary>
         public ProjectProgress(uint l, uint p, uint s)
         {
-            ln = l;
-            pos = p;
-            fs = s;
+            line = l;
+            position = p;
+            fileSize = s;
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace Clarion.PRJ
         {
             get
             {
-                return this.ln;
+                return this.line;
             }
         }
 
@@ -217,7 +217,7 @@ namespace Clarion.PRJ
         {
             get
             {
-                return this.pos;
+                return this.position;
             }
         }
 
@@ -228,7 +228,7 @@ namespace Clarion.PRJ
         {
             get
             {
-                return this.fs;
+                return this.fileSize;
             }
         }
 
