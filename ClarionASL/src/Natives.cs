@@ -29,14 +29,14 @@ public struct TrapError { }
 public enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
 // Holders of one GCHandle (an int) at +0.
-public struct aj { }
-public struct al { }
-public struct am { }
-public struct ao { }
-public struct aq { }
-public struct cj { }
-public struct da { }
-public struct dp { }
+public struct AslInitHandle { }
+public struct SectionHandle { }
+public struct ObjectHandle { }
+public struct OptionsHandle { }
+public struct StringHandle { }
+public struct DatabaseListHandle { }
+public struct DriverListHandle { }
+public struct InvokerHandle { }
 
 namespace c
 {
@@ -68,12 +68,12 @@ namespace __Clarion
     public struct IArray { }
 
     // Holders of one native pointer at +0.
-    public struct ak { }
-    public struct an { }
-    public struct ap { }
-    public struct ar { }
-    public struct at { }
-    public struct dc { }
+    public struct StringValPointer { }
+    public struct PointerHolder { }
+    public struct AppErrorPointer { }
+    public struct TrapErrorPointer { }
+    public struct SectionIteratorPointer { }
+    public struct ArrayPointer { }
 }
 
 namespace __Clarion.Procedures

@@ -642,7 +642,7 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe aj* AslInitHandleCreate(aj* b)
+		internal static unsafe AslInitHandle* AslInitHandleCreate(AslInitHandle* b)
 		{
 			// Each handle starts with a null target and is filled in later by an Assign call. It
 			// is stored as a 32-bit int, and ToInt32 throws OverflowException if the handle value
@@ -651,7 +651,7 @@ namespace c
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
-		internal static unsafe aj* AslInitHandleCreate(aj* b, Clarion.ASL.IASLInit t)
+		internal static unsafe AslInitHandle* AslInitHandleCreate(AslInitHandle* b, Clarion.ASL.IASLInit t)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(t);
 			*(int*)b = handle.ToInt32();
@@ -661,7 +661,7 @@ namespace c
 		/// Allocates a new handle to the same target, so each owner frees its own handle
 		/// independently.
 		/// </summary>
-		internal static unsafe aj* AslInitHandleCreate(aj* b, aj* r)
+		internal static unsafe AslInitHandle* AslInitHandleCreate(AslInitHandle* b, AslInitHandle* r)
 		{
 			GCHandle source = (GCHandle)new IntPtr(*(int*)r);
 			IntPtr handle = (IntPtr)GCHandle.Alloc(source.Target);
@@ -669,7 +669,7 @@ namespace c
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void AslInitHandleFree(aj* b)
+		internal static unsafe void AslInitHandleFree(AslInitHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			// The slot is zeroed after freeing so the released handle value is not reused through
@@ -677,7 +677,7 @@ namespace c
 			handle.Free();
 			*(int*)b = 0;
 		}
-		internal static unsafe aj* AslInitHandleAssign(aj* b, aj* r)
+		internal static unsafe AslInitHandle* AslInitHandleAssign(AslInitHandle* b, AslInitHandle* r)
 		{
 			GCHandle source = (GCHandle)new IntPtr(*(int*)r);
 			Clarion.ASL.IASLInit target = (Clarion.ASL.IASLInit)source.Target;
@@ -685,106 +685,106 @@ namespace c
 			handle.Target = target;
 			return b;
 		}
-		internal static unsafe Clarion.ASL.IASLInit AslInitHandleGet(aj* b)
+		internal static unsafe Clarion.ASL.IASLInit AslInitHandleGet(AslInitHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (Clarion.ASL.IASLInit)handle.Target;
 		}
 
-		internal static unsafe __Clarion.ak* StringValPointerInit(__Clarion.ak* b)
+		internal static unsafe __Clarion.StringValPointer* StringValPointerInit(__Clarion.StringValPointer* b)
 		{
 			*(int*)b = 0;
 			return b;
 		}
-		internal static unsafe __Clarion.ak* StringValPointerInit(__Clarion.ak* b, __Clarion.IStringVal* pointer)
+		internal static unsafe __Clarion.StringValPointer* StringValPointerInit(__Clarion.StringValPointer* b, __Clarion.IStringVal* pointer)
 		{
 			*(__Clarion.IStringVal**)b = pointer;
 			return b;
 		}
-		internal static unsafe __Clarion.IStringVal* StringValPointerGet(__Clarion.ak* b)
+		internal static unsafe __Clarion.IStringVal* StringValPointerGet(__Clarion.StringValPointer* b)
 		{
 			return *(__Clarion.IStringVal**)b;
 		}
-		internal static unsafe __Clarion.IStringVal* StringValPointerValue(__Clarion.ak* b)
+		internal static unsafe __Clarion.IStringVal* StringValPointerValue(__Clarion.StringValPointer* b)
 		{
 			return *(__Clarion.IStringVal**)b;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe al* SectionHandleCreate(al* b)
+		internal static unsafe SectionHandle* SectionHandleCreate(SectionHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void SectionHandleFree(al* b)
+		internal static unsafe void SectionHandleFree(SectionHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe al* SectionHandleAssign(al* b, Clarion.ASL.IWinOptionSection t)
+		internal static unsafe SectionHandle* SectionHandleAssign(SectionHandle* b, Clarion.ASL.IWinOptionSection t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
 		}
-		internal static unsafe Clarion.ASL.IWinOptionSection SectionHandleGet(al* b)
+		internal static unsafe Clarion.ASL.IWinOptionSection SectionHandleGet(SectionHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (Clarion.ASL.IWinOptionSection)handle.Target;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe am* ObjectHandleCreate(am* b)
+		internal static unsafe ObjectHandle* ObjectHandleCreate(ObjectHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void ObjectHandleFree(am* b)
+		internal static unsafe void ObjectHandleFree(ObjectHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
-		internal static unsafe __Clarion.an* PointerHolderInit(__Clarion.an* b)
+		internal static unsafe __Clarion.PointerHolder* PointerHolderInit(__Clarion.PointerHolder* b)
 		{
 			*(int*)b = 0;
 			return b;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe ao* OptionsHandleCreate(ao* b)
+		internal static unsafe OptionsHandle* OptionsHandleCreate(OptionsHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void OptionsHandleFree(ao* b)
+		internal static unsafe void OptionsHandleFree(OptionsHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe ao* OptionsHandleAssign(ao* b, Clarion.ASL.IWinOptions t)
+		internal static unsafe OptionsHandle* OptionsHandleAssign(OptionsHandle* b, Clarion.ASL.IWinOptions t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
 		}
 
-		internal static unsafe __Clarion.ap* AppErrorPointerInit(__Clarion.ap* b, Clarion.ASL.CAppError* pointer)
+		internal static unsafe __Clarion.AppErrorPointer* AppErrorPointerInit(__Clarion.AppErrorPointer* b, Clarion.ASL.CAppError* pointer)
 		{
 			*(Clarion.ASL.CAppError**)b = pointer;
 			return b;
 		}
-		internal static unsafe void AppErrorPointerRelease(__Clarion.ap* b)
+		internal static unsafe void AppErrorPointerRelease(__Clarion.AppErrorPointer* b)
 		{
 			// Null means nothing is held. After release the slot is cleared, so a second call does
 			// nothing.
@@ -795,80 +795,80 @@ namespace c
 				// released; the last reference frees the object.
 				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
 				{
-					AslInitHandleFree((aj*)((byte*)pointer + 36));
+					AslInitHandleFree((AslInitHandle*)((byte*)pointer + 36));
 					delete(pointer);
 				}
 				*(Clarion.ASL.CAppError**)b = null;
 			}
 		}
-		internal static unsafe Clarion.ASL.CAppError* AppErrorPointerGet(__Clarion.ap* b)
+		internal static unsafe Clarion.ASL.CAppError* AppErrorPointerGet(__Clarion.AppErrorPointer* b)
 		{
 			return *(Clarion.ASL.CAppError**)b;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe aq* StringHandleCreate(aq* b)
+		internal static unsafe StringHandle* StringHandleCreate(StringHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void StringHandleFree(aq* b)
+		internal static unsafe void StringHandleFree(StringHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
-		internal static unsafe string StringHandleGet(aq* b)
+		internal static unsafe string StringHandleGet(StringHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (string)handle.Target;
 		}
 
-		internal static unsafe __Clarion.ar* TrapErrorPointerInit(__Clarion.ar* b, TrapError* pointer)
+		internal static unsafe __Clarion.TrapErrorPointer* TrapErrorPointerInit(__Clarion.TrapErrorPointer* b, TrapError* pointer)
 		{
 			*(TrapError**)b = pointer;
 			return b;
 		}
-		internal static unsafe void TrapErrorPointerRelease(__Clarion.ar* b)
+		internal static unsafe void TrapErrorPointerRelease(__Clarion.TrapErrorPointer* b)
 		{
 			TrapError* pointer = *(TrapError**)b;
 			if (pointer != null)
 			{
 				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
 				{
-					StringHandleFree((aq*)((byte*)pointer + 36));
-					StringHandleFree((aq*)((byte*)pointer + 40));
+					StringHandleFree((StringHandle*)((byte*)pointer + 36));
+					StringHandleFree((StringHandle*)((byte*)pointer + 40));
 					delete(pointer);
 				}
 				*(TrapError**)b = null;
 			}
 		}
-		internal static unsafe TrapError* TrapErrorPointerGet(__Clarion.ar* b)
+		internal static unsafe TrapError* TrapErrorPointerGet(__Clarion.TrapErrorPointer* b)
 		{
 			return *(TrapError**)b;
 		}
-		internal static unsafe TrapError* TrapErrorPointerValue(__Clarion.ar* b)
+		internal static unsafe TrapError* TrapErrorPointerValue(__Clarion.TrapErrorPointer* b)
 		{
 			return *(TrapError**)b;
 		}
 
-		internal static unsafe __Clarion.at* SectionIteratorPointerInit(__Clarion.at* b, __Clarion.IASLOptionSectionIterator* pointer)
+		internal static unsafe __Clarion.SectionIteratorPointer* SectionIteratorPointerInit(__Clarion.SectionIteratorPointer* b, __Clarion.IASLOptionSectionIterator* pointer)
 		{
 			*(__Clarion.IASLOptionSectionIterator**)b = pointer;
 			return b;
 		}
-		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerGet(__Clarion.at* b)
+		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerGet(__Clarion.SectionIteratorPointer* b)
 		{
 			return *(__Clarion.IASLOptionSectionIterator**)b;
 		}
-		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerValue(__Clarion.at* b)
+		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerValue(__Clarion.SectionIteratorPointer* b)
 		{
 			return *(__Clarion.IASLOptionSectionIterator**)b;
 		}
 
-		internal static unsafe Clarion.ASL.IASLInit AslInitHandleValue(aj* b)
+		internal static unsafe Clarion.ASL.IASLInit AslInitHandleValue(AslInitHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (Clarion.ASL.IASLInit)handle.Target;
@@ -914,21 +914,21 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe cj* DatabaseListHandleCreate(cj* b)
+		internal static unsafe DatabaseListHandle* DatabaseListHandleCreate(DatabaseListHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void DatabaseListHandleFree(cj* b)
+		internal static unsafe void DatabaseListHandleFree(DatabaseListHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe cj* DatabaseListHandleAssign(cj* b, Clarion.ASL.IDatabaseEngineListCB t)
+		internal static unsafe DatabaseListHandle* DatabaseListHandleAssign(DatabaseListHandle* b, Clarion.ASL.IDatabaseEngineListCB t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
@@ -960,44 +960,44 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe da* DriverListHandleCreate(da* b)
+		internal static unsafe DriverListHandle* DriverListHandleCreate(DriverListHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void DriverListHandleFree(da* b)
+		internal static unsafe void DriverListHandleFree(DriverListHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe da* DriverListHandleAssign(da* b, Clarion.ASL.IFileDriverListCB t)
+		internal static unsafe DriverListHandle* DriverListHandleAssign(DriverListHandle* b, Clarion.ASL.IFileDriverListCB t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
 		}
 
-		internal static unsafe __Clarion.dc* ArrayPointerInit(__Clarion.dc* b)
+		internal static unsafe __Clarion.ArrayPointer* ArrayPointerInit(__Clarion.ArrayPointer* b)
 		{
 			*(int*)b = 0;
 			return b;
 		}
-		internal static unsafe __Clarion.IArray* ArrayPointerGet(__Clarion.dc* b)
+		internal static unsafe __Clarion.IArray* ArrayPointerGet(__Clarion.ArrayPointer* b)
 		{
 			return *(__Clarion.IArray**)b;
 		}
-		internal static unsafe __Clarion.IArray* ArrayPointerValue(__Clarion.dc* b)
+		internal static unsafe __Clarion.IArray* ArrayPointerValue(__Clarion.ArrayPointer* b)
 		{
 			return *(__Clarion.IArray**)b;
 		}
 
 		internal static unsafe void* UIEventInvokerDestroy(Clarion.ASL.UIEventInvoker* b, uint flags)
 		{
-			dp* holder = (dp*)((byte*)b + 4);
+			InvokerHandle* holder = (InvokerHandle*)((byte*)b + 4);
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 			handle.Free();
 			*(int*)holder = 0;
@@ -1011,7 +1011,7 @@ namespace c
 		}
 		internal static unsafe void UIEventInvokerDispose(Clarion.ASL.UIEventInvoker* b)
 		{
-			dp* holder = (dp*)((byte*)b + 4);
+			InvokerHandle* holder = (InvokerHandle*)((byte*)b + 4);
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 			handle.Free();
 			*(int*)holder = 0;
@@ -1022,21 +1022,21 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe dp* InvokerHandleCreate(dp* b)
+		internal static unsafe InvokerHandle* InvokerHandleCreate(InvokerHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void InvokerHandleFree(dp* b)
+		internal static unsafe void InvokerHandleFree(InvokerHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe dp* InvokerHandleAssign(dp* b, Clarion.ASL.IUIEventInvoker t)
+		internal static unsafe InvokerHandle* InvokerHandleAssign(InvokerHandle* b, Clarion.ASL.IUIEventInvoker t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
@@ -1165,7 +1165,7 @@ namespace c
 		{
 			*(void***)b = fileDriverCallBackTable;
 			*(int*)((byte*)b + 8) = 0;
-			DriverListHandleAssign(DriverListHandleCreate((da*)((byte*)b + 36)), t);
+			DriverListHandleAssign(DriverListHandleCreate((DriverListHandle*)((byte*)b + 36)), t);
 			return b;
 		}
 		/// <summary>
@@ -1175,7 +1175,7 @@ namespace c
 		{
 			if (FileDriverCallBackRelease(b) == 0u)
 			{
-				DriverListHandleFree((da*)((byte*)b + 36));
+				DriverListHandleFree((DriverListHandle*)((byte*)b + 36));
 				delete(b);
 			}
 		}
@@ -1183,21 +1183,21 @@ namespace c
 		{
 			*(void***)b = databaseEngineCallBackTable;
 			*(int*)((byte*)b + 8) = 0;
-			DatabaseListHandleAssign(DatabaseListHandleCreate((cj*)((byte*)b + 36)), t);
+			DatabaseListHandleAssign(DatabaseListHandleCreate((DatabaseListHandle*)((byte*)b + 36)), t);
 			return b;
 		}
 		internal static unsafe void DatabaseEngineCallBackFree(Clarion.ASL.CDatabaseEngineListCallBack* b)
 		{
 			if (DatabaseEngineCallBackRelease(b) == 0u)
 			{
-				DatabaseListHandleFree((cj*)((byte*)b + 36));
+				DatabaseListHandleFree((DatabaseListHandle*)((byte*)b + 36));
 				delete(b);
 			}
 		}
 		internal static unsafe Clarion.ASL.UIEventInvoker* ti(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
 		{
 			*(int*)b = 0;
-			InvokerHandleAssign(InvokerHandleCreate((dp*)((byte*)b + 4)), target);
+			InvokerHandleAssign(InvokerHandleCreate((InvokerHandle*)((byte*)b + 4)), target);
 			*(void***)((byte*)b + 8) = uiEventInvokerTable;
 			return b;
 		}
@@ -1310,8 +1310,8 @@ namespace c
 		// The options object (vtable at +0, GCHandle of the IWinOptions at +8) and the holders of
 		// the error object handed to the runtime.
 		static unsafe void* options;
-		static unsafe __Clarion.ap* appError;
-		static unsafe __Clarion.ar* trapError;
+		static unsafe __Clarion.AppErrorPointer* appError;
+		static unsafe __Clarion.TrapErrorPointer* trapError;
 
 		/// <summary>
 		/// Hands the runtime the IDE's dialogs (CDotNet, made once).
@@ -1336,11 +1336,11 @@ namespace c
 			{
 				options = @new(16u);
 				*(void***)options = optionsTable;
-				OptionsHandleCreate((ao*)((byte*)options + 8));
-				appError = AppErrorPointerInit((__Clarion.ap*)@new(8u), null);
-				trapError = TrapErrorPointerInit((__Clarion.ar*)@new(8u), null);
+				OptionsHandleCreate((OptionsHandle*)((byte*)options + 8));
+				appError = AppErrorPointerInit((__Clarion.AppErrorPointer*)@new(8u), null);
+				trapError = TrapErrorPointerInit((__Clarion.TrapErrorPointer*)@new(8u), null);
 			}
-			OptionsHandleAssign((ao*)((byte*)options + 8), winOptions);
+			OptionsHandleAssign((OptionsHandle*)((byte*)options + 8), winOptions);
 			AppErrorPointerRelease(appError);
 			TrapErrorPointerRelease(trapError);
 			void* errors;
@@ -1348,15 +1348,15 @@ namespace c
 			{
 				errors = @new((uint)sizeof(Clarion.ASL.CAppError));
 				*(void***)errors = appErrorTable;
-				AslInitHandleCreate((aj*)((byte*)errors + 36), init);
+				AslInitHandleCreate((AslInitHandle*)((byte*)errors + 36), init);
 				AppErrorPointerInit(appError, (Clarion.ASL.CAppError*)errors);
 			}
 			else
 			{
 				errors = @new((uint)sizeof(TrapError));
 				*(void***)errors = trapErrorTable;
-				StringHandleCreate((aq*)((byte*)errors + 36));
-				StringHandleCreate((aq*)((byte*)errors + 40));
+				StringHandleCreate((StringHandle*)((byte*)errors + 36));
+				StringHandleCreate((StringHandle*)((byte*)errors + 40));
 				TrapErrorPointerInit(trapError, (TrapError*)errors);
 			}
 			// One reference, the holder's.
@@ -1381,11 +1381,11 @@ namespace c
 			*(void***)result = optionsSectionTable;
 			*(void***)((byte*)result + 8) = optionsSectionWriterTable;
 			// Iteration sources, the enumerator, the read and the write section.
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 40)), section);
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 44)), section);
-			ObjectHandleCreate((am*)((byte*)result + 48));
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 52)), section);
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 56)), section);
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 40)), section);
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 44)), section);
+			ObjectHandleCreate((ObjectHandle*)((byte*)result + 48));
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 52)), section);
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 56)), section);
 			*(int*)((byte*)result + 60) = 1;
 			*(short*)((byte*)result + 64) = 0;
 			return result;
@@ -1401,9 +1401,9 @@ namespace c
 				for (int offset = 40; offset <= 56; offset += 4)
 				{
 					if (offset == 48)
-						ObjectHandleFree((am*)((byte*)b + offset));
+						ObjectHandleFree((ObjectHandle*)((byte*)b + offset));
 					else
-						SectionHandleFree((al*)((byte*)b + offset));
+						SectionHandleFree((SectionHandle*)((byte*)b + offset));
 				}
 				delete(b);
 			}
@@ -1609,14 +1609,14 @@ namespace c
 		internal static unsafe void InitializeDefaultDomain(LanguageSupport* b)
 		{
 			// Stored first so that a failure here is reported with this text.
-			Module1.StringHandleAssign((aq*)b, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+			Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 			Module1.uj();
 		}
 		[DebuggerStepThrough]
 		internal static unsafe void RegisterUnloadEvents(LanguageSupport* b)
 		{
 			// Stored first so that a failure while registering is reported with this text.
-			Module1.StringHandleAssign((aq*)b, "The C++ module failed to load during registration for the unload events.\n");
+			Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load during registration for the unload events.\n");
 			Module1.wb(new EventHandler(DomainUnload));
 		}
 		internal static void RunAppExitCallback()
@@ -1686,7 +1686,7 @@ namespace c
 			{
 				// The message is stored before each stage so that, on failure, the report carries
 				// the text of the stage that was running.
-				Module1.StringHandleAssign((aq*)b, "The C++ module failed to load.\n");
+				Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load.\n");
 				RuntimeHelpers.PrepareConstrainedRegions();
 				try
 				{
@@ -1709,11 +1709,11 @@ namespace c
 				{
 					Module1.CleanupAfterFailure(b, ex);
 				}
-				Module1.vy(Module1.StringHandleGet((aq*)b), ex);
+				Module1.vy(Module1.StringHandleGet((StringHandle*)b), ex);
 			}
 		}
 		[DebuggerStepThrough]
-		internal static unsafe aq* StringHandleAssign(aq* b, string t)
+		internal static unsafe StringHandle* StringHandleAssign(StringHandle* b, string t)
 		{
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)b);
 			gCHandle.Target = t;
@@ -1723,12 +1723,12 @@ namespace c
 		{
 			// The language-support object's first field is the string handle that holds the
 			// failure message.
-			Module1.StringHandleCreate((aq*)b);
+			Module1.StringHandleCreate((StringHandle*)b);
 			return b;
 		}
 		internal static unsafe void LanguageSupportFree(c.LanguageSupport* b)
 		{
-			Module1.StringHandleFree((aq*)b);
+			Module1.StringHandleFree((StringHandle*)b);
 		}
 		[DebuggerStepThrough]
 		internal static unsafe ValueType GetLockHandle()
