@@ -43,18 +43,18 @@ namespace c
 		internal static uint __native_dllmain_reason = UInt32.MaxValue;
 		internal static uint __native_vcclrit_reason = UInt32.MaxValue;
 		internal static __enative_startup_state __native_startup_state;
-		// Initialized: the per-process part (mz), the native part (nb), the module (na); nk: the
+		// Initialized: the per-process part, the native part, the module; nativeStartedHere: the
 		// native part was started here, so _cexit must run at exit.
-		internal static bool mz;
-		internal static bool nb;
-		internal static bool na;
-		internal static bool nk;
+		internal static bool perProcessInitialized;
+		internal static bool nativeInitialized;
+		internal static bool initialized;
+		internal static bool nativeStartedHere;
 		// The number of app domains that use the module.
-		internal static int nc;
+		internal static int appDomainCount;
 		// The process at-exit list: encoded begin and end, and its capacity.
-		internal static unsafe delegate*<void>* np;
-		internal static unsafe delegate*<void>* nq;
-		internal static uint no;
+		internal static unsafe delegate*<void>* __onexitbegin_m;
+		internal static unsafe delegate*<void>* __onexitend_m;
+		internal static uint __exit_list_size;
 
 		[DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_encode_pointer")]
 		[SuppressUnmanagedCodeSecurity]
@@ -1421,12 +1421,12 @@ namespace c
 		}
 		internal static void uj()
 		{
-			if (uf() && !mz)
-				mz = true;
-			if (ug() && !nb)
+			if (uf() && !perProcessInitialized)
+				perProcessInitialized = true;
+			if (ug() && !nativeInitialized)
 			{
 				__native_startup_state = __enative_startup_state.__initialized;
-				nb = true;
+				nativeInitialized = true;
 			}
 		}
 		internal static unsafe void ux(LanguageSupport* b)
@@ -1436,7 +1436,7 @@ namespace c
 			_initatexit_app_domain();
 			RegisterUnloadEvents(b);
 			moduleInitialized = 1;
-			na = true;
+			initialized = true;
 		}
 		internal static unsafe void va()
 		{
@@ -1482,7 +1482,7 @@ namespace c
 		}
 		internal static unsafe void _exit_callback()
 		{
-			RunExitList(ref np, ref nq, ref no);
+			RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1559,7 +1559,7 @@ namespace c
 		internal static bool NeedsInitialization()
 		{
 			int result;
-			if (uf() && !mz || ug() && !nb && __native_startup_state == default(__enative_startup_state))
+			if (uf() && !perProcessInitialized || ug() && !nativeInitialized && __native_startup_state == default(__enative_startup_state))
 			{
 				result = 1;
 			}
@@ -1572,7 +1572,7 @@ namespace c
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInitialized()
 		{
-			return na;
+			return initialized;
 		}
 		/// <summary>
 		/// Zeroing this field makes DomainUnload skip its exit work.
@@ -1626,16 +1626,16 @@ namespace c
 		internal static unsafe int NativeExitCallback(void* cookie)
 		{
 			Module1._exit_callback();
-			Module1.mz = false;
+			Module1.perProcessInitialized = false;
 			// _cexit runs only when the flag is set. The startup state is then returned to default
 			// so a later start begins from scratch.
-			if (nk)
+			if (nativeStartedHere)
 			{
 				_cexit();
 				__native_startup_state = default(__enative_startup_state);
-				nk = false;
+				nativeStartedHere = false;
 			}
-			nb = false;
+			nativeInitialized = false;
 			return 0;
 		}
 
@@ -1648,7 +1648,7 @@ namespace c
 			// last-reference decision is fixed before any callback code executes.
 			if (Module1.moduleInitialized != 0 && Interlocked.Exchange(ref Module1.exitCallbackDone, 1) == 0)
 			{
-				bool lastReference = Interlocked.Decrement(ref Module1.nc) == 0;
+				bool lastReference = Interlocked.Decrement(ref Module1.appDomainCount) == 0;
 				Module1._app_exit_callback();
 				if (lastReference)
 				{
@@ -1662,7 +1662,7 @@ namespace c
 		{
 			try
 			{
-				bool lastReference = Interlocked.Decrement(ref Module1.nc) == 0;
+				bool lastReference = Interlocked.Decrement(ref Module1.appDomainCount) == 0;
 				Module1.RunAppExitCallback();
 				if (lastReference)
 				{
@@ -1696,7 +1696,7 @@ namespace c
 					// The increment sits in a finally block inside a constrained region, so a
 					// thread abort cannot land between the increment and setting "counted". That
 					// keeps the count and the flag in step.
-					Interlocked.Increment(ref Module1.nc);
+					Interlocked.Increment(ref Module1.appDomainCount);
 					counted = true;
 				}
 				Module1.ux(b);
@@ -1847,9 +1847,9 @@ namespace c
 				// 32. Begin equal to end means the list is empty.
 				IntPtr buffer = Marshal.AllocHGlobal(128);
 				// The stored pointer is encoded and must be decoded before use.
-				Module1.np = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
-				Module1.nq = Module1.np;
-				Module1.no = 32u;
+				Module1.__onexitbegin_m = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
+				Module1.__onexitend_m = Module1.__onexitbegin_m;
+				Module1.__exit_list_size = 32u;
 				result = 1;
 			}
 			return result;
