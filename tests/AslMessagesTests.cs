@@ -186,7 +186,7 @@ public unsafe class AslMessagesTests
         Assert.Equal("disk.ico", IconName(Encoding.ASCII.GetBytes("disk.ico\0")));
         Assert.Null(IconName(null));
         Assert.Equal(new[] { null, Code(RTLProcs.ICONHANDIDX), Code(RTLProcs.ICONASTERISKIDX), null },
-            new uint[] { 0x1, 0x10, 0x41, 0x50 }.Select(mode => Module1("pw", mode)));
+            new uint[] { 0x1, 0x10, 0x41, 0x50 }.Select(mode => Module1("DotNetModeIconName", mode)));
     }
 
     // The IDE's main form, which takes the key-down messages its ProcessCmdKey handles.

@@ -17,7 +17,7 @@ namespace Clarion.ASL
 			UIEventInvoker *ev = (UIEventInvoker *)Module1.@new((uint)sizeof(UIEventInvoker));
 			try
 			{
-				invoker = ev != null ? Module1.ti(ev, this) : null;
+				invoker = ev != null ? Module1.UIEventInvokerCreate(ev, this) : null;
 			}
 			catch
 			{

@@ -63,7 +63,7 @@ namespace Clarion.ASL
         unsafe public static int FileDialog(sbyte* title, IStringVal* name, sbyte* filter,
     									 uint flags, int* index)
         {
-            return c.Module1.pu(title, name, filter, flags, index);
+            return c.Module1.ShowFileDialog(title, name, filter, flags, index);
         }
     }
 

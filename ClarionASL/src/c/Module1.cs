@@ -204,30 +204,30 @@ namespace c
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void Sleep(uint p0);
 
-		public static void vy(string p0, Exception p1)
+		public static void ThrowModuleLoadException(string message, Exception innerException)
 		{
-			throw new System.IO.FileLoadException(p0, p1);
+			throw new System.IO.FileLoadException(message, innerException);
 		}
 
-		public static void vy(string p0)
+		public static void ThrowModuleLoadException(string message)
 		{
-			throw new System.IO.FileLoadException(p0);
+			throw new System.IO.FileLoadException(message);
 		}
 
-		public static void vz()
+		public static void ThrowModuleLoadException()
 		{
 			throw new System.IO.FileLoadException("The C++ module failed to load.\n");
 		}
 
-		public static void wa(Exception p0, Exception p1)
+		public static void ThrowAggregateException(Exception first, Exception second)
 		{
-			throw new AggregateException(p0, p1);
+			throw new AggregateException(first, second);
 		}
 
-		public static void wb(EventHandler p0)
+		public static void RegisterUnloadHandler(EventHandler handler)
 		{
-			AppDomain.CurrentDomain.DomainUnload += p0;
-			AppDomain.CurrentDomain.ProcessExit += p0;
+			AppDomain.CurrentDomain.DomainUnload += handler;
+			AppDomain.CurrentDomain.ProcessExit += handler;
 		}
 
 		[DllImport("MSVCR80.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
@@ -511,7 +511,7 @@ namespace c
 
 		internal static unsafe int DotNetSelectFile(CDotNet* b, sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
 		{
-			return pu(title, name, filter, flags, index);
+			return ShowFileDialog(title, name, filter, flags, index);
 		}
 		internal static unsafe uint DotNetMessage(CDotNet* b, sbyte* message, sbyte* title, sbyte* icon, short buttons, uint defButton, uint mode)
 		{
@@ -541,7 +541,7 @@ namespace c
 			// With no icon given, one is derived from the mode instead.
 			if (iconName == null)
 			{
-				box.icon = pw(b, mode);
+				box.icon = DotNetModeIconName(b, mode);
 			}
 			return (uint)box.ShowDialog();
 		}
@@ -569,7 +569,7 @@ namespace c
 			box.mode = mode;
 			if (box.icon == null)
 			{
-				box.icon = pw(b, mode);
+				box.icon = DotNetModeIconName(b, mode);
 			}
 			return (uint)box.ShowDialog();
 		}
@@ -793,7 +793,7 @@ namespace c
 			{
 				// The interface part is 4 bytes into the object, and that address is what gets
 				// released; the last reference frees the object.
-				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
+				if (ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
 				{
 					AslInitHandleFree((AslInitHandle*)((byte*)pointer + 36));
 					delete(pointer);
@@ -836,7 +836,7 @@ namespace c
 			TrapError* pointer = *(TrapError**)b;
 			if (pointer != null)
 			{
-				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
+				if (ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
 				{
 					StringHandleFree((StringHandle*)((byte*)pointer + 36));
 					StringHandleFree((StringHandle*)((byte*)pointer + 40));
@@ -890,11 +890,11 @@ namespace c
 		{
 			// The callback's interface part starts 4 bytes into the object, and that is the
 			// address passed on.
-			return sa((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceAddRef((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint DatabaseEngineCallBackRelease(Clarion.ASL.CDatabaseEngineListCallBack* b)
 		{
-			return ob((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint DatabaseEngineCallBackRefCount(Clarion.ASL.CDatabaseEngineListCallBack* b)
 		{
@@ -937,11 +937,11 @@ namespace c
 
 		internal static unsafe uint FileDriverCallBackAddRef(Clarion.ASL.CFileDriverListCallBack* b)
 		{
-			return sa((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceAddRef((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint FileDriverCallBackRelease(Clarion.ASL.CFileDriverListCallBack* b)
 		{
-			return ob((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint FileDriverCallBackRefCount(Clarion.ASL.CFileDriverListCallBack* b)
 		{
@@ -1090,7 +1090,7 @@ namespace c
 			new UIEventInvokerInvokeFn(UIEventInvokerInvoke) };
 		static readonly unsafe void** uiEventInvokerTable = VTable(uiEventInvokerSlots);
 
-		internal static unsafe uint sa(__Clarion.ThreadedCInterface* b)
+		internal static unsafe uint ThreadedInterfaceAddRef(__Clarion.ThreadedCInterface* b)
 		{
 			// The count (references - 1) sits 4 bytes into the interface part, at +8 of the object.
 			return (uint)(Interlocked.Increment(ref *(int*)((byte*)b + 4)) + 1);
@@ -1098,7 +1098,7 @@ namespace c
 		/// <summary>
 		/// Returns the references left; whoever sees 0 frees the object.
 		/// </summary>
-		internal static unsafe uint ob(__Clarion.ThreadedCInterface* b)
+		internal static unsafe uint ThreadedInterfaceRelease(__Clarion.ThreadedCInterface* b)
 		{
 			return (uint)(Interlocked.Decrement(ref *(int*)((byte*)b + 4)) + 1);
 		}
@@ -1194,7 +1194,7 @@ namespace c
 				delete(b);
 			}
 		}
-		internal static unsafe Clarion.ASL.UIEventInvoker* ti(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
+		internal static unsafe Clarion.ASL.UIEventInvoker* UIEventInvokerCreate(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
 		{
 			*(int*)b = 0;
 			InvokerHandleAssign(InvokerHandleCreate((InvokerHandle*)((byte*)b + 4)), target);
@@ -1205,7 +1205,7 @@ namespace c
 		/// Shows the file dialog with the start name held in name; when a name is chosen, writes it
 		/// (or "folder|a|b" for several) into name and the filter index into index, and returns 1.
 		/// </summary>
-		internal static unsafe int pu(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
+		internal static unsafe int ShowFileDialog(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
 		{
 			// IStringVal::GetValue and SetValue (stubs/native/clarion.h)
 			Clarion.ASL.ThreadSafeFileDialog dialog = new Clarion.ASL.ThreadSafeFileDialog();
@@ -1229,7 +1229,7 @@ namespace c
 		/// 0x20 question, 0x30 exclamation, 0x40 asterisk) in the code form 255, 1, index, 127;
 		/// null for none.
 		/// </summary>
-		internal static unsafe string pw(CDotNet* b, uint mode)
+		internal static unsafe string DotNetModeIconName(CDotNet* b, uint mode)
 		{
 			char[] icons = { '\0', Clarion.RTLProcs.ICONHANDIDX, Clarion.RTLProcs.ICONQUESTIONIDX, Clarion.RTLProcs.ICONEXCLAMATIONIDX, Clarion.RTLProcs.ICONASTERISKIDX };
 			uint kind = (mode & 0xF0u) >> 4;
@@ -1411,25 +1411,25 @@ namespace c
 		}
 
 		// This module has no per-process or native initializers of its own.
-		internal static bool uf()
+		internal static bool HasPerProcess()
 		{
 			return false;
 		}
-		internal static bool ug()
+		internal static bool HasNative()
 		{
 			return false;
 		}
-		internal static void uj()
+		internal static void InitializePerProcessAndNative()
 		{
-			if (uf() && !perProcessInitialized)
+			if (HasPerProcess() && !perProcessInitialized)
 				perProcessInitialized = true;
-			if (ug() && !nativeInitialized)
+			if (HasNative() && !nativeInitialized)
 			{
 				__native_startup_state = __enative_startup_state.__initialized;
 				nativeInitialized = true;
 			}
 		}
-		internal static unsafe void ux(LanguageSupport* b)
+		internal static unsafe void InitializeModule(LanguageSupport* b)
 		{
 			if (NeedsInitialization())
 				InitializeDefaultDomain(b);
@@ -1438,21 +1438,21 @@ namespace c
 			moduleInitialized = 1;
 			initialized = true;
 		}
-		internal static unsafe void va()
+		internal static unsafe void UninitializeDefaultDomain()
 		{
 			NativeExitCallback(null);
 		}
-		internal static unsafe void vk(object value)
+		internal static unsafe void AllocLockObjectHandle(object value)
 		{
 			lockObjectHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 		}
-		internal static unsafe object vl()
+		internal static unsafe object GetLockObject()
 		{
 			if (lockObjectHandle == null)
 				return null;
 			return GCHandle.FromIntPtr(new IntPtr(lockObjectHandle)).Target;
 		}
-		internal static unsafe void vm()
+		internal static unsafe void FreeLockObjectHandle()
 		{
 			if (lockObjectHandle != null)
 			{
@@ -1559,7 +1559,7 @@ namespace c
 		internal static bool NeedsInitialization()
 		{
 			int result;
-			if (uf() && !perProcessInitialized || ug() && !nativeInitialized && __native_startup_state == default(__enative_startup_state))
+			if (HasPerProcess() && !perProcessInitialized || HasNative() && !nativeInitialized && __native_startup_state == default(__enative_startup_state))
 			{
 				result = 1;
 			}
@@ -1610,14 +1610,14 @@ namespace c
 		{
 			// Stored first so that a failure here is reported with this text.
 			Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-			Module1.uj();
+			Module1.InitializePerProcessAndNative();
 		}
 		[DebuggerStepThrough]
 		internal static unsafe void RegisterUnloadEvents(LanguageSupport* b)
 		{
 			// Stored first so that a failure while registering is reported with this text.
 			Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load during registration for the unload events.\n");
-			Module1.wb(new EventHandler(DomainUnload));
+			Module1.RegisterUnloadHandler(new EventHandler(DomainUnload));
 		}
 		internal static void RunAppExitCallback()
 		{
@@ -1652,7 +1652,7 @@ namespace c
 				Module1._app_exit_callback();
 				if (lastReference)
 				{
-					Module1.va();
+					Module1.UninitializeDefaultDomain();
 				}
 			}
 		}
@@ -1666,14 +1666,14 @@ namespace c
 				Module1.RunAppExitCallback();
 				if (lastReference)
 				{
-					Module1.va();
+					Module1.UninitializeDefaultDomain();
 				}
 			}
 			catch (Exception ex)
 			{
 				// If cleanup fails as well, both the original exception and the cleanup exception
 				// are passed on together rather than one hiding the other.
-				Module1.wa(innerException, ex);
+				Module1.ThrowAggregateException(innerException, ex);
 			}
 		}
 		[DebuggerStepThrough]
@@ -1699,7 +1699,7 @@ namespace c
 					Interlocked.Increment(ref Module1.appDomainCount);
 					counted = true;
 				}
-				Module1.ux(b);
+				Module1.InitializeModule(b);
 			}
 			catch (Exception ex)
 			{
@@ -1709,7 +1709,7 @@ namespace c
 				{
 					Module1.CleanupAfterFailure(b, ex);
 				}
-				Module1.vy(Module1.StringHandleGet((StringHandle*)b), ex);
+				Module1.ThrowModuleLoadException(Module1.StringHandleGet((StringHandle*)b), ex);
 			}
 		}
 		[DebuggerStepThrough]
@@ -1751,13 +1751,13 @@ namespace c
 		{
 			// The stored handle is cleared before the new object is set.
 			Module1.lockObjectHandle = null;
-			Module1.vk(value);
+			Module1.AllocLockObjectHandle(value);
 		}
 		[DebuggerStepThrough]
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool HasLockObject()
 		{
-			return (byte)((Module1.vl() != null) ? 1 : 0) != 0;
+			return (byte)((Module1.GetLockObject() != null) ? 1 : 0) != 0;
 		}
 		[DebuggerStepThrough]
 		internal static unsafe void AddLockReference()
@@ -1768,7 +1768,7 @@ namespace c
 			{
 				object obj = new object();
 				Module1.lockObjectHandle = null;
-				Module1.vk(obj);
+				Module1.AllocLockObjectHandle(obj);
 				Module1.lockReferenceCount = 0;
 			}
 			Module1.lockReferenceCount++;
@@ -1781,18 +1781,18 @@ namespace c
 			// the count negative, so that cleanup is never reached.
 			if (Module1.lockReferenceCount == 0)
 			{
-				Module1.vm();
+				Module1.FreeLockObjectHandle();
 			}
 		}
 		[DebuggerStepThrough]
 		internal static void EnterLock()
 		{
-			Monitor.Enter(Module1.vl());
+			Monitor.Enter(Module1.GetLockObject());
 		}
 		[DebuggerStepThrough]
 		internal static void ExitLock()
 		{
-			Monitor.Exit(Module1.vl());
+			Monitor.Exit(Module1.GetLockObject());
 		}
 		[DebuggerStepThrough]
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1803,7 +1803,7 @@ namespace c
 			// after a true result.
 			if (Module1.HasLockObject())
 			{
-				Monitor.Enter(Module1.vl());
+				Monitor.Enter(Module1.GetLockObject());
 				result = true;
 			}
 			return result;
@@ -1815,7 +1815,7 @@ namespace c
 			bool result = false;
 			if (Module1.HasLockObject())
 			{
-				Monitor.Exit(Module1.vl());
+				Monitor.Exit(Module1.GetLockObject());
 				result = true;
 			}
 			return result;
@@ -1833,7 +1833,7 @@ namespace c
 			Module1.lockReferenceCount--;
 			if (Module1.lockReferenceCount == 0)
 			{
-				Module1.vm();
+				Module1.FreeLockObjectHandle();
 			}
 		}
 		[DebuggerStepThrough]
