@@ -346,15 +346,12 @@ namespace c
 		{
 			string key = new string(entry);
 			IReadOnlyEntries entries;
-			GCHandle gCHandle2;
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
 			entries = ((IWinOptionSection)gCHandle.Target).Entries;
 			IWinOptionEntry result;
-			// The handle is read again here from the same +56 slot to create the entry.
 			if (!entries.ContainsEntry(key))
 			{
-				gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
-				result = ((IWinOptionSection)gCHandle2.Target).CreateEntry(key);
+				result = ((IWinOptionSection)gCHandle.Target).CreateEntry(key);
 			}
 			else
 			{
@@ -410,20 +407,15 @@ namespace c
 		internal static unsafe void OptionsSectionFirstEntry(COptionsSection* b)
 		{
 			IEnumerator<string> enumerator;
-			GCHandle gCHandle2;
-			GCHandle gCHandle3;
-			GCHandle gCHandle4;
 			// Entry and section iteration both keep their enumerator in the handle at +48.
 			// Starting one kind of iteration replaces the other's enumerator, so the two cannot be
 			// nested on the same object.
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 44));
 			enumerator = ((IWinOptionSection)gCHandle.Target).Entries.GetEnumerator();
-			gCHandle4 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			gCHandle4.Target = enumerator;
-			gCHandle3 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			((IEnumerator)gCHandle3.Target).Reset();
-			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			enumerator = (IEnumerator<string>)gCHandle2.Target;
+			GCHandle enumeratorHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			enumeratorHandle.Target = enumerator;
+			((IEnumerator)enumeratorHandle.Target).Reset();
+			enumerator = (IEnumerator<string>)enumeratorHandle.Target;
 			*(bool*)((byte*)b + 65) = enumerator.MoveNext();
 		}
 		internal static unsafe void OptionsSectionNextEntry(COptionsSection* b)
@@ -446,19 +438,14 @@ namespace c
 		internal static unsafe void OptionsSectionFirstSection(COptionsSection* b)
 		{
 			IEnumerator<string> enumerator;
-			GCHandle gCHandle2;
-			GCHandle gCHandle3;
-			GCHandle gCHandle4;
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 40));
 			// Section iteration reads its source from the handle at +40, while entry iteration
 			// uses +44.
 			enumerator = ((IWinOptionSection)gCHandle.Target).Sections.GetEnumerator();
-			gCHandle4 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			gCHandle4.Target = enumerator;
-			gCHandle3 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			((IEnumerator)gCHandle3.Target).Reset();
-			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			enumerator = (IEnumerator<string>)gCHandle2.Target;
+			GCHandle enumeratorHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			enumeratorHandle.Target = enumerator;
+			((IEnumerator)enumeratorHandle.Target).Reset();
+			enumerator = (IEnumerator<string>)enumeratorHandle.Target;
 			// The section-valid flag sits at +64, beside the entry-valid one at +65; the int at +60
 			// is the count.
 			*(bool*)((byte*)b + 64) = enumerator.MoveNext();
@@ -1737,8 +1724,7 @@ namespace c
 			// Returns the boxed GCHandle, or null when no handle is stored.
 			if (Module1.lockObjectHandle != null)
 			{
-				GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(Module1.lockObjectHandle));
-				result = gCHandle;
+				result = GCHandle.FromIntPtr(new IntPtr(Module1.lockObjectHandle));
 			}
 			else
 			{
