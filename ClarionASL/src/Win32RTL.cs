@@ -449,7 +449,7 @@ namespace Clarion.ASL
             else
                 fd.InitialDirectory = Environment.CurrentDirectory;
             fd.Filter = filter;
-            fd.FilterIndex = (int)index;
+            fd.FilterIndex = index;
             if ((flags & FLAG_REMEMBERDIR) != 0)
                 fd.RestoreDirectory = true;
             if ((flags & FLAG_SHOWALLFILESDEFAULT) != 0)

@@ -366,17 +366,16 @@ namespace c
 			// setter's own pointer. For example, b = 0x1008 becomes 0x1000, and the handle is read
 			// at 0x1038.
 			IWinOptionEntry optionEntry = Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry);
-			byte flag;
+			byte encrypted;
 			// Any nonzero encrypt value stores the entry encrypted.
 			if (encrypt == 0)
 			{
-				flag = 0;
+				encrypted = 0;
 			}
 			else
 			{
-				flag = 1;
+				encrypted = 1;
 			}
-			byte encrypted = flag;
 			optionEntry.Store(new string(value), encrypted != 0);
 		}
 		internal static unsafe void OptionsSectionSetData(COptionsSection* b, sbyte* entry, uint len, void* value)
@@ -992,9 +991,9 @@ namespace c
 			// handle at +4 is freed and the object stays allocated.
 			if ((flags & 1u) != 0u)
 			{
-				delete((void*)b);
+				delete(b);
 			}
-			return (void*)b;
+			return b;
 		}
 		internal static unsafe void UIEventInvokerDispose(Clarion.ASL.UIEventInvoker* b)
 		{
@@ -1486,21 +1485,21 @@ namespace c
 				result = 1;
 			}
 
-			return (byte)result != 0;
+			return result != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsDllMainAttach()
 		{
 			// Reason 1 is process attach.
-			return (byte)((__native_dllmain_reason == 1u) ? 1 : 0) != 0;
+			return __native_dllmain_reason == 1u;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsDllMainDetach()
 		{
 			// Reason 0 is process detach.
-			return (byte)((__native_dllmain_reason == 0u) ? 1 : 0) != 0;
+			return __native_dllmain_reason == 0u;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1516,7 +1515,7 @@ namespace c
 				result = 1;
 			}
 
-			return (byte)result != 0;
+			return result != 0;
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsManagedCodeSafe()
@@ -1533,13 +1532,13 @@ namespace c
 
 			// Returns false only inside DllMain attach or detach while no vcclrit reason is
 			// recorded. Any other DllMain reason returns true.
-			return (byte)inDllMain == 0 || (__native_vcclrit_reason != UInt32.MaxValue) || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
+			return inDllMain == 0 || (__native_vcclrit_reason != UInt32.MaxValue) || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
 		}
 
 		internal static unsafe int KeepAliveCallback(void* cookie)
 		{
 			// Always returns 0.
-			GC.KeepAlive(2147483647);
+			GC.KeepAlive(int.MaxValue);
 			return 0;
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1554,7 +1553,7 @@ namespace c
 			{
 				result = 0;
 			}
-			return (byte)result != 0;
+			return result != 0;
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInitialized()
@@ -1743,7 +1742,7 @@ namespace c
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool HasLockObject()
 		{
-			return (byte)((Module1.GetLockObject() != null) ? 1 : 0) != 0;
+			return Module1.GetLockObject() != null;
 		}
 		[DebuggerStepThrough]
 		internal static unsafe void AddLockReference()
@@ -1825,9 +1824,8 @@ namespace c
 		[DebuggerStepThrough]
 		internal static unsafe int _initatexit_m()
 		{
-			bool expected = true;
 			int result = 0;
-			if (Module1.AcquireLockReference() == expected)
+			if (Module1.AcquireLockReference())
 			{
 				// 128 bytes holds 32 four-byte function pointers, which matches the list size of
 				// 32. Begin equal to end means the list is empty.
@@ -1843,8 +1841,7 @@ namespace c
 		[DebuggerStepThrough]
 		internal static unsafe int _initatexit_app_domain()
 		{
-			bool expected = true;
-			if (Module1.AcquireLockReference() == expected)
+			if (Module1.AcquireLockReference())
 			{
 				IntPtr buffer = Marshal.AllocHGlobal(128);
 				Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
