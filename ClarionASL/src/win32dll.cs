@@ -37,7 +37,7 @@ namespace Clarion.ASL
         public unsafe Win32DLL(sbyte* name)
         {             
             // The previous error mode is saved here and restored right after each load attempt.
-            uint	ErrCode = Module1.SetErrorMode(0x8001);	// Handle errors in app	
+            uint	oldErrorMode = Module1.SetErrorMode(0x8001);	// Handle errors in app	
             string    path = Assembly.GetAssembly(typeof(Win32DLL)).Location;
             // First attempt: the given name resolved against the directory holding this assembly.
             path = Path.Combine(Path.GetDirectoryName (path),new string(name));	
@@ -49,7 +49,7 @@ namespace Clarion.ASL
             // The ANSI copy is only needed for the LoadLibraryA call.
             Marshal.FreeHGlobal(ptr);
 
-            Module1.SetErrorMode(ErrCode);
+            Module1.SetErrorMode(oldErrorMode);
             
             if (h == null)
             {
@@ -63,9 +63,9 @@ namespace Clarion.ASL
                 {
                     Directory.SetCurrentDirectory(dir);
                 
-                    ErrCode = Module1.SetErrorMode(0x8001);	// Handle errors in app	
+                    oldErrorMode = Module1.SetErrorMode(0x8001);	// Handle errors in app	
                     h = Module1.LoadLibraryA(name);	// try again
-                    Module1.SetErrorMode(ErrCode);
+                    Module1.SetErrorMode(oldErrorMode);
             
                     if( h == null )
                     {

@@ -383,15 +383,15 @@ namespace c
 			IWinOptionEntry optionEntry = Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry);
 			// Copies exactly len bytes. With len 0 the array is empty and value is never read.
 			byte[] array = new byte[(int)len];
-			uint num = 0u;
-			if (num < len)
+			uint offset = 0u;
+			if (offset < len)
 			{
 				do
 				{
-					array[(int)num] = *(num + (byte*)value);
-					num += 1u;
+					array[(int)offset] = *(offset + (byte*)value);
+					offset += 1u;
 				}
-				while (num < len);
+				while (offset < len);
 			}
 			optionEntry.Data = array;
 		}
