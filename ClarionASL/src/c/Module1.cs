@@ -43,18 +43,18 @@ namespace c
 		internal static uint __native_dllmain_reason = UInt32.MaxValue;
 		internal static uint __native_vcclrit_reason = UInt32.MaxValue;
 		internal static __enative_startup_state __native_startup_state;
-		// Initialized: the per-process part (mz), the native part (nb), the module (na); nk: the
+		// Initialized: the per-process part, the native part, the module; nativeStartedHere: the
 		// native part was started here, so _cexit must run at exit.
-		internal static bool mz;
-		internal static bool nb;
-		internal static bool na;
-		internal static bool nk;
+		internal static bool perProcessInitialized;
+		internal static bool nativeInitialized;
+		internal static bool initialized;
+		internal static bool nativeStartedHere;
 		// The number of app domains that use the module.
-		internal static int nc;
+		internal static int appDomainCount;
 		// The process at-exit list: encoded begin and end, and its capacity.
-		internal static unsafe delegate*<void>* np;
-		internal static unsafe delegate*<void>* nq;
-		internal static uint no;
+		internal static unsafe delegate*<void>* __onexitbegin_m;
+		internal static unsafe delegate*<void>* __onexitend_m;
+		internal static uint __exit_list_size;
 
 		[DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_encode_pointer")]
 		[SuppressUnmanagedCodeSecurity]
@@ -204,30 +204,30 @@ namespace c
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void Sleep(uint p0);
 
-		public static void vy(string p0, Exception p1)
+		public static void ThrowModuleLoadException(string message, Exception innerException)
 		{
-			throw new System.IO.FileLoadException(p0, p1);
+			throw new System.IO.FileLoadException(message, innerException);
 		}
 
-		public static void vy(string p0)
+		public static void ThrowModuleLoadException(string message)
 		{
-			throw new System.IO.FileLoadException(p0);
+			throw new System.IO.FileLoadException(message);
 		}
 
-		public static void vz()
+		public static void ThrowModuleLoadException()
 		{
 			throw new System.IO.FileLoadException("The C++ module failed to load.\n");
 		}
 
-		public static void wa(Exception p0, Exception p1)
+		public static void ThrowAggregateException(Exception first, Exception second)
 		{
-			throw new AggregateException(p0, p1);
+			throw new AggregateException(first, second);
 		}
 
-		public static void wb(EventHandler p0)
+		public static void RegisterUnloadHandler(EventHandler handler)
 		{
-			AppDomain.CurrentDomain.DomainUnload += p0;
-			AppDomain.CurrentDomain.ProcessExit += p0;
+			AppDomain.CurrentDomain.DomainUnload += handler;
+			AppDomain.CurrentDomain.ProcessExit += handler;
 		}
 
 		[DllImport("MSVCR80.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
@@ -346,15 +346,12 @@ namespace c
 		{
 			string key = new string(entry);
 			IReadOnlyEntries entries;
-			GCHandle gCHandle2;
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
 			entries = ((IWinOptionSection)gCHandle.Target).Entries;
 			IWinOptionEntry result;
-			// The handle is read again here from the same +56 slot to create the entry.
 			if (!entries.ContainsEntry(key))
 			{
-				gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 56));
-				result = ((IWinOptionSection)gCHandle2.Target).CreateEntry(key);
+				result = ((IWinOptionSection)gCHandle.Target).CreateEntry(key);
 			}
 			else
 			{
@@ -369,17 +366,16 @@ namespace c
 			// setter's own pointer. For example, b = 0x1008 becomes 0x1000, and the handle is read
 			// at 0x1038.
 			IWinOptionEntry optionEntry = Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry);
-			byte flag;
+			byte encrypted;
 			// Any nonzero encrypt value stores the entry encrypted.
 			if (encrypt == 0)
 			{
-				flag = 0;
+				encrypted = 0;
 			}
 			else
 			{
-				flag = 1;
+				encrypted = 1;
 			}
-			byte encrypted = flag;
 			optionEntry.Store(new string(value), encrypted != 0);
 		}
 		internal static unsafe void OptionsSectionSetData(COptionsSection* b, sbyte* entry, uint len, void* value)
@@ -387,15 +383,15 @@ namespace c
 			IWinOptionEntry optionEntry = Module1.OptionsSectionGetEntry((COptionsSection*)((byte*)b - 8), entry);
 			// Copies exactly len bytes. With len 0 the array is empty and value is never read.
 			byte[] array = new byte[(int)len];
-			uint num = 0u;
-			if (num < len)
+			uint offset = 0u;
+			if (offset < len)
 			{
 				do
 				{
-					array[(int)num] = *(num + (byte*)value);
-					num += 1u;
+					array[(int)offset] = *(offset + (byte*)value);
+					offset += 1u;
 				}
-				while (num < len);
+				while (offset < len);
 			}
 			optionEntry.Data = array;
 		}
@@ -410,20 +406,15 @@ namespace c
 		internal static unsafe void OptionsSectionFirstEntry(COptionsSection* b)
 		{
 			IEnumerator<string> enumerator;
-			GCHandle gCHandle2;
-			GCHandle gCHandle3;
-			GCHandle gCHandle4;
 			// Entry and section iteration both keep their enumerator in the handle at +48.
 			// Starting one kind of iteration replaces the other's enumerator, so the two cannot be
 			// nested on the same object.
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 44));
 			enumerator = ((IWinOptionSection)gCHandle.Target).Entries.GetEnumerator();
-			gCHandle4 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			gCHandle4.Target = enumerator;
-			gCHandle3 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			((IEnumerator)gCHandle3.Target).Reset();
-			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			enumerator = (IEnumerator<string>)gCHandle2.Target;
+			GCHandle enumeratorHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			enumeratorHandle.Target = enumerator;
+			((IEnumerator)enumeratorHandle.Target).Reset();
+			enumerator = (IEnumerator<string>)enumeratorHandle.Target;
 			*(bool*)((byte*)b + 65) = enumerator.MoveNext();
 		}
 		internal static unsafe void OptionsSectionNextEntry(COptionsSection* b)
@@ -446,19 +437,14 @@ namespace c
 		internal static unsafe void OptionsSectionFirstSection(COptionsSection* b)
 		{
 			IEnumerator<string> enumerator;
-			GCHandle gCHandle2;
-			GCHandle gCHandle3;
-			GCHandle gCHandle4;
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 40));
 			// Section iteration reads its source from the handle at +40, while entry iteration
 			// uses +44.
 			enumerator = ((IWinOptionSection)gCHandle.Target).Sections.GetEnumerator();
-			gCHandle4 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			gCHandle4.Target = enumerator;
-			gCHandle3 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			((IEnumerator)gCHandle3.Target).Reset();
-			gCHandle2 = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
-			enumerator = (IEnumerator<string>)gCHandle2.Target;
+			GCHandle enumeratorHandle = (GCHandle)new IntPtr(*(int*)((byte*)b + 48));
+			enumeratorHandle.Target = enumerator;
+			((IEnumerator)enumeratorHandle.Target).Reset();
+			enumerator = (IEnumerator<string>)enumeratorHandle.Target;
 			// The section-valid flag sits at +64, beside the entry-valid one at +65; the int at +60
 			// is the count.
 			*(bool*)((byte*)b + 64) = enumerator.MoveNext();
@@ -511,7 +497,7 @@ namespace c
 
 		internal static unsafe int DotNetSelectFile(CDotNet* b, sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
 		{
-			return pu(title, name, filter, flags, index);
+			return ShowFileDialog(title, name, filter, flags, index);
 		}
 		internal static unsafe uint DotNetMessage(CDotNet* b, sbyte* message, sbyte* title, sbyte* icon, short buttons, uint defButton, uint mode)
 		{
@@ -541,7 +527,7 @@ namespace c
 			// With no icon given, one is derived from the mode instead.
 			if (iconName == null)
 			{
-				box.icon = pw(b, mode);
+				box.icon = DotNetModeIconName(b, mode);
 			}
 			return (uint)box.ShowDialog();
 		}
@@ -569,7 +555,7 @@ namespace c
 			box.mode = mode;
 			if (box.icon == null)
 			{
-				box.icon = pw(b, mode);
+				box.icon = DotNetModeIconName(b, mode);
 			}
 			return (uint)box.ShowDialog();
 		}
@@ -642,7 +628,7 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe aj* AslInitHandleCreate(aj* b)
+		internal static unsafe AslInitHandle* AslInitHandleCreate(AslInitHandle* b)
 		{
 			// Each handle starts with a null target and is filled in later by an Assign call. It
 			// is stored as a 32-bit int, and ToInt32 throws OverflowException if the handle value
@@ -651,7 +637,7 @@ namespace c
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
-		internal static unsafe aj* AslInitHandleCreate(aj* b, Clarion.ASL.IASLInit t)
+		internal static unsafe AslInitHandle* AslInitHandleCreate(AslInitHandle* b, Clarion.ASL.IASLInit t)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(t);
 			*(int*)b = handle.ToInt32();
@@ -661,7 +647,7 @@ namespace c
 		/// Allocates a new handle to the same target, so each owner frees its own handle
 		/// independently.
 		/// </summary>
-		internal static unsafe aj* AslInitHandleCreate(aj* b, aj* r)
+		internal static unsafe AslInitHandle* AslInitHandleCreate(AslInitHandle* b, AslInitHandle* r)
 		{
 			GCHandle source = (GCHandle)new IntPtr(*(int*)r);
 			IntPtr handle = (IntPtr)GCHandle.Alloc(source.Target);
@@ -669,7 +655,7 @@ namespace c
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void AslInitHandleFree(aj* b)
+		internal static unsafe void AslInitHandleFree(AslInitHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			// The slot is zeroed after freeing so the released handle value is not reused through
@@ -677,7 +663,7 @@ namespace c
 			handle.Free();
 			*(int*)b = 0;
 		}
-		internal static unsafe aj* AslInitHandleAssign(aj* b, aj* r)
+		internal static unsafe AslInitHandle* AslInitHandleAssign(AslInitHandle* b, AslInitHandle* r)
 		{
 			GCHandle source = (GCHandle)new IntPtr(*(int*)r);
 			Clarion.ASL.IASLInit target = (Clarion.ASL.IASLInit)source.Target;
@@ -685,106 +671,106 @@ namespace c
 			handle.Target = target;
 			return b;
 		}
-		internal static unsafe Clarion.ASL.IASLInit AslInitHandleGet(aj* b)
+		internal static unsafe Clarion.ASL.IASLInit AslInitHandleGet(AslInitHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (Clarion.ASL.IASLInit)handle.Target;
 		}
 
-		internal static unsafe __Clarion.ak* StringValPointerInit(__Clarion.ak* b)
+		internal static unsafe __Clarion.StringValPointer* StringValPointerInit(__Clarion.StringValPointer* b)
 		{
 			*(int*)b = 0;
 			return b;
 		}
-		internal static unsafe __Clarion.ak* StringValPointerInit(__Clarion.ak* b, __Clarion.IStringVal* pointer)
+		internal static unsafe __Clarion.StringValPointer* StringValPointerInit(__Clarion.StringValPointer* b, __Clarion.IStringVal* pointer)
 		{
 			*(__Clarion.IStringVal**)b = pointer;
 			return b;
 		}
-		internal static unsafe __Clarion.IStringVal* StringValPointerGet(__Clarion.ak* b)
+		internal static unsafe __Clarion.IStringVal* StringValPointerGet(__Clarion.StringValPointer* b)
 		{
 			return *(__Clarion.IStringVal**)b;
 		}
-		internal static unsafe __Clarion.IStringVal* StringValPointerValue(__Clarion.ak* b)
+		internal static unsafe __Clarion.IStringVal* StringValPointerValue(__Clarion.StringValPointer* b)
 		{
 			return *(__Clarion.IStringVal**)b;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe al* SectionHandleCreate(al* b)
+		internal static unsafe SectionHandle* SectionHandleCreate(SectionHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void SectionHandleFree(al* b)
+		internal static unsafe void SectionHandleFree(SectionHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe al* SectionHandleAssign(al* b, Clarion.ASL.IWinOptionSection t)
+		internal static unsafe SectionHandle* SectionHandleAssign(SectionHandle* b, Clarion.ASL.IWinOptionSection t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
 		}
-		internal static unsafe Clarion.ASL.IWinOptionSection SectionHandleGet(al* b)
+		internal static unsafe Clarion.ASL.IWinOptionSection SectionHandleGet(SectionHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (Clarion.ASL.IWinOptionSection)handle.Target;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe am* ObjectHandleCreate(am* b)
+		internal static unsafe ObjectHandle* ObjectHandleCreate(ObjectHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void ObjectHandleFree(am* b)
+		internal static unsafe void ObjectHandleFree(ObjectHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
-		internal static unsafe __Clarion.an* PointerHolderInit(__Clarion.an* b)
+		internal static unsafe __Clarion.PointerHolder* PointerHolderInit(__Clarion.PointerHolder* b)
 		{
 			*(int*)b = 0;
 			return b;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe ao* OptionsHandleCreate(ao* b)
+		internal static unsafe OptionsHandle* OptionsHandleCreate(OptionsHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void OptionsHandleFree(ao* b)
+		internal static unsafe void OptionsHandleFree(OptionsHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe ao* OptionsHandleAssign(ao* b, Clarion.ASL.IWinOptions t)
+		internal static unsafe OptionsHandle* OptionsHandleAssign(OptionsHandle* b, Clarion.ASL.IWinOptions t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
 		}
 
-		internal static unsafe __Clarion.ap* AppErrorPointerInit(__Clarion.ap* b, Clarion.ASL.CAppError* pointer)
+		internal static unsafe __Clarion.AppErrorPointer* AppErrorPointerInit(__Clarion.AppErrorPointer* b, Clarion.ASL.CAppError* pointer)
 		{
 			*(Clarion.ASL.CAppError**)b = pointer;
 			return b;
 		}
-		internal static unsafe void AppErrorPointerRelease(__Clarion.ap* b)
+		internal static unsafe void AppErrorPointerRelease(__Clarion.AppErrorPointer* b)
 		{
 			// Null means nothing is held. After release the slot is cleared, so a second call does
 			// nothing.
@@ -793,82 +779,82 @@ namespace c
 			{
 				// The interface part is 4 bytes into the object, and that address is what gets
 				// released; the last reference frees the object.
-				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
+				if (ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
 				{
-					AslInitHandleFree((aj*)((byte*)pointer + 36));
+					AslInitHandleFree((AslInitHandle*)((byte*)pointer + 36));
 					delete(pointer);
 				}
 				*(Clarion.ASL.CAppError**)b = null;
 			}
 		}
-		internal static unsafe Clarion.ASL.CAppError* AppErrorPointerGet(__Clarion.ap* b)
+		internal static unsafe Clarion.ASL.CAppError* AppErrorPointerGet(__Clarion.AppErrorPointer* b)
 		{
 			return *(Clarion.ASL.CAppError**)b;
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe aq* StringHandleCreate(aq* b)
+		internal static unsafe StringHandle* StringHandleCreate(StringHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void StringHandleFree(aq* b)
+		internal static unsafe void StringHandleFree(StringHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
-		internal static unsafe string StringHandleGet(aq* b)
+		internal static unsafe string StringHandleGet(StringHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (string)handle.Target;
 		}
 
-		internal static unsafe __Clarion.ar* TrapErrorPointerInit(__Clarion.ar* b, TrapError* pointer)
+		internal static unsafe __Clarion.TrapErrorPointer* TrapErrorPointerInit(__Clarion.TrapErrorPointer* b, TrapError* pointer)
 		{
 			*(TrapError**)b = pointer;
 			return b;
 		}
-		internal static unsafe void TrapErrorPointerRelease(__Clarion.ar* b)
+		internal static unsafe void TrapErrorPointerRelease(__Clarion.TrapErrorPointer* b)
 		{
 			TrapError* pointer = *(TrapError**)b;
 			if (pointer != null)
 			{
-				if (ob((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
+				if (ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)pointer + 4)) == 0u)
 				{
-					StringHandleFree((aq*)((byte*)pointer + 36));
-					StringHandleFree((aq*)((byte*)pointer + 40));
+					StringHandleFree((StringHandle*)((byte*)pointer + 36));
+					StringHandleFree((StringHandle*)((byte*)pointer + 40));
 					delete(pointer);
 				}
 				*(TrapError**)b = null;
 			}
 		}
-		internal static unsafe TrapError* TrapErrorPointerGet(__Clarion.ar* b)
+		internal static unsafe TrapError* TrapErrorPointerGet(__Clarion.TrapErrorPointer* b)
 		{
 			return *(TrapError**)b;
 		}
-		internal static unsafe TrapError* TrapErrorPointerValue(__Clarion.ar* b)
+		internal static unsafe TrapError* TrapErrorPointerValue(__Clarion.TrapErrorPointer* b)
 		{
 			return *(TrapError**)b;
 		}
 
-		internal static unsafe __Clarion.at* SectionIteratorPointerInit(__Clarion.at* b, __Clarion.IASLOptionSectionIterator* pointer)
+		internal static unsafe __Clarion.SectionIteratorPointer* SectionIteratorPointerInit(__Clarion.SectionIteratorPointer* b, __Clarion.IASLOptionSectionIterator* pointer)
 		{
 			*(__Clarion.IASLOptionSectionIterator**)b = pointer;
 			return b;
 		}
-		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerGet(__Clarion.at* b)
+		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerGet(__Clarion.SectionIteratorPointer* b)
 		{
 			return *(__Clarion.IASLOptionSectionIterator**)b;
 		}
-		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerValue(__Clarion.at* b)
+		internal static unsafe __Clarion.IASLOptionSectionIterator* SectionIteratorPointerValue(__Clarion.SectionIteratorPointer* b)
 		{
 			return *(__Clarion.IASLOptionSectionIterator**)b;
 		}
 
-		internal static unsafe Clarion.ASL.IASLInit AslInitHandleValue(aj* b)
+		internal static unsafe Clarion.ASL.IASLInit AslInitHandleValue(AslInitHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			return (Clarion.ASL.IASLInit)handle.Target;
@@ -890,11 +876,11 @@ namespace c
 		{
 			// The callback's interface part starts 4 bytes into the object, and that is the
 			// address passed on.
-			return sa((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceAddRef((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint DatabaseEngineCallBackRelease(Clarion.ASL.CDatabaseEngineListCallBack* b)
 		{
-			return ob((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint DatabaseEngineCallBackRefCount(Clarion.ASL.CDatabaseEngineListCallBack* b)
 		{
@@ -914,21 +900,21 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe cj* DatabaseListHandleCreate(cj* b)
+		internal static unsafe DatabaseListHandle* DatabaseListHandleCreate(DatabaseListHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void DatabaseListHandleFree(cj* b)
+		internal static unsafe void DatabaseListHandleFree(DatabaseListHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe cj* DatabaseListHandleAssign(cj* b, Clarion.ASL.IDatabaseEngineListCB t)
+		internal static unsafe DatabaseListHandle* DatabaseListHandleAssign(DatabaseListHandle* b, Clarion.ASL.IDatabaseEngineListCB t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
@@ -937,11 +923,11 @@ namespace c
 
 		internal static unsafe uint FileDriverCallBackAddRef(Clarion.ASL.CFileDriverListCallBack* b)
 		{
-			return sa((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceAddRef((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint FileDriverCallBackRelease(Clarion.ASL.CFileDriverListCallBack* b)
 		{
-			return ob((__Clarion.ThreadedCInterface*)((byte*)b + 4));
+			return ThreadedInterfaceRelease((__Clarion.ThreadedCInterface*)((byte*)b + 4));
 		}
 		internal static unsafe uint FileDriverCallBackRefCount(Clarion.ASL.CFileDriverListCallBack* b)
 		{
@@ -960,44 +946,44 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe da* DriverListHandleCreate(da* b)
+		internal static unsafe DriverListHandle* DriverListHandleCreate(DriverListHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void DriverListHandleFree(da* b)
+		internal static unsafe void DriverListHandleFree(DriverListHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe da* DriverListHandleAssign(da* b, Clarion.ASL.IFileDriverListCB t)
+		internal static unsafe DriverListHandle* DriverListHandleAssign(DriverListHandle* b, Clarion.ASL.IFileDriverListCB t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
 			return b;
 		}
 
-		internal static unsafe __Clarion.dc* ArrayPointerInit(__Clarion.dc* b)
+		internal static unsafe __Clarion.ArrayPointer* ArrayPointerInit(__Clarion.ArrayPointer* b)
 		{
 			*(int*)b = 0;
 			return b;
 		}
-		internal static unsafe __Clarion.IArray* ArrayPointerGet(__Clarion.dc* b)
+		internal static unsafe __Clarion.IArray* ArrayPointerGet(__Clarion.ArrayPointer* b)
 		{
 			return *(__Clarion.IArray**)b;
 		}
-		internal static unsafe __Clarion.IArray* ArrayPointerValue(__Clarion.dc* b)
+		internal static unsafe __Clarion.IArray* ArrayPointerValue(__Clarion.ArrayPointer* b)
 		{
 			return *(__Clarion.IArray**)b;
 		}
 
 		internal static unsafe void* UIEventInvokerDestroy(Clarion.ASL.UIEventInvoker* b, uint flags)
 		{
-			dp* holder = (dp*)((byte*)b + 4);
+			InvokerHandle* holder = (InvokerHandle*)((byte*)b + 4);
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 			handle.Free();
 			*(int*)holder = 0;
@@ -1005,13 +991,13 @@ namespace c
 			// handle at +4 is freed and the object stays allocated.
 			if ((flags & 1u) != 0u)
 			{
-				delete((void*)b);
+				delete(b);
 			}
-			return (void*)b;
+			return b;
 		}
 		internal static unsafe void UIEventInvokerDispose(Clarion.ASL.UIEventInvoker* b)
 		{
-			dp* holder = (dp*)((byte*)b + 4);
+			InvokerHandle* holder = (InvokerHandle*)((byte*)b + 4);
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 			handle.Free();
 			*(int*)holder = 0;
@@ -1022,21 +1008,21 @@ namespace c
 		}
 
 		[DebuggerStepThrough]
-		internal static unsafe dp* InvokerHandleCreate(dp* b)
+		internal static unsafe InvokerHandle* InvokerHandleCreate(InvokerHandle* b)
 		{
 			IntPtr handle = (IntPtr)GCHandle.Alloc(null);
 			*(int*)b = handle.ToInt32();
 			return b;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe void InvokerHandleFree(dp* b)
+		internal static unsafe void InvokerHandleFree(InvokerHandle* b)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Free();
 			*(int*)b = 0;
 		}
 		[DebuggerStepThrough]
-		internal static unsafe dp* InvokerHandleAssign(dp* b, Clarion.ASL.IUIEventInvoker t)
+		internal static unsafe InvokerHandle* InvokerHandleAssign(InvokerHandle* b, Clarion.ASL.IUIEventInvoker t)
 		{
 			GCHandle handle = (GCHandle)new IntPtr(*(int*)b);
 			handle.Target = t;
@@ -1090,7 +1076,7 @@ namespace c
 			new UIEventInvokerInvokeFn(UIEventInvokerInvoke) };
 		static readonly unsafe void** uiEventInvokerTable = VTable(uiEventInvokerSlots);
 
-		internal static unsafe uint sa(__Clarion.ThreadedCInterface* b)
+		internal static unsafe uint ThreadedInterfaceAddRef(__Clarion.ThreadedCInterface* b)
 		{
 			// The count (references - 1) sits 4 bytes into the interface part, at +8 of the object.
 			return (uint)(Interlocked.Increment(ref *(int*)((byte*)b + 4)) + 1);
@@ -1098,7 +1084,7 @@ namespace c
 		/// <summary>
 		/// Returns the references left; whoever sees 0 frees the object.
 		/// </summary>
-		internal static unsafe uint ob(__Clarion.ThreadedCInterface* b)
+		internal static unsafe uint ThreadedInterfaceRelease(__Clarion.ThreadedCInterface* b)
 		{
 			return (uint)(Interlocked.Decrement(ref *(int*)((byte*)b + 4)) + 1);
 		}
@@ -1165,7 +1151,7 @@ namespace c
 		{
 			*(void***)b = fileDriverCallBackTable;
 			*(int*)((byte*)b + 8) = 0;
-			DriverListHandleAssign(DriverListHandleCreate((da*)((byte*)b + 36)), t);
+			DriverListHandleAssign(DriverListHandleCreate((DriverListHandle*)((byte*)b + 36)), t);
 			return b;
 		}
 		/// <summary>
@@ -1175,7 +1161,7 @@ namespace c
 		{
 			if (FileDriverCallBackRelease(b) == 0u)
 			{
-				DriverListHandleFree((da*)((byte*)b + 36));
+				DriverListHandleFree((DriverListHandle*)((byte*)b + 36));
 				delete(b);
 			}
 		}
@@ -1183,21 +1169,21 @@ namespace c
 		{
 			*(void***)b = databaseEngineCallBackTable;
 			*(int*)((byte*)b + 8) = 0;
-			DatabaseListHandleAssign(DatabaseListHandleCreate((cj*)((byte*)b + 36)), t);
+			DatabaseListHandleAssign(DatabaseListHandleCreate((DatabaseListHandle*)((byte*)b + 36)), t);
 			return b;
 		}
 		internal static unsafe void DatabaseEngineCallBackFree(Clarion.ASL.CDatabaseEngineListCallBack* b)
 		{
 			if (DatabaseEngineCallBackRelease(b) == 0u)
 			{
-				DatabaseListHandleFree((cj*)((byte*)b + 36));
+				DatabaseListHandleFree((DatabaseListHandle*)((byte*)b + 36));
 				delete(b);
 			}
 		}
-		internal static unsafe Clarion.ASL.UIEventInvoker* ti(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
+		internal static unsafe Clarion.ASL.UIEventInvoker* UIEventInvokerCreate(Clarion.ASL.UIEventInvoker* b, Clarion.ASL.IUIEventInvoker target)
 		{
 			*(int*)b = 0;
-			InvokerHandleAssign(InvokerHandleCreate((dp*)((byte*)b + 4)), target);
+			InvokerHandleAssign(InvokerHandleCreate((InvokerHandle*)((byte*)b + 4)), target);
 			*(void***)((byte*)b + 8) = uiEventInvokerTable;
 			return b;
 		}
@@ -1205,7 +1191,7 @@ namespace c
 		/// Shows the file dialog with the start name held in name; when a name is chosen, writes it
 		/// (or "folder|a|b" for several) into name and the filter index into index, and returns 1.
 		/// </summary>
-		internal static unsafe int pu(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
+		internal static unsafe int ShowFileDialog(sbyte* title, __Clarion.IStringVal* name, sbyte* filter, uint flags, int* index)
 		{
 			// IStringVal::GetValue and SetValue (stubs/native/clarion.h)
 			Clarion.ASL.ThreadSafeFileDialog dialog = new Clarion.ASL.ThreadSafeFileDialog();
@@ -1229,7 +1215,7 @@ namespace c
 		/// 0x20 question, 0x30 exclamation, 0x40 asterisk) in the code form 255, 1, index, 127;
 		/// null for none.
 		/// </summary>
-		internal static unsafe string pw(CDotNet* b, uint mode)
+		internal static unsafe string DotNetModeIconName(CDotNet* b, uint mode)
 		{
 			char[] icons = { '\0', Clarion.RTLProcs.ICONHANDIDX, Clarion.RTLProcs.ICONQUESTIONIDX, Clarion.RTLProcs.ICONEXCLAMATIONIDX, Clarion.RTLProcs.ICONASTERISKIDX };
 			uint kind = (mode & 0xF0u) >> 4;
@@ -1310,8 +1296,8 @@ namespace c
 		// The options object (vtable at +0, GCHandle of the IWinOptions at +8) and the holders of
 		// the error object handed to the runtime.
 		static unsafe void* options;
-		static unsafe __Clarion.ap* appError;
-		static unsafe __Clarion.ar* trapError;
+		static unsafe __Clarion.AppErrorPointer* appError;
+		static unsafe __Clarion.TrapErrorPointer* trapError;
 
 		/// <summary>
 		/// Hands the runtime the IDE's dialogs (CDotNet, made once).
@@ -1336,11 +1322,11 @@ namespace c
 			{
 				options = @new(16u);
 				*(void***)options = optionsTable;
-				OptionsHandleCreate((ao*)((byte*)options + 8));
-				appError = AppErrorPointerInit((__Clarion.ap*)@new(8u), null);
-				trapError = TrapErrorPointerInit((__Clarion.ar*)@new(8u), null);
+				OptionsHandleCreate((OptionsHandle*)((byte*)options + 8));
+				appError = AppErrorPointerInit((__Clarion.AppErrorPointer*)@new(8u), null);
+				trapError = TrapErrorPointerInit((__Clarion.TrapErrorPointer*)@new(8u), null);
 			}
-			OptionsHandleAssign((ao*)((byte*)options + 8), winOptions);
+			OptionsHandleAssign((OptionsHandle*)((byte*)options + 8), winOptions);
 			AppErrorPointerRelease(appError);
 			TrapErrorPointerRelease(trapError);
 			void* errors;
@@ -1348,15 +1334,15 @@ namespace c
 			{
 				errors = @new((uint)sizeof(Clarion.ASL.CAppError));
 				*(void***)errors = appErrorTable;
-				AslInitHandleCreate((aj*)((byte*)errors + 36), init);
+				AslInitHandleCreate((AslInitHandle*)((byte*)errors + 36), init);
 				AppErrorPointerInit(appError, (Clarion.ASL.CAppError*)errors);
 			}
 			else
 			{
 				errors = @new((uint)sizeof(TrapError));
 				*(void***)errors = trapErrorTable;
-				StringHandleCreate((aq*)((byte*)errors + 36));
-				StringHandleCreate((aq*)((byte*)errors + 40));
+				StringHandleCreate((StringHandle*)((byte*)errors + 36));
+				StringHandleCreate((StringHandle*)((byte*)errors + 40));
 				TrapErrorPointerInit(trapError, (TrapError*)errors);
 			}
 			// One reference, the holder's.
@@ -1381,11 +1367,11 @@ namespace c
 			*(void***)result = optionsSectionTable;
 			*(void***)((byte*)result + 8) = optionsSectionWriterTable;
 			// Iteration sources, the enumerator, the read and the write section.
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 40)), section);
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 44)), section);
-			ObjectHandleCreate((am*)((byte*)result + 48));
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 52)), section);
-			SectionHandleAssign(SectionHandleCreate((al*)((byte*)result + 56)), section);
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 40)), section);
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 44)), section);
+			ObjectHandleCreate((ObjectHandle*)((byte*)result + 48));
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 52)), section);
+			SectionHandleAssign(SectionHandleCreate((SectionHandle*)((byte*)result + 56)), section);
 			*(int*)((byte*)result + 60) = 1;
 			*(short*)((byte*)result + 64) = 0;
 			return result;
@@ -1401,9 +1387,9 @@ namespace c
 				for (int offset = 40; offset <= 56; offset += 4)
 				{
 					if (offset == 48)
-						ObjectHandleFree((am*)((byte*)b + offset));
+						ObjectHandleFree((ObjectHandle*)((byte*)b + offset));
 					else
-						SectionHandleFree((al*)((byte*)b + offset));
+						SectionHandleFree((SectionHandle*)((byte*)b + offset));
 				}
 				delete(b);
 			}
@@ -1411,48 +1397,48 @@ namespace c
 		}
 
 		// This module has no per-process or native initializers of its own.
-		internal static bool uf()
+		internal static bool HasPerProcess()
 		{
 			return false;
 		}
-		internal static bool ug()
+		internal static bool HasNative()
 		{
 			return false;
 		}
-		internal static void uj()
+		internal static void InitializePerProcessAndNative()
 		{
-			if (uf() && !mz)
-				mz = true;
-			if (ug() && !nb)
+			if (HasPerProcess() && !perProcessInitialized)
+				perProcessInitialized = true;
+			if (HasNative() && !nativeInitialized)
 			{
 				__native_startup_state = __enative_startup_state.__initialized;
-				nb = true;
+				nativeInitialized = true;
 			}
 		}
-		internal static unsafe void ux(LanguageSupport* b)
+		internal static unsafe void InitializeModule(LanguageSupport* b)
 		{
 			if (NeedsInitialization())
 				InitializeDefaultDomain(b);
 			_initatexit_app_domain();
 			RegisterUnloadEvents(b);
 			moduleInitialized = 1;
-			na = true;
+			initialized = true;
 		}
-		internal static unsafe void va()
+		internal static unsafe void UninitializeDefaultDomain()
 		{
 			NativeExitCallback(null);
 		}
-		internal static unsafe void vk(object value)
+		internal static unsafe void AllocLockObjectHandle(object value)
 		{
 			lockObjectHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 		}
-		internal static unsafe object vl()
+		internal static unsafe object GetLockObject()
 		{
 			if (lockObjectHandle == null)
 				return null;
 			return GCHandle.FromIntPtr(new IntPtr(lockObjectHandle)).Target;
 		}
-		internal static unsafe void vm()
+		internal static unsafe void FreeLockObjectHandle()
 		{
 			if (lockObjectHandle != null)
 			{
@@ -1482,7 +1468,7 @@ namespace c
 		}
 		internal static unsafe void _exit_callback()
 		{
-			RunExitList(ref np, ref nq, ref no);
+			RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1499,21 +1485,21 @@ namespace c
 				result = 1;
 			}
 
-			return (byte)result != 0;
+			return result != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsDllMainAttach()
 		{
 			// Reason 1 is process attach.
-			return (byte)((__native_dllmain_reason == 1u) ? 1 : 0) != 0;
+			return __native_dllmain_reason == 1u;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsDllMainDetach()
 		{
 			// Reason 0 is process detach.
-			return (byte)((__native_dllmain_reason == 0u) ? 1 : 0) != 0;
+			return __native_dllmain_reason == 0u;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1529,7 +1515,7 @@ namespace c
 				result = 1;
 			}
 
-			return (byte)result != 0;
+			return result != 0;
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsManagedCodeSafe()
@@ -1546,20 +1532,20 @@ namespace c
 
 			// Returns false only inside DllMain attach or detach while no vcclrit reason is
 			// recorded. Any other DllMain reason returns true.
-			return (byte)inDllMain == 0 || (__native_vcclrit_reason != UInt32.MaxValue) || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
+			return inDllMain == 0 || (__native_vcclrit_reason != UInt32.MaxValue) || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
 		}
 
 		internal static unsafe int KeepAliveCallback(void* cookie)
 		{
 			// Always returns 0.
-			GC.KeepAlive(2147483647);
+			GC.KeepAlive(int.MaxValue);
 			return 0;
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool NeedsInitialization()
 		{
 			int result;
-			if (uf() && !mz || ug() && !nb && __native_startup_state == default(__enative_startup_state))
+			if (HasPerProcess() && !perProcessInitialized || HasNative() && !nativeInitialized && __native_startup_state == default(__enative_startup_state))
 			{
 				result = 1;
 			}
@@ -1567,12 +1553,12 @@ namespace c
 			{
 				result = 0;
 			}
-			return (byte)result != 0;
+			return result != 0;
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool IsInitialized()
 		{
-			return na;
+			return initialized;
 		}
 		/// <summary>
 		/// Zeroing this field makes DomainUnload skip its exit work.
@@ -1609,15 +1595,15 @@ namespace c
 		internal static unsafe void InitializeDefaultDomain(LanguageSupport* b)
 		{
 			// Stored first so that a failure here is reported with this text.
-			Module1.StringHandleAssign((aq*)b, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-			Module1.uj();
+			Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+			Module1.InitializePerProcessAndNative();
 		}
 		[DebuggerStepThrough]
 		internal static unsafe void RegisterUnloadEvents(LanguageSupport* b)
 		{
 			// Stored first so that a failure while registering is reported with this text.
-			Module1.StringHandleAssign((aq*)b, "The C++ module failed to load during registration for the unload events.\n");
-			Module1.wb(new EventHandler(DomainUnload));
+			Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load during registration for the unload events.\n");
+			Module1.RegisterUnloadHandler(new EventHandler(DomainUnload));
 		}
 		internal static void RunAppExitCallback()
 		{
@@ -1626,16 +1612,16 @@ namespace c
 		internal static unsafe int NativeExitCallback(void* cookie)
 		{
 			Module1._exit_callback();
-			Module1.mz = false;
+			Module1.perProcessInitialized = false;
 			// _cexit runs only when the flag is set. The startup state is then returned to default
 			// so a later start begins from scratch.
-			if (nk)
+			if (nativeStartedHere)
 			{
 				_cexit();
 				__native_startup_state = default(__enative_startup_state);
-				nk = false;
+				nativeStartedHere = false;
 			}
-			nb = false;
+			nativeInitialized = false;
 			return 0;
 		}
 
@@ -1648,11 +1634,11 @@ namespace c
 			// last-reference decision is fixed before any callback code executes.
 			if (Module1.moduleInitialized != 0 && Interlocked.Exchange(ref Module1.exitCallbackDone, 1) == 0)
 			{
-				bool lastReference = Interlocked.Decrement(ref Module1.nc) == 0;
+				bool lastReference = Interlocked.Decrement(ref Module1.appDomainCount) == 0;
 				Module1._app_exit_callback();
 				if (lastReference)
 				{
-					Module1.va();
+					Module1.UninitializeDefaultDomain();
 				}
 			}
 		}
@@ -1662,18 +1648,18 @@ namespace c
 		{
 			try
 			{
-				bool lastReference = Interlocked.Decrement(ref Module1.nc) == 0;
+				bool lastReference = Interlocked.Decrement(ref Module1.appDomainCount) == 0;
 				Module1.RunAppExitCallback();
 				if (lastReference)
 				{
-					Module1.va();
+					Module1.UninitializeDefaultDomain();
 				}
 			}
 			catch (Exception ex)
 			{
 				// If cleanup fails as well, both the original exception and the cleanup exception
 				// are passed on together rather than one hiding the other.
-				Module1.wa(innerException, ex);
+				Module1.ThrowAggregateException(innerException, ex);
 			}
 		}
 		[DebuggerStepThrough]
@@ -1686,7 +1672,7 @@ namespace c
 			{
 				// The message is stored before each stage so that, on failure, the report carries
 				// the text of the stage that was running.
-				Module1.StringHandleAssign((aq*)b, "The C++ module failed to load.\n");
+				Module1.StringHandleAssign((StringHandle*)b, "The C++ module failed to load.\n");
 				RuntimeHelpers.PrepareConstrainedRegions();
 				try
 				{
@@ -1696,10 +1682,10 @@ namespace c
 					// The increment sits in a finally block inside a constrained region, so a
 					// thread abort cannot land between the increment and setting "counted". That
 					// keeps the count and the flag in step.
-					Interlocked.Increment(ref Module1.nc);
+					Interlocked.Increment(ref Module1.appDomainCount);
 					counted = true;
 				}
-				Module1.ux(b);
+				Module1.InitializeModule(b);
 			}
 			catch (Exception ex)
 			{
@@ -1709,11 +1695,11 @@ namespace c
 				{
 					Module1.CleanupAfterFailure(b, ex);
 				}
-				Module1.vy(Module1.StringHandleGet((aq*)b), ex);
+				Module1.ThrowModuleLoadException(Module1.StringHandleGet((StringHandle*)b), ex);
 			}
 		}
 		[DebuggerStepThrough]
-		internal static unsafe aq* StringHandleAssign(aq* b, string t)
+		internal static unsafe StringHandle* StringHandleAssign(StringHandle* b, string t)
 		{
 			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)b);
 			gCHandle.Target = t;
@@ -1723,12 +1709,12 @@ namespace c
 		{
 			// The language-support object's first field is the string handle that holds the
 			// failure message.
-			Module1.StringHandleCreate((aq*)b);
+			Module1.StringHandleCreate((StringHandle*)b);
 			return b;
 		}
 		internal static unsafe void LanguageSupportFree(c.LanguageSupport* b)
 		{
-			Module1.StringHandleFree((aq*)b);
+			Module1.StringHandleFree((StringHandle*)b);
 		}
 		[DebuggerStepThrough]
 		internal static unsafe ValueType GetLockHandle()
@@ -1737,8 +1723,7 @@ namespace c
 			// Returns the boxed GCHandle, or null when no handle is stored.
 			if (Module1.lockObjectHandle != null)
 			{
-				GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(Module1.lockObjectHandle));
-				result = gCHandle;
+				result = GCHandle.FromIntPtr(new IntPtr(Module1.lockObjectHandle));
 			}
 			else
 			{
@@ -1751,13 +1736,13 @@ namespace c
 		{
 			// The stored handle is cleared before the new object is set.
 			Module1.lockObjectHandle = null;
-			Module1.vk(value);
+			Module1.AllocLockObjectHandle(value);
 		}
 		[DebuggerStepThrough]
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static bool HasLockObject()
 		{
-			return (byte)((Module1.vl() != null) ? 1 : 0) != 0;
+			return Module1.GetLockObject() != null;
 		}
 		[DebuggerStepThrough]
 		internal static unsafe void AddLockReference()
@@ -1768,7 +1753,7 @@ namespace c
 			{
 				object obj = new object();
 				Module1.lockObjectHandle = null;
-				Module1.vk(obj);
+				Module1.AllocLockObjectHandle(obj);
 				Module1.lockReferenceCount = 0;
 			}
 			Module1.lockReferenceCount++;
@@ -1781,18 +1766,18 @@ namespace c
 			// the count negative, so that cleanup is never reached.
 			if (Module1.lockReferenceCount == 0)
 			{
-				Module1.vm();
+				Module1.FreeLockObjectHandle();
 			}
 		}
 		[DebuggerStepThrough]
 		internal static void EnterLock()
 		{
-			Monitor.Enter(Module1.vl());
+			Monitor.Enter(Module1.GetLockObject());
 		}
 		[DebuggerStepThrough]
 		internal static void ExitLock()
 		{
-			Monitor.Exit(Module1.vl());
+			Monitor.Exit(Module1.GetLockObject());
 		}
 		[DebuggerStepThrough]
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1803,7 +1788,7 @@ namespace c
 			// after a true result.
 			if (Module1.HasLockObject())
 			{
-				Monitor.Enter(Module1.vl());
+				Monitor.Enter(Module1.GetLockObject());
 				result = true;
 			}
 			return result;
@@ -1815,7 +1800,7 @@ namespace c
 			bool result = false;
 			if (Module1.HasLockObject())
 			{
-				Monitor.Exit(Module1.vl());
+				Monitor.Exit(Module1.GetLockObject());
 				result = true;
 			}
 			return result;
@@ -1833,23 +1818,22 @@ namespace c
 			Module1.lockReferenceCount--;
 			if (Module1.lockReferenceCount == 0)
 			{
-				Module1.vm();
+				Module1.FreeLockObjectHandle();
 			}
 		}
 		[DebuggerStepThrough]
 		internal static unsafe int _initatexit_m()
 		{
-			bool expected = true;
 			int result = 0;
-			if (Module1.AcquireLockReference() == expected)
+			if (Module1.AcquireLockReference())
 			{
 				// 128 bytes holds 32 four-byte function pointers, which matches the list size of
 				// 32. Begin equal to end means the list is empty.
 				IntPtr buffer = Marshal.AllocHGlobal(128);
 				// The stored pointer is encoded and must be decoded before use.
-				Module1.np = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
-				Module1.nq = Module1.np;
-				Module1.no = 32u;
+				Module1.__onexitbegin_m = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
+				Module1.__onexitend_m = Module1.__onexitbegin_m;
+				Module1.__exit_list_size = 32u;
 				result = 1;
 			}
 			return result;
@@ -1857,8 +1841,7 @@ namespace c
 		[DebuggerStepThrough]
 		internal static unsafe int _initatexit_app_domain()
 		{
-			bool expected = true;
-			if (Module1.AcquireLockReference() == expected)
+			if (Module1.AcquireLockReference())
 			{
 				IntPtr buffer = Marshal.AllocHGlobal(128);
 				Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1._encode_pointer(buffer.ToPointer());
