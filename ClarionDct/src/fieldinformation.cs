@@ -142,26 +142,26 @@ namespace Clarion.Dct
 			String val = new String(firstLetter);
 			switch (this.type)
 			{
-				case 1: val += "etSystem_Byte"; break;
-				case 2: val += "etSystem_Int16"; break;
-				case 3: val += "etSystem_UInt16"; break;
-				case 4: val += "etClarion_ClaDate"; break;
-				case 5: val += "etClarion_ClaTime"; break;
-				case 6: val += "etSystem_Int32"; break;
-				case 7: val += "etSystem_UInt32"; break;
-				case 8: val += "etSystem_Single"; break;
-				case 9: val += "etSystem_Double"; break;
-				case 10: val += "etClarion_ClaDecimal"; break;
-				case 11: val += "etClarion_PDecimal"; break;
+				case FieldTypes.BYTE: val += "etSystem_Byte"; break;
+				case FieldTypes.SHORT: val += "etSystem_Int16"; break;
+				case FieldTypes.USHORT: val += "etSystem_UInt16"; break;
+				case FieldTypes.DATE: val += "etClarion_ClaDate"; break;
+				case FieldTypes.TIME: val += "etClarion_ClaTime"; break;
+				case FieldTypes.LONG: val += "etSystem_Int32"; break;
+				case FieldTypes.ULONG: val += "etSystem_UInt32"; break;
+				case FieldTypes.SREAL: val += "etSystem_Single"; break;
+				case FieldTypes.REAL: val += "etSystem_Double"; break;
+				case FieldTypes.UDEC: val += "etClarion_ClaDecimal"; break;
+				case FieldTypes.PDEC: val += "etClarion_PDecimal"; break;
 				case 12: break;
-				case 13: val += "etClarion_BFloat4"; break;
-				case 14: val += "etClarion_BFloat8"; break;
+				case FieldTypes.BFLOAT4: val += "etClarion_BFloat4"; break;
+				case FieldTypes.BFLOAT8: val += "etClarion_BFloat8"; break;
 				case 15: break;
 				case 16: break;
 				case 17: break;
-				case 18: val += "etClarion_ClaString"; break;
-				case 19: val += "etClarion_CString"; break;
-				case 20: val += "etClarion_PString"; break;
+				case FieldTypes.STRING: val += "etClarion_ClaString"; break;
+				case FieldTypes.CSTRING: val += "etClarion_CString"; break;
+				case FieldTypes.PSTRING: val += "etClarion_PString"; break;
 			}
 			table[this.type] = typeof(CGroupBuffer).GetMethod(val);
 		}
@@ -191,7 +191,7 @@ namespace Clarion.Dct
 		{
             // Code 22 (group) builds its array type from netType at run time. Codes at or past the
             // table length get null.
-            if (type == 22)
+            if (type == FieldTypes.GROUP)
                 return netType.MakeArrayType();
             else if (type < arrayTypeType.Length)
                 return arrayTypeType[type];
@@ -246,12 +246,12 @@ namespace Clarion.Dct
         /// </summary>
         public MethodInfo GetValue
         {
-            get { return (type == 22) ? groupGetMethod : BufferMethod(getMethods, (sbyte)'G'); }
+            get { return (type == FieldTypes.GROUP) ? groupGetMethod : BufferMethod(getMethods, (sbyte)'G'); }
             set 
             {
                 // Ignored unless type is 22, so type must be set before assigning the group
                 // accessors.
-                if (type == 22) 
+                if (type == FieldTypes.GROUP) 
                     groupGetMethod = value;
             }
         }
@@ -262,10 +262,10 @@ namespace Clarion.Dct
         /// </summary>
         public MethodInfo SetValue
         {
-            get { return (type == 22) ? groupSetMethod : BufferMethod(setMethods, (sbyte)'S'); }
+            get { return (type == FieldTypes.GROUP) ? groupSetMethod : BufferMethod(setMethods, (sbyte)'S'); }
             set 
             {
-                if (type == 22) 
+                if (type == FieldTypes.GROUP) 
                     groupSetMethod = value;
             }
         }
@@ -306,30 +306,30 @@ namespace Clarion.Dct
 			// unchanged.
 			switch (type)
 			{
-				case 1: generator.Emit(OpCodes.Ldelem_U1); break;
-				case 2: generator.Emit(OpCodes.Ldelem_I2); break;
-				case 3: generator.Emit(OpCodes.Ldelem_U2); break;
-				case 4: 
-				case 5: 
-				case 10:
-				case 11:
+				case FieldTypes.BYTE: generator.Emit(OpCodes.Ldelem_U1); break;
+				case FieldTypes.SHORT: generator.Emit(OpCodes.Ldelem_I2); break;
+				case FieldTypes.USHORT: generator.Emit(OpCodes.Ldelem_U2); break;
+				case FieldTypes.DATE: 
+				case FieldTypes.TIME: 
+				case FieldTypes.UDEC:
+				case FieldTypes.PDEC:
 					generator.Emit(OpCodes.Ldelema, netType);
 					generator.Emit(OpCodes.Ldobj, netType);
 					break;
-				case 6: generator.Emit(OpCodes.Ldelem_I4); break;
-				case 7: generator.Emit(OpCodes.Ldelem_U4); break;
-				case 8: generator.Emit(OpCodes.Ldelem_R4); break;
-				case 9:
-				case 13:
-				case 14: generator.Emit(OpCodes.Ldelem_R8); break;
+				case FieldTypes.LONG: generator.Emit(OpCodes.Ldelem_I4); break;
+				case FieldTypes.ULONG: generator.Emit(OpCodes.Ldelem_U4); break;
+				case FieldTypes.SREAL: generator.Emit(OpCodes.Ldelem_R4); break;
+				case FieldTypes.REAL:
+				case FieldTypes.BFLOAT4:
+				case FieldTypes.BFLOAT8: generator.Emit(OpCodes.Ldelem_R8); break;
 				case 12: break;
 				case 15: break;
 				case 16: break;
 				case 17: break;
-				case 18:
-				case 19:
-				case 20:
-				case 22: generator.Emit(OpCodes.Ldelem_Ref); break;
+				case FieldTypes.STRING:
+				case FieldTypes.CSTRING:
+				case FieldTypes.PSTRING:
+				case FieldTypes.GROUP: generator.Emit(OpCodes.Ldelem_Ref); break;
 				case 21: break;
 			}
 		}
@@ -349,38 +349,38 @@ namespace Clarion.Dct
             // matter on store.
             switch (type)
             {
-                case 1: generator.Emit(OpCodes.Stelem_I1); break;
-                case 2:
-                case 3: generator.Emit(OpCodes.Stelem_I2); break;
-                case 4:
-                case 5:
+                case FieldTypes.BYTE: generator.Emit(OpCodes.Stelem_I1); break;
+                case FieldTypes.SHORT:
+                case FieldTypes.USHORT: generator.Emit(OpCodes.Stelem_I2); break;
+                case FieldTypes.DATE:
+                case FieldTypes.TIME:
                     if (forCopy)
                         generator.Emit(OpCodes.Stobj, netType);
                     break;
-                case 6:
-                case 7: generator.Emit(OpCodes.Stelem_I4); break;
-                case 8: generator.Emit(OpCodes.Stelem_R4); break;
-                case 9:
-                case 13:
-                case 14: generator.Emit(OpCodes.Stelem_R8); break;
-                case 10:
+                case FieldTypes.LONG:
+                case FieldTypes.ULONG: generator.Emit(OpCodes.Stelem_I4); break;
+                case FieldTypes.SREAL: generator.Emit(OpCodes.Stelem_R4); break;
+                case FieldTypes.REAL:
+                case FieldTypes.BFLOAT4:
+                case FieldTypes.BFLOAT8: generator.Emit(OpCodes.Stelem_R8); break;
+                case FieldTypes.UDEC:
                 // Both decimal codes store through Stobj with ClaDecimal regardless of forCopy, so
                 // the stack must hold an element address, not array and index.
-                case 11: generator.Emit(OpCodes.Stobj, typeof(ClaDecimal)); break;
+                case FieldTypes.PDEC: generator.Emit(OpCodes.Stobj, typeof(ClaDecimal)); break;
                 case 12: break;
                 case 15: break;
                 case 16: break;
                 case 17: break;
-                case 18:
-                case 19:
-                case 20:
+                case FieldTypes.STRING:
+                case FieldTypes.CSTRING:
+                case FieldTypes.PSTRING:
                     if (!forCopy)
                         generator.Emit(OpCodes.Stelem_Ref);
                     else
                         generator.Emit(OpCodes.Callvirt, AssignStringMethod);
                     break;
                 case 21: break;
-                case 22:
+                case FieldTypes.GROUP:
                     if (!forCopy)
                         generator.Emit(OpCodes.Stelem_Ref);
                     else
@@ -402,10 +402,10 @@ namespace Clarion.Dct
                 // object references stay fixed.
                 switch (type)
                 {
-                    case 18:
-                    case 19:
-                    case 20:
-                    case 22:
+                    case FieldTypes.STRING:
+                    case FieldTypes.CSTRING:
+                    case FieldTypes.PSTRING:
+                    case FieldTypes.GROUP:
                         return true;
                     default:
                         return false;
@@ -423,8 +423,8 @@ namespace Clarion.Dct
             {
                 switch(type)
                 {
-                    case 10:
-                    case 11:
+                    case FieldTypes.UDEC:
+                    case FieldTypes.PDEC:
                         return true;
                     default:
                         return false;
