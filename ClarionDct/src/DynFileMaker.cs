@@ -52,7 +52,7 @@ namespace Clarion.Dct
       void AddMemos()
       {
          // The count is a byte, so there are at most 255 memo fields.
-         memos = new List<FieldBuilder>((int)fileDef.Memos);
+         memos = new List<FieldBuilder>(fileDef.Memos);
          uint m = 0;
          while (m < fileDef.Memos)
          {
@@ -64,7 +64,7 @@ namespace Clarion.Dct
 
       void AddKeys()
       {
-         keys = new List<FieldBuilder>((int)fileDef.Keys);
+         keys = new List<FieldBuilder>(fileDef.Keys);
         
          uint k = 0;
          while (k < fileDef.Keys)

@@ -383,7 +383,7 @@ namespace Clarion.Dct {
 					// address, so AddInit and InitDimCode leave out the Stfld and SetElement store
 					// for them.
 					if (fld.dims > 0)
-						generator.Emit(OpCodes.Ldelema, (Type) fld.netType);
+						generator.Emit(OpCodes.Ldelema, fld.netType);
 					else
 						generator.Emit(OpCodes.Ldflda, fld.builder);
 					Type t = fld.type == FieldTypes.DATE ? typeof(ClaDate) : typeof(ClaTime);
@@ -752,7 +752,7 @@ namespace Clarion.Dct {
 						generator.Emit(OpCodes.Ldelem_Ref);
 						break;
 					default:
-						generator.Emit(OpCodes.Ldelema, (Type)fld.netType);
+						generator.Emit(OpCodes.Ldelema, fld.netType);
 						break;
 				}				
 			}
