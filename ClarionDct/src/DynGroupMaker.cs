@@ -652,20 +652,17 @@ namespace Clarion.Dct {
 					if (fld.dims > 0) {
 						if (cloneArrayFunc == null)
 							cloneArrayFunc = typeof(System.Array).GetMethod("Clone");
-						MethodInfo m = cloneArrayFunc;
-						generator.Emit(OpCodes.Callvirt, m);
+						generator.Emit(OpCodes.Callvirt, cloneArrayFunc);
 					}
 					else if (fld.type == FieldTypes.GROUP) {
 						if (cloneGroupFunc == null)
 							cloneGroupFunc = typeof(CGroup).GetMethod("__CLA____Clone");
-						MethodInfo m = cloneGroupFunc;
-						generator.Emit(OpCodes.Callvirt, m);
+						generator.Emit(OpCodes.Callvirt, cloneGroupFunc);
 					}
 					else {
 						if (cloneStringFunc == null)
 							cloneStringFunc = typeof(ClaString).GetMethod("Clone");
-						MethodInfo m = cloneStringFunc;
-						generator.Emit(OpCodes.Callvirt, m);
+						generator.Emit(OpCodes.Callvirt, cloneStringFunc);
 					}
 					generator.Emit(OpCodes.Castclass, (fld.dims > 0) ? fld.GetArrayType() : fld.netType);
 					generator.Emit(OpCodes.Stfld, fld.builder);

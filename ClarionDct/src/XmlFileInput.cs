@@ -200,9 +200,8 @@ namespace Clarion.Dct
 					xnl = xmlFile.DocumentElement.SelectNodes("Memo");
 					if (xnl != null && xnl.Count > 0)
 					{
-						XmlNode xn = xnl[0];
-						curNode = xn;
-						if (!xn.Attributes["compatible"].Value.Equals("1"))
+						curNode = xnl[0];
+						if (!curNode.Attributes["compatible"].Value.Equals("1"))
 							throw new InvalidOperationException("Can only read version 1 compatible memo structures");
 						memoCount = (Byte)xnl.Count;
 					}
@@ -234,9 +233,8 @@ namespace Clarion.Dct
 					xnl = xmlFile.DocumentElement.SelectNodes("Key");
 					if (xnl != null && xnl.Count > 0)
 					{
-						XmlNode xn = xnl[0];
-						curNode = xn;
-						if (!xn.Attributes["compatible"].Value.Equals("1"))
+						curNode = xnl[0];
+						if (!curNode.Attributes["compatible"].Value.Equals("1"))
 							throw new InvalidOperationException("Can only read version 1 compatible key structures");
 						keyCount = (Byte)xnl.Count;
 					}
