@@ -41,7 +41,7 @@ namespace Clarion.Dct {
 				fld.type = fileDef.Type;
 				byte props = fileDef.Properties;
 				fld.size = fileDef.Size;
-				fld.info = fileDef.DecimalPlaces;
+				fld.places = fileDef.DecimalPlaces;
 				fld.name = fileDef.Label;
 				string name = fileDef.Name;
 				if ((props & 2) != 0)
@@ -132,7 +132,7 @@ namespace Clarion.Dct {
 		MethodBuilder cloneMethod;
 		ConstructorBuilder stringConstructor;
 		ConstructorBuilder defaultConstructor;
-		static Type[] typeType = {
+		static Type[] netTypes = {
 									 null,				// 0
 									 typeof(byte),		// 1
 									 typeof(short),		// 2
@@ -160,8 +160,8 @@ namespace Clarion.Dct {
 		/// Returns null for codes with no entry in the table or past its end.
 		/// </summary>
 		static Type GetType(byte t) {
-			if (t < typeType.Length)
-				return typeType[t];
+			if (t < netTypes.Length)
+				return netTypes[t];
 			return null;
 		}
 		
@@ -405,7 +405,7 @@ namespace Clarion.Dct {
 					// The first ClaDecimal argument is fld.size*2-1, e.g. size 5 gives 9; the
 					// third is 0 for PDEC and 1 for UDEC.
 					EmitLdcI4(generator, (int) fld.size*2-1);
-					EmitLdcI4(generator, (int) fld.info);
+					EmitLdcI4(generator, (int) fld.places);
 					if (fld.type == FieldTypes.PDEC)
 						generator.Emit(OpCodes.Ldc_I4_0);
 					else
@@ -763,32 +763,32 @@ namespace Clarion.Dct {
 		/// parameterless-offset virtual wrapper; doingRetrieve must be set before calling.
 		/// </summary>
 		void AddStoreOrRetrieve() {
-			Type[] typeType = {typeof(CGroupBuffer),typeof(int)};
-			MethodBuilder sor;
+			Type[] parms = {typeof(CGroupBuffer),typeof(int)};
+			MethodBuilder method;
 			if (doingRetrieve) {
-				sor = this.builder.DefineMethod("__CLA____Retrieve",
+				method = this.builder.DefineMethod("__CLA____Retrieve",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.HideBySig,
 															   typeof(int),
-															   typeType);
-				retrieveWithIntMethod = sor;
+															   parms);
+				retrieveWithIntMethod = method;
 				
 			}
 			else {
 
-				sor = this.builder.DefineMethod("__CLA____Store",
+				method = this.builder.DefineMethod("__CLA____Store",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.HideBySig,
 															   typeof(int),
-															   typeType);
-				storeWithIntMethod = sor;
+															   parms);
+				storeWithIntMethod = method;
 			}
-			sor.DefineParameter(1, System.Reflection.ParameterAttributes.None, "__buf");
-			sor.DefineParameter(2, System.Reflection.ParameterAttributes.None, "offset");
+			method.DefineParameter(1, System.Reflection.ParameterAttributes.None, "__buf");
+			method.DefineParameter(2, System.Reflection.ParameterAttributes.None, "offset");
 
-			ILGenerator generator = sor.GetILGenerator();
+			ILGenerator generator = method.GetILGenerator();
 			LocalBuilder dimCounter;
 			if (this.dimsNeeded)
 				dimCounter = generator.DeclareLocal(typeof(int));
@@ -834,30 +834,30 @@ namespace Clarion.Dct {
 			generator.Emit(OpCodes.Ldarg_2);
 			generator.Emit(OpCodes.Ret);
 
-			Type[] classType = {typeof(CGroupBuffer)};
-			MethodBuilder realSor;
+			Type[] wrapperParms = {typeof(CGroupBuffer)};
+			MethodBuilder wrapper;
 			if (doingRetrieve) {
-				realSor = this.builder.DefineMethod("__CLA___Retrieve",
+				wrapper = this.builder.DefineMethod("__CLA___Retrieve",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.Virtual,
 															   typeof(void),
-															   classType);
+															   wrapperParms);
 			}
 			else {
-				realSor = this.builder.DefineMethod("__CLA___Store",
+				wrapper = this.builder.DefineMethod("__CLA___Store",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.Virtual,
 															   typeof(void),
-															   classType);
+															   wrapperParms);
 			}
-			ILGenerator gen = realSor.GetILGenerator();
+			ILGenerator gen = wrapper.GetILGenerator();
 			// The virtual wrapper always starts at offset 0 and drops the returned end offset.
 			gen.Emit(OpCodes.Ldarg_0);
 			gen.Emit(OpCodes.Ldarg_1);
 			gen.Emit(OpCodes.Ldc_I4_0);
-			gen.Emit(OpCodes.Call, sor);
+			gen.Emit(OpCodes.Call, method);
 			gen.Emit(OpCodes.Pop);
 			gen.Emit(OpCodes.Ret);
 		}

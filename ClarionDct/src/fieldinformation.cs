@@ -36,7 +36,7 @@ namespace Clarion.Dct
         /// <summary>
         /// The type of an array of each Clarion type (except groups and string arrays)
         /// </summary>
-        public static Type[] arrayTypeType = new Type[] { 
+        public static Type[] arrayTypes = new Type[] { 
             null, 
             typeof(Byte[]),
             typeof(Int16[]), 
@@ -102,7 +102,7 @@ namespace Clarion.Dct
 		/// 
 		/// More metadata...
 		/// </summary>
-		public uint info = 0;
+		public uint places = 0;
 
         /// <summary>
         /// The offset to the first byte of this field from the start of the CFile buffer
@@ -139,31 +139,31 @@ namespace Clarion.Dct
 			// getters or setters such as GetSystem_Int32. Codes 12, 15, 16 and 17 add no suffix
 			// and look up only the bare letter. The result is cached per type code in a table
 			// shared by all instances.
-			String val = new String(firstLetter);
+			String methodName = new String(firstLetter);
 			switch (this.type)
 			{
-				case FieldTypes.BYTE: val += "etSystem_Byte"; break;
-				case FieldTypes.SHORT: val += "etSystem_Int16"; break;
-				case FieldTypes.USHORT: val += "etSystem_UInt16"; break;
-				case FieldTypes.DATE: val += "etClarion_ClaDate"; break;
-				case FieldTypes.TIME: val += "etClarion_ClaTime"; break;
-				case FieldTypes.LONG: val += "etSystem_Int32"; break;
-				case FieldTypes.ULONG: val += "etSystem_UInt32"; break;
-				case FieldTypes.SREAL: val += "etSystem_Single"; break;
-				case FieldTypes.REAL: val += "etSystem_Double"; break;
-				case FieldTypes.UDEC: val += "etClarion_ClaDecimal"; break;
-				case FieldTypes.PDEC: val += "etClarion_PDecimal"; break;
+				case FieldTypes.BYTE: methodName += "etSystem_Byte"; break;
+				case FieldTypes.SHORT: methodName += "etSystem_Int16"; break;
+				case FieldTypes.USHORT: methodName += "etSystem_UInt16"; break;
+				case FieldTypes.DATE: methodName += "etClarion_ClaDate"; break;
+				case FieldTypes.TIME: methodName += "etClarion_ClaTime"; break;
+				case FieldTypes.LONG: methodName += "etSystem_Int32"; break;
+				case FieldTypes.ULONG: methodName += "etSystem_UInt32"; break;
+				case FieldTypes.SREAL: methodName += "etSystem_Single"; break;
+				case FieldTypes.REAL: methodName += "etSystem_Double"; break;
+				case FieldTypes.UDEC: methodName += "etClarion_ClaDecimal"; break;
+				case FieldTypes.PDEC: methodName += "etClarion_PDecimal"; break;
 				case 12: break;
-				case FieldTypes.BFLOAT4: val += "etClarion_BFloat4"; break;
-				case FieldTypes.BFLOAT8: val += "etClarion_BFloat8"; break;
+				case FieldTypes.BFLOAT4: methodName += "etClarion_BFloat4"; break;
+				case FieldTypes.BFLOAT8: methodName += "etClarion_BFloat8"; break;
 				case 15: break;
 				case 16: break;
 				case 17: break;
-				case FieldTypes.STRING: val += "etClarion_ClaString"; break;
-				case FieldTypes.CSTRING: val += "etClarion_CString"; break;
-				case FieldTypes.PSTRING: val += "etClarion_PString"; break;
+				case FieldTypes.STRING: methodName += "etClarion_ClaString"; break;
+				case FieldTypes.CSTRING: methodName += "etClarion_CString"; break;
+				case FieldTypes.PSTRING: methodName += "etClarion_PString"; break;
 			}
-			table[this.type] = typeof(CGroupBuffer).GetMethod(val);
+			table[this.type] = typeof(CGroupBuffer).GetMethod(methodName);
 		}
 
 
@@ -193,8 +193,8 @@ namespace Clarion.Dct
             // table length get null.
             if (type == FieldTypes.GROUP)
                 return netType.MakeArrayType();
-            else if (type < arrayTypeType.Length)
-                return arrayTypeType[type];
+            else if (type < arrayTypes.Length)
+                return arrayTypes[type];
             else
                 return null;
 
