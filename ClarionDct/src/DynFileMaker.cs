@@ -212,12 +212,12 @@ namespace Clarion.Dct
 
       void AddStoreRetrieve([MarshalAs(UnmanagedType.U1)]bool doRetrieve)
       {
-         Type[] worker = new Type[] { typeof(CGroupBuffer) };
+         Type[] parms = new Type[] { typeof(CGroupBuffer) };
          string name = (doRetrieve) ? "__CLA_Retrieve" : "__CLA_Store";
          MethodBuilder retrieveStore = builder.DefineMethod(name,
             MethodAttributes.Virtual | MethodAttributes.HideBySig |
             MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
-            worker);
+            parms);
          ILGenerator il = retrieveStore.GetILGenerator();
          il.Emit(OpCodes.Ldarg_0);
          il.Emit(OpCodes.Ldfld, record);
@@ -225,8 +225,8 @@ namespace Clarion.Dct
          // The extra argument 0 is passed to the record's method, and whatever that method returns
          // is discarded.
          il.Emit(OpCodes.Ldc_I4_0);
-         MethodBuilder realOne = (doRetrieve) ? recordMaker.RetrieveMethod : recordMaker.StoreMethod;
-         il.Emit(OpCodes.Callvirt, realOne);
+         MethodBuilder recordMethod = (doRetrieve) ? recordMaker.RetrieveMethod : recordMaker.StoreMethod;
+         il.Emit(OpCodes.Callvirt, recordMethod);
          il.Emit(OpCodes.Pop);
          il.Emit(OpCodes.Ret);
       }

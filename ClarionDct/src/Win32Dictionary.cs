@@ -37,7 +37,7 @@ public partial class Win32Dictionary : IDisposable
       unsafe delegate void WarningCall (IntPtr handle, _GUID* item, sbyte* changed, sbyte* reason);
 
       // The engine's callbacks, kept alive for the native side.
-      static readonly unsafe ChangedCall changedCall = (handle, fieldId, fileId) => AddCB(Of(handle), fieldId, fileId);
+      static readonly unsafe ChangedCall changedCall = (handle, fieldId, fileId) => AddChangedField(Of(handle), fieldId, fileId);
       static readonly unsafe WarningCall warningCall = (handle, item, changed, reason) =>
       {
          Win32Dictionary owner = Of(handle);
@@ -53,7 +53,7 @@ public partial class Win32Dictionary : IDisposable
       /// <summary>
       /// Each pair stores the field GUID as the key and the file GUID as the value.
       /// </summary>
-      static unsafe void AddCB (Win32Dictionary self, _GUID* fieldId, _GUID* fileId)
+      static unsafe void AddChangedField (Win32Dictionary self, _GUID* fieldId, _GUID* fileId)
       {
          if (self.changedFields != null)
          {

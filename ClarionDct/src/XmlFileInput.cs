@@ -76,16 +76,16 @@ namespace Clarion.Dct
 			{
 				// Bit 1 is always set. Bits 2, 4, 8 and 16 mark name, picture, over and dim1. For
 				// example, a field with a name and dim1 gives 1|2|16 = 19.
-				Byte b = 1;
+				Byte properties = 1;
 				if (curNode.Attributes["name"] != null)
-					b |= 2;
+					properties |= 2;
 				if (curNode.Attributes["picture"] != null)
-					b |= 4;
+					properties |= 4;
 				if (curNode.Attributes["over"] != null)
-					b |= 8;
+					properties |= 8;
 				if (curNode.Attributes["dim1"] != null)
-					b |= 16;
-				return b;
+					properties |= 16;
+				return properties;
 			}
 		}
 		public uint Size
@@ -147,26 +147,26 @@ namespace Clarion.Dct
 		{
 			get 
 			{
-				XmlNode xn;
-				Int32 o;
+				XmlNode node;
+				Int32 size;
 				XmlAttribute overAttr = curNode.Attributes["over"];
 				if (overAttr == null)
 					return 0;
 				string fieldName = overAttr.Value;
-				o = 0;
+				size = 0;
 				// Walks back over the preceding siblings up to and including the field named by
 				// "over", adding up the sizes of those that are not overlays themselves. The
 				// result is negated. For example, with A(4) and B(2) before C over A, the result
 				// is -6. If the named label is not found earlier, PreviousSibling runs out and the
 				// walk fails on null.
-				xn = curNode;
+				node = curNode;
 				do
 				{
-					xn = xn.PreviousSibling;
-					if (xn.Attributes["over"] == null)
-						o = (int)ClaXmlField.FieldSize(xn) + o;
-				} while (!fieldName.Equals(xn.Attributes["label"].Value, StringComparison.CurrentCultureIgnoreCase));
-				return -o;
+					node = node.PreviousSibling;
+					if (node.Attributes["over"] == null)
+						size = (int)ClaXmlField.FieldSize(node) + size;
+				} while (!fieldName.Equals(node.Attributes["label"].Value, StringComparison.CurrentCultureIgnoreCase));
+				return -size;
 			}
 		}
 		public int Dimensions
