@@ -310,13 +310,13 @@ namespace Clarion.Dct
 
       public CFile CreateClarionFile ()
       {
-         AppDomain dom = Thread.GetDomain();
-         AssemblyName name = new AssemblyName();
-         name.Name = "DynFileAssembly";
+         AppDomain domain = Thread.GetDomain();
+         AssemblyName assemblyName = new AssemblyName();
+         assemblyName.Name = "DynFileAssembly";
          // Each call creates a new, run-only assembly.
-         ModuleBuilder mb = dom.DefineDynamicAssembly(name, AssemblyBuilderAccess.Run).DefineDynamicModule("DynFileModule", true);
+         ModuleBuilder module = domain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run).DefineDynamicModule("DynFileModule", true);
          Guid guid = Guid.NewGuid();
-         builder = mb.DefineType("DynFile" + guid.ToString(), TypeAttributes.Public, typeof(CFile));
+         builder = module.DefineType("DynFile" + guid.ToString(), TypeAttributes.Public, typeof(CFile));
          builder.AddInterfaceImplementation(typeof(IClaClass));
          builder.AddInterfaceImplementation(typeof(IDynamicFileStartup));
          builder.SetCustomAttribute(ClarionStructureMaker.NotTypeOnlyBuilder);
