@@ -191,7 +191,7 @@ namespace Clarion.Dct
          // Copying between dynamic files is not supported; calling this method always throws
          // NotSupportedException.
          MethodBuilder copyMethod = builder.DefineMethod("__CLA_CopyFrom",
-                     MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask | MethodAttributes.HideBySig | MethodAttributes.Final |
+                     MethodAttributes.Virtual | MethodAttributes.NewSlot | MethodAttributes.HideBySig | MethodAttributes.Final |
                      MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
                      copyArgs);
          ILGenerator il = copyMethod.GetILGenerator();

@@ -585,7 +585,7 @@ namespace Clarion.Dct {
 			MethodBuilder meth = this.builder.DefineMethod("Clarion.IClaClass.__CLA_CopyFrom",
 														   MethodAttributes.Private | MethodAttributes.Virtual |
 														   MethodAttributes.HideBySig |
-														   MethodAttributes.VtableLayoutMask,
+														   MethodAttributes.NewSlot,
 														   typeof(void), parms);
 			ILGenerator generator = meth.GetILGenerator();
 			generator.Emit(OpCodes.Ldarg_0);
