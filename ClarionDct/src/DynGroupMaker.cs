@@ -234,10 +234,10 @@ namespace Clarion.Dct {
 			generator.Emit(OpCodes.Newarr, typeof(string));
 			generator.Emit(OpCodes.Stloc_0);
 			
-			int loop = 0;
+			int index = 0;
 			foreach (FieldInformation fld in fields) {
 				generator.Emit(OpCodes.Ldloc_0);
-				EmitLdcI4(generator, loop++);
+				EmitLdcI4(generator, index++);
 				// Group fields are listed under the "__CLA_CVar_" prefix with their name.
 				if (fld.type == FieldTypes.GROUP)
 					generator.Emit(OpCodes.Ldstr, "__CLA_CVar_" + fld.name);
@@ -253,20 +253,20 @@ namespace Clarion.Dct {
 			Type[] parms = new Type[2]{typeof(object),typeof(object)};
 			MethodInfo add = typeof(System.Collections.Hashtable).GetMethod("Add", parms);
 			
-			loop = 0;
+			index = 0;
 			// The table maps a field's position in the name array to its external name; groups are
-			// never added, but loop still advances so later positions keep lining up.
+			// never added, but index still advances so later positions keep lining up.
 			foreach (FieldInformation fld in fields) {
 				if (fld.extName != null) {
 					if (fld.type != FieldTypes.GROUP) {
 						generator.Emit(OpCodes.Ldsfld, extNames);
-						EmitLdcI4(generator, loop);
+						EmitLdcI4(generator, index);
 						generator.Emit(OpCodes.Box, typeof(int));
 						generator.Emit(OpCodes.Ldstr, fld.extName);
 						generator.Emit(OpCodes.Callvirt, add);
 					}
 				}
-				loop++;
+				index++;
 			}
 			
 			// DoFld reads this.prefix, so it must be set before the field loop.
