@@ -52,7 +52,7 @@ namespace Clarion.Dct
       void AddMemos()
       {
          // The count is a byte, so there are at most 255 memo fields.
-         memos = new List<FieldBuilder>((int)fileDef.Memos);
+         memos = new List<FieldBuilder>(fileDef.Memos);
          uint m = 0;
          while (m < fileDef.Memos)
          {
@@ -64,7 +64,7 @@ namespace Clarion.Dct
 
       void AddKeys()
       {
-         keys = new List<FieldBuilder>((int)fileDef.Keys);
+         keys = new List<FieldBuilder>(fileDef.Keys);
         
          uint k = 0;
          while (k < fileDef.Keys)
@@ -191,7 +191,7 @@ namespace Clarion.Dct
          // Copying between dynamic files is not supported; calling this method always throws
          // NotSupportedException.
          MethodBuilder copyMethod = builder.DefineMethod("__CLA_CopyFrom",
-                     MethodAttributes.Virtual | MethodAttributes.VtableLayoutMask | MethodAttributes.HideBySig | MethodAttributes.Final |
+                     MethodAttributes.Virtual | MethodAttributes.NewSlot | MethodAttributes.HideBySig | MethodAttributes.Final |
                      MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
                      copyArgs);
          ILGenerator il = copyMethod.GetILGenerator();
@@ -212,12 +212,12 @@ namespace Clarion.Dct
 
       void AddStoreRetrieve([MarshalAs(UnmanagedType.U1)]bool doRetrieve)
       {
-         Type[] worker = new Type[] { typeof(CGroupBuffer) };
+         Type[] parms = new Type[] { typeof(CGroupBuffer) };
          string name = (doRetrieve) ? "__CLA_Retrieve" : "__CLA_Store";
          MethodBuilder retrieveStore = builder.DefineMethod(name,
             MethodAttributes.Virtual | MethodAttributes.HideBySig |
             MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
-            worker);
+            parms);
          ILGenerator il = retrieveStore.GetILGenerator();
          il.Emit(OpCodes.Ldarg_0);
          il.Emit(OpCodes.Ldfld, record);
@@ -225,8 +225,8 @@ namespace Clarion.Dct
          // The extra argument 0 is passed to the record's method, and whatever that method returns
          // is discarded.
          il.Emit(OpCodes.Ldc_I4_0);
-         MethodBuilder realOne = (doRetrieve) ? recordMaker.RetrieveMethod : recordMaker.StoreMethod;
-         il.Emit(OpCodes.Callvirt, realOne);
+         MethodBuilder recordMethod = (doRetrieve) ? recordMaker.RetrieveMethod : recordMaker.StoreMethod;
+         il.Emit(OpCodes.Callvirt, recordMethod);
          il.Emit(OpCodes.Pop);
          il.Emit(OpCodes.Ret);
       }
@@ -310,13 +310,13 @@ namespace Clarion.Dct
 
       public CFile CreateClarionFile ()
       {
-         AppDomain dom = Thread.GetDomain();
-         AssemblyName name = new AssemblyName();
-         name.Name = "DynFileAssembly";
+         AppDomain domain = Thread.GetDomain();
+         AssemblyName assemblyName = new AssemblyName();
+         assemblyName.Name = "DynFileAssembly";
          // Each call creates a new, run-only assembly.
-         ModuleBuilder mb = dom.DefineDynamicAssembly(name, AssemblyBuilderAccess.Run).DefineDynamicModule("DynFileModule", true);
+         ModuleBuilder module = domain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run).DefineDynamicModule("DynFileModule", true);
          Guid guid = Guid.NewGuid();
-         builder = mb.DefineType("DynFile" + guid.ToString(), TypeAttributes.Public, typeof(CFile));
+         builder = module.DefineType("DynFile" + guid.ToString(), TypeAttributes.Public, typeof(CFile));
          builder.AddInterfaceImplementation(typeof(IClaClass));
          builder.AddInterfaceImplementation(typeof(IDynamicFileStartup));
          builder.SetCustomAttribute(ClarionStructureMaker.NotTypeOnlyBuilder);

@@ -41,7 +41,7 @@ namespace Clarion.Dct {
 				fld.type = fileDef.Type;
 				byte props = fileDef.Properties;
 				fld.size = fileDef.Size;
-				fld.info = fileDef.DecimalPlaces;
+				fld.places = fileDef.DecimalPlaces;
 				fld.name = fileDef.Label;
 				string name = fileDef.Name;
 				if ((props & 2) != 0)
@@ -132,7 +132,7 @@ namespace Clarion.Dct {
 		MethodBuilder cloneMethod;
 		ConstructorBuilder stringConstructor;
 		ConstructorBuilder defaultConstructor;
-		static Type[] typeType = {
+		static Type[] netTypes = {
 									 null,				// 0
 									 typeof(byte),		// 1
 									 typeof(short),		// 2
@@ -160,8 +160,8 @@ namespace Clarion.Dct {
 		/// Returns null for codes with no entry in the table or past its end.
 		/// </summary>
 		static Type GetType(byte t) {
-			if (t < typeType.Length)
-				return typeType[t];
+			if (t < netTypes.Length)
+				return netTypes[t];
 			return null;
 		}
 		
@@ -234,10 +234,10 @@ namespace Clarion.Dct {
 			generator.Emit(OpCodes.Newarr, typeof(string));
 			generator.Emit(OpCodes.Stloc_0);
 			
-			int loop = 0;
+			int index = 0;
 			foreach (FieldInformation fld in fields) {
 				generator.Emit(OpCodes.Ldloc_0);
-				EmitLdcI4(generator, loop++);
+				EmitLdcI4(generator, index++);
 				// Group fields are listed under the "__CLA_CVar_" prefix with their name.
 				if (fld.type == FieldTypes.GROUP)
 					generator.Emit(OpCodes.Ldstr, "__CLA_CVar_" + fld.name);
@@ -253,20 +253,20 @@ namespace Clarion.Dct {
 			Type[] parms = new Type[2]{typeof(object),typeof(object)};
 			MethodInfo add = typeof(System.Collections.Hashtable).GetMethod("Add", parms);
 			
-			loop = 0;
+			index = 0;
 			// The table maps a field's position in the name array to its external name; groups are
-			// never added, but loop still advances so later positions keep lining up.
+			// never added, but index still advances so later positions keep lining up.
 			foreach (FieldInformation fld in fields) {
 				if (fld.extName != null) {
 					if (fld.type != FieldTypes.GROUP) {
 						generator.Emit(OpCodes.Ldsfld, extNames);
-						EmitLdcI4(generator, loop);
+						EmitLdcI4(generator, index);
 						generator.Emit(OpCodes.Box, typeof(int));
 						generator.Emit(OpCodes.Ldstr, fld.extName);
 						generator.Emit(OpCodes.Callvirt, add);
 					}
 				}
-				loop++;
+				index++;
 			}
 			
 			// DoFld reads this.prefix, so it must be set before the field loop.
@@ -383,7 +383,7 @@ namespace Clarion.Dct {
 					// address, so AddInit and InitDimCode leave out the Stfld and SetElement store
 					// for them.
 					if (fld.dims > 0)
-						generator.Emit(OpCodes.Ldelema, (Type) fld.netType);
+						generator.Emit(OpCodes.Ldelema, fld.netType);
 					else
 						generator.Emit(OpCodes.Ldflda, fld.builder);
 					Type t = fld.type == FieldTypes.DATE ? typeof(ClaDate) : typeof(ClaTime);
@@ -405,7 +405,7 @@ namespace Clarion.Dct {
 					// The first ClaDecimal argument is fld.size*2-1, e.g. size 5 gives 9; the
 					// third is 0 for PDEC and 1 for UDEC.
 					EmitLdcI4(generator, (int) fld.size*2-1);
-					EmitLdcI4(generator, (int) fld.info);
+					EmitLdcI4(generator, (int) fld.places);
 					if (fld.type == FieldTypes.PDEC)
 						generator.Emit(OpCodes.Ldc_I4_0);
 					else
@@ -585,7 +585,7 @@ namespace Clarion.Dct {
 			MethodBuilder meth = this.builder.DefineMethod("Clarion.IClaClass.__CLA_CopyFrom",
 														   MethodAttributes.Private | MethodAttributes.Virtual |
 														   MethodAttributes.HideBySig |
-														   MethodAttributes.VtableLayoutMask,
+														   MethodAttributes.NewSlot,
 														   typeof(void), parms);
 			ILGenerator generator = meth.GetILGenerator();
 			generator.Emit(OpCodes.Ldarg_0);
@@ -652,20 +652,17 @@ namespace Clarion.Dct {
 					if (fld.dims > 0) {
 						if (cloneArrayFunc == null)
 							cloneArrayFunc = typeof(System.Array).GetMethod("Clone");
-						MethodInfo m = cloneArrayFunc;
-						generator.Emit(OpCodes.Callvirt, m);
+						generator.Emit(OpCodes.Callvirt, cloneArrayFunc);
 					}
 					else if (fld.type == FieldTypes.GROUP) {
 						if (cloneGroupFunc == null)
 							cloneGroupFunc = typeof(CGroup).GetMethod("__CLA____Clone");
-						MethodInfo m = cloneGroupFunc;
-						generator.Emit(OpCodes.Callvirt, m);
+						generator.Emit(OpCodes.Callvirt, cloneGroupFunc);
 					}
 					else {
 						if (cloneStringFunc == null)
 							cloneStringFunc = typeof(ClaString).GetMethod("Clone");
-						MethodInfo m = cloneStringFunc;
-						generator.Emit(OpCodes.Callvirt, m);
+						generator.Emit(OpCodes.Callvirt, cloneStringFunc);
 					}
 					generator.Emit(OpCodes.Castclass, (fld.dims > 0) ? fld.GetArrayType() : fld.netType);
 					generator.Emit(OpCodes.Stfld, fld.builder);
@@ -752,7 +749,7 @@ namespace Clarion.Dct {
 						generator.Emit(OpCodes.Ldelem_Ref);
 						break;
 					default:
-						generator.Emit(OpCodes.Ldelema, (Type)fld.netType);
+						generator.Emit(OpCodes.Ldelema, fld.netType);
 						break;
 				}				
 			}
@@ -766,32 +763,32 @@ namespace Clarion.Dct {
 		/// parameterless-offset virtual wrapper; doingRetrieve must be set before calling.
 		/// </summary>
 		void AddStoreOrRetrieve() {
-			Type[] typeType = {typeof(CGroupBuffer),typeof(int)};
-			MethodBuilder sor;
+			Type[] parms = {typeof(CGroupBuffer),typeof(int)};
+			MethodBuilder method;
 			if (doingRetrieve) {
-				sor = this.builder.DefineMethod("__CLA____Retrieve",
+				method = this.builder.DefineMethod("__CLA____Retrieve",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.HideBySig,
 															   typeof(int),
-															   typeType);
-				retrieveWithIntMethod = sor;
+															   parms);
+				retrieveWithIntMethod = method;
 				
 			}
 			else {
 
-				sor = this.builder.DefineMethod("__CLA____Store",
+				method = this.builder.DefineMethod("__CLA____Store",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.HideBySig,
 															   typeof(int),
-															   typeType);
-				storeWithIntMethod = sor;
+															   parms);
+				storeWithIntMethod = method;
 			}
-			sor.DefineParameter(1, System.Reflection.ParameterAttributes.None, "__buf");
-			sor.DefineParameter(2, System.Reflection.ParameterAttributes.None, "offset");
+			method.DefineParameter(1, System.Reflection.ParameterAttributes.None, "__buf");
+			method.DefineParameter(2, System.Reflection.ParameterAttributes.None, "offset");
 
-			ILGenerator generator = sor.GetILGenerator();
+			ILGenerator generator = method.GetILGenerator();
 			LocalBuilder dimCounter;
 			if (this.dimsNeeded)
 				dimCounter = generator.DeclareLocal(typeof(int));
@@ -837,30 +834,30 @@ namespace Clarion.Dct {
 			generator.Emit(OpCodes.Ldarg_2);
 			generator.Emit(OpCodes.Ret);
 
-			Type[] classType = {typeof(CGroupBuffer)};
-			MethodBuilder realSor;
+			Type[] wrapperParms = {typeof(CGroupBuffer)};
+			MethodBuilder wrapper;
 			if (doingRetrieve) {
-				realSor = this.builder.DefineMethod("__CLA___Retrieve",
+				wrapper = this.builder.DefineMethod("__CLA___Retrieve",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.Virtual,
 															   typeof(void),
-															   classType);
+															   wrapperParms);
 			}
 			else {
-				realSor = this.builder.DefineMethod("__CLA___Store",
+				wrapper = this.builder.DefineMethod("__CLA___Store",
 															   MethodAttributes.FamANDAssem
 															   | MethodAttributes.Family
 															   | MethodAttributes.Virtual,
 															   typeof(void),
-															   classType);
+															   wrapperParms);
 			}
-			ILGenerator gen = realSor.GetILGenerator();
+			ILGenerator gen = wrapper.GetILGenerator();
 			// The virtual wrapper always starts at offset 0 and drops the returned end offset.
 			gen.Emit(OpCodes.Ldarg_0);
 			gen.Emit(OpCodes.Ldarg_1);
 			gen.Emit(OpCodes.Ldc_I4_0);
-			gen.Emit(OpCodes.Call, sor);
+			gen.Emit(OpCodes.Call, method);
 			gen.Emit(OpCodes.Pop);
 			gen.Emit(OpCodes.Ret);
 		}
