@@ -79,10 +79,10 @@ namespace Clarion.Dct
       {
          // These statics are protected and internal; the constructor sets the two name fields
          // again each time an instance is made.
-         extNames = builder.DefineField("__CLA____FldExtNames", typeof(System.Collections.Hashtable), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
-		 fldNames = builder.DefineField("__CLA____FldNames", typeof(string[]), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
-		 name = builder.DefineField("__CLA_Name", typeof(ClaString), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
-		 owner = builder.DefineField("__CLA_Owner", typeof(ClaString), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
+         extNames = builder.DefineField("__CLA____FldExtNames", typeof(System.Collections.Hashtable), FieldAttributes.Static | FieldAttributes.Public);
+		 fldNames = builder.DefineField("__CLA____FldNames", typeof(string[]), FieldAttributes.Static | FieldAttributes.Public);
+		 name = builder.DefineField("__CLA_Name", typeof(ClaString), FieldAttributes.Static | FieldAttributes.Public);
+		 owner = builder.DefineField("__CLA_Owner", typeof(ClaString), FieldAttributes.Static | FieldAttributes.Public);
       }
 
       /// <summary>
@@ -103,7 +103,7 @@ namespace Clarion.Dct
          ConstructorInfo cfileConstructor = typeof(CFile).GetConstructor(Type.EmptyTypes);
          // The constructor order is: base CFile, then the static name tables, then the keys, then
          // the memos, then the record. The record last gets its back-reference to the file.
-         ILGenerator ctorIL = builder.DefineConstructor(MethodAttributes.FamANDAssem | MethodAttributes.HideBySig | MethodAttributes.Family,
+         ILGenerator ctorIL = builder.DefineConstructor(MethodAttributes.Public | MethodAttributes.HideBySig,
             CallingConventions.HasThis | CallingConventions.Standard, Type.EmptyTypes).GetILGenerator();
 
          ctorIL.DeclareLocal(typeof(string[]));
@@ -192,7 +192,7 @@ namespace Clarion.Dct
          // NotSupportedException.
          MethodBuilder copyMethod = builder.DefineMethod("__CLA_CopyFrom",
                      MethodAttributes.Virtual | MethodAttributes.NewSlot | MethodAttributes.HideBySig | MethodAttributes.Final |
-                     MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
+                     MethodAttributes.Public, typeof(void),
                      copyArgs);
          ILGenerator il = copyMethod.GetILGenerator();
          il.ThrowException(typeof(NotSupportedException));
@@ -202,7 +202,7 @@ namespace Clarion.Dct
       {
          MethodBuilder getRecord = builder.DefineMethod("__CLA_GetRecord",
                      MethodAttributes.Virtual | MethodAttributes.HideBySig |
-                     MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(CGroup),
+                     MethodAttributes.Public, typeof(CGroup),
                      Type.EmptyTypes);
          ILGenerator il = getRecord.GetILGenerator();
          il.Emit(OpCodes.Ldarg_0);
@@ -216,7 +216,7 @@ namespace Clarion.Dct
          string name = (doRetrieve) ? "__CLA_Retrieve" : "__CLA_Store";
          MethodBuilder retrieveStore = builder.DefineMethod(name,
             MethodAttributes.Virtual | MethodAttributes.HideBySig |
-            MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
+            MethodAttributes.Public, typeof(void),
             parms);
          ILGenerator il = retrieveStore.GetILGenerator();
          il.Emit(OpCodes.Ldarg_0);
@@ -245,7 +245,7 @@ namespace Clarion.Dct
       {
          MethodBuilder setupKeys = builder.DefineMethod("__CLA_SetupKeys",
             MethodAttributes.Virtual | MethodAttributes.HideBySig |
-            MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
+            MethodAttributes.Public, typeof(void),
             Type.EmptyTypes);
          ILGenerator il = setupKeys.GetILGenerator();
 
@@ -267,7 +267,7 @@ namespace Clarion.Dct
       {
          MethodBuilder setupMemos = builder.DefineMethod("__CLA_SetupMemos",
             MethodAttributes.Virtual | MethodAttributes.HideBySig |
-            MethodAttributes.FamANDAssem | MethodAttributes.Family, typeof(void),
+            MethodAttributes.Public, typeof(void),
             Type.EmptyTypes);
          ILGenerator il = setupMemos.GetILGenerator();
 

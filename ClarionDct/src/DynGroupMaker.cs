@@ -34,8 +34,8 @@ namespace Clarion.Dct {
 		public void DefineGroup(ref string prefix, uint len) {
 			fields = new List<FieldInformation>();
 			size = (int) fileDef.GroupSize;
-			extNames = builder.DefineField("__CLA____FldExtNames", typeof(Hashtable), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
-			fldNames = builder.DefineField("__CLA____FldNames", typeof(string[]), FieldAttributes.Static | FieldAttributes.Family | FieldAttributes.FamANDAssem);
+			extNames = builder.DefineField("__CLA____FldExtNames", typeof(Hashtable), FieldAttributes.Static | FieldAttributes.Public);
+			fldNames = builder.DefineField("__CLA____FldNames", typeof(string[]), FieldAttributes.Static | FieldAttributes.Public);
 			for (uint done = 0; done < len; done++) {
 				FieldInformation fld = new FieldInformation();
 				fld.type = fileDef.Type;
@@ -460,8 +460,7 @@ namespace Clarion.Dct {
 		/// </summary>
 		void AddConstructors(string prefix) {
 			MethodInfo init = AddInit(prefix);
-			ConstructorBuilder def = this.builder.DefineConstructor(MethodAttributes.FamANDAssem |
-																	 MethodAttributes.Family |
+			ConstructorBuilder def = this.builder.DefineConstructor(MethodAttributes.Public |
 																	 MethodAttributes.HideBySig,
 																	 CallingConventions.Standard | CallingConventions.HasThis,
 																	 Type.EmptyTypes);
@@ -474,8 +473,7 @@ namespace Clarion.Dct {
 			generator.Emit(OpCodes.Ret);
 
 			Type[] parms = new Type[1]{typeof(string)};
-			ConstructorBuilder str = this.builder.DefineConstructor(MethodAttributes.FamANDAssem |
-																	 MethodAttributes.Family |
+			ConstructorBuilder str = this.builder.DefineConstructor(MethodAttributes.Public |
 																	 MethodAttributes.HideBySig,
 																	 CallingConventions.Standard | CallingConventions.HasThis,
 																	 parms);
@@ -546,8 +544,7 @@ namespace Clarion.Dct {
 		void AddCopyFrom() {
 			Type[] parms = new Type[1]{typeof(object)};
 			MethodBuilder meth = this.builder.DefineMethod("___CLA_CopyFrom",
-														   MethodAttributes.FamANDAssem |
-														   MethodAttributes.Family |
+														   MethodAttributes.Public |
 														   MethodAttributes.Virtual |
 														   MethodAttributes.HideBySig,
 														   typeof(void), parms);
@@ -617,8 +614,7 @@ namespace Clarion.Dct {
 		/// </summary>
 		void AddClone() {
 			MethodBuilder clone = this.builder.DefineMethod("__CLA____Clone",
-															MethodAttributes.FamANDAssem |
-															MethodAttributes.Family |
+															MethodAttributes.Public |
 															MethodAttributes.Virtual |
 															MethodAttributes.HideBySig,
 															typeof(CGroup), Type.EmptyTypes);
@@ -767,8 +763,7 @@ namespace Clarion.Dct {
 			MethodBuilder method;
 			if (doingRetrieve) {
 				method = this.builder.DefineMethod("__CLA____Retrieve",
-															   MethodAttributes.FamANDAssem
-															   | MethodAttributes.Family
+															   MethodAttributes.Public
 															   | MethodAttributes.HideBySig,
 															   typeof(int),
 															   parms);
@@ -778,8 +773,7 @@ namespace Clarion.Dct {
 			else {
 
 				method = this.builder.DefineMethod("__CLA____Store",
-															   MethodAttributes.FamANDAssem
-															   | MethodAttributes.Family
+															   MethodAttributes.Public
 															   | MethodAttributes.HideBySig,
 															   typeof(int),
 															   parms);
@@ -838,16 +832,14 @@ namespace Clarion.Dct {
 			MethodBuilder wrapper;
 			if (doingRetrieve) {
 				wrapper = this.builder.DefineMethod("__CLA___Retrieve",
-															   MethodAttributes.FamANDAssem
-															   | MethodAttributes.Family
+															   MethodAttributes.Public
 															   | MethodAttributes.Virtual,
 															   typeof(void),
 															   wrapperParms);
 			}
 			else {
 				wrapper = this.builder.DefineMethod("__CLA___Store",
-															   MethodAttributes.FamANDAssem
-															   | MethodAttributes.Family
+															   MethodAttributes.Public
 															   | MethodAttributes.Virtual,
 															   typeof(void),
 															   wrapperParms);
@@ -874,8 +866,7 @@ namespace Clarion.Dct {
 
 		void AddGetSize() {
 			MethodBuilder getSize = this.builder.DefineMethod("__CLA___GetSize",
-															  MethodAttributes.FamANDAssem
-															  | MethodAttributes.Family
+															  MethodAttributes.Public
 															  | MethodAttributes.Virtual
 															  | MethodAttributes.HideBySig,
 															  typeof(int),

@@ -35,7 +35,7 @@ namespace Clarion.Dct
       {
          // Virtual, with the same name as the file method; it returns the owning file stored in
          // the field above.
-         MethodBuilder getfile = builder.DefineMethod("__CLA____GetFile", MethodAttributes.Family | MethodAttributes.FamANDAssem | MethodAttributes.Virtual, typeof(CFile), Type.EmptyTypes);
+         MethodBuilder getfile = builder.DefineMethod("__CLA____GetFile", MethodAttributes.Public | MethodAttributes.Virtual, typeof(CFile), Type.EmptyTypes);
          ILGenerator il = getfile.GetILGenerator();
 
          il.Emit(OpCodes.Ldarg_0);
